@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class LevelSelectLoader : MonoBehaviour
+{
+	void Start()
+	{
+
+	}
+	void Update()
+	{
+
+	}
+}

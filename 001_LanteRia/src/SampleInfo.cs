@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Draws an on-screen label and a button each GUI event; clicking the button opens the page in a
+/// browser.
+/// </summary>
+public class SampleInfo : MonoBehaviour {
+
+	void OnGUI(){
+
+		GUILayout.Label("iTween can spin, shake, punch, move, handle audio, fade color and transparency \nand much more with each task needing only one line of code.");
+		GUILayout.BeginHorizontal();
+		GUILayout.Label("iTween works with C#, JavaScript and Boo. For full documentation and examples visit:");
+		if(GUILayout.Button("http://itween.pixelplacement.com")){
+			Application.OpenURL("http://itween.pixelplacement.com");
+		}
+		GUILayout.EndHorizontal();
+	}
+}

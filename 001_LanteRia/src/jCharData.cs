@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Empty serializable container, so it can be serialized but carries no fields.
+/// </summary>
+[Serializable]
+public class jCharData
+{
+}

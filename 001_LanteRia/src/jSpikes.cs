@@ -1,0 +1,43 @@
+using UnityEngine;
+
+/// <summary>
+/// This class checks collisions with Player and Spike object, 
+///  and sets accordingly to Player.
+/// </summary>
+public class jSpikes : MonoBehaviour
+{
+
+    public GameObject sphere;
+
+    jBaseMovement BaseMovmentObj;
+    // Use this for initialization
+    void Start()
+    {
+        // The reference is cached, so Start and OnSpawned find the player only once per instance.
+        if (BaseMovmentObj == null)
+        {
+            GameObject player = GameObject.FindWithTag("Player");
+            BaseMovmentObj = player.GetComponent<jBaseMovement>();
+        }
+    }
+
+    // Use if spawned.
+    void OnSpawned()
+    {
+        if (BaseMovmentObj == null)
+        {
+            GameObject player = GameObject.FindWithTag("Player");
+            BaseMovmentObj = player.GetComponent<jBaseMovement>();
+        }
+    }
+
+    /// <summary>
+    /// Any collider entering hurts the player, pushing along the spike's up axis.
+    /// </summary>
+    void OnTriggerEnter(Collider collision)
+    {
+        //Player was collided.
+        BaseMovmentObj.HitSpikes(transform.up);
+
+    }
+}
