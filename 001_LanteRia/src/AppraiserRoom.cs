@@ -1339,12 +1339,12 @@ public class AppraiserRoom : MonoBehaviour
         // countdowns started equals the list length.
         foreach (var scrapCost in appraiserPowerup.powerupData.teethUpgradeCosts)
         {
-            StartCoroutine(screen.SpendTeethAndCountDown(appraiserPowerup.powerupData.teethUpgradeCosts));
+            StartCoroutine(screen.SpendTeethAndCountDown(appraiserPowerup.powerupData.teethUpgradeCosts, false));
         }
 
         foreach (var scrapCosts in appraiserPowerup.powerupData.eggUpgradeCosts)
         {
-            StartCoroutine(screen.SpendEggsAndCountDown(appraiserPowerup.powerupData.eggUpgradeCosts));
+            StartCoroutine(screen.SpendEggsAndCountDown(appraiserPowerup.powerupData.eggUpgradeCosts, false));
         }
 
         var puDict = new Dictionary<PowerUpType, jPowerUpManager.PowerUpItem>(LanteRia.Singleton<SavedGameManager>.instance.GetPowerUps());

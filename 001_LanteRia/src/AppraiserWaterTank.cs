@@ -268,10 +268,10 @@ public class AppraiserWaterTank : MonoBehaviour {
         }
 
         foreach (TeethUpgradeCost teethCost in scrapTable.waterTankUpgrades[currentLevel].teethUpgradeCosts) {
-            StartCoroutine(screen.SpendTeethAndCountDown(scrapTable.waterTankUpgrades[currentLevel].teethUpgradeCosts));
+            StartCoroutine(screen.SpendTeethAndCountDown(scrapTable.waterTankUpgrades[currentLevel].teethUpgradeCosts, true));
         }
         foreach (EggUpgradeCost eggCost in scrapTable.waterTankUpgrades[currentLevel].eggUpgradeCosts) {
-            StartCoroutine(screen.SpendEggsAndCountDown(scrapTable.waterTankUpgrades[currentLevel].eggUpgradeCosts));
+            StartCoroutine(screen.SpendEggsAndCountDown(scrapTable.waterTankUpgrades[currentLevel].eggUpgradeCosts, true));
         }
 
         // The cost is in liters and is multiplied by 1000 to pass milliliters. Saving the new

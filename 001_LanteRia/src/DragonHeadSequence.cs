@@ -219,7 +219,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			SineWave.KillDragon(false);
 		}
 
-		if (whichChar == Character.SYDNEY && Aura)
+		if (whichChar == Character.Syd && Aura)
 		{
 			Aura.ResetFireEffectIntensity();
 			Aura.ResetAuraPosition();
@@ -337,7 +337,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			MyDragonHead.ToothLightning.SetActive(false);
 		whichChar = jCharInterface.instance.WhoAmI;
 
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 			Aura = (jCharInterface.instance.movement as jSydneyMovement).HeadAura;
 
 		jUIControl.m_Instance.HUD.SetDragonHP(100f);
@@ -354,7 +354,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 	{
 		totalAttackTime = preAttackTimer;
 
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 			Aura.HeadSeqStart();
 
 		if (toothType != jPowerUpManager.DragonToothType.WORLD_5_1)
@@ -466,8 +466,8 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			jBGManager.m_instance.SetBGAnim(600f, Vector3.up);
 			jBGManager.m_instance.SetFGObjs(false);
 			jBGManager.m_instance.runBG.SetScrollState(LanteRia.Singleton<LoadingManager>.instance.currentWorld == 6
-				? RunBGScrollState.FAST_STATIONARY
-				: RunBGScrollState.NORMAL
+				? RunBGScrollState.HeadSeq
+				: RunBGScrollState.Running
 				, 0.5f);
 
 			if (data.bgFadeDelay > 0f)
@@ -587,7 +587,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			// Kill counts are saved only outside the level editor.
 			if (LoadingManager.CurrentGameState != GameState.LevelEditor)
 			{
-				if (jCharInterface.instance.WhoAmI == Character.SYDNEY)
+				if (jCharInterface.instance.WhoAmI == Character.Syd)
 				{
 					LanteRia.Singleton<SavedGameManager>.instance.PlusOneKillSyd();
 				}
@@ -810,7 +810,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 				}
 			}
 
-			if (whichChar == Character.SYDNEY)
+			if (whichChar == Character.Syd)
 			{
 				Aura.Larry_DRG_Exit();
 				Aura.ResetFireEffectIntensity();
@@ -887,7 +887,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 		else
 		{
 			// wait for aura anim to finish exiting
-			if (jCharInterface.instance.WhoAmI == Character.SYDNEY && Aura != null)
+			if (jCharInterface.instance.WhoAmI == Character.Syd && Aura != null)
 			{
 				Aura.Larry_DRG_Exit();
 				Aura.ResetFireEffectIntensity();
@@ -907,7 +907,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 		}
 
 		// turn kill mode back on
-		if (jCharInterface.instance.WhoAmI == Character.SYDNEY)
+		if (jCharInterface.instance.WhoAmI == Character.Syd)
 		{
 			(jCharInterface.instance.movement as jSydneyMovement).KillAura.gameObject.SetActive(true);
 			(jCharInterface.instance.movement as jSydneyMovement).HeadAura.gameObject.SetActive(false);
@@ -1195,7 +1195,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			PlayerAnimation.Play("DRG-ShortStabUp");
 			if (BootsAnimation != null)
 				BootsAnimation.Play("DRG-ShortStabUp");
-			if (whichChar == Character.SYDNEY)
+			if (whichChar == Character.Syd)
 			{
 				Aura.Larry_DRG_ShortStabUp();
 			}
@@ -1205,7 +1205,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			PlayerAnimation.Play("DRG-StabUp");
 			if (BootsAnimation != null)
 				BootsAnimation.Play("DRG-StabUp");
-			if (whichChar == Character.SYDNEY)
+			if (whichChar == Character.Syd)
 			{
 				Aura.Larry_DRG_StabUp();
 			}
@@ -1227,7 +1227,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 		PlayerAnimation.Play("DRG-SwordRaised");
 		if (BootsAnimation != null)
 			BootsAnimation.Play("DRG-SwordRaised");
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 		{
 			Aura.Larry_DRG_SwordRaised();
 			Aura.FireEffectIntensity(2f);
@@ -1274,7 +1274,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			ChangeAttackState(PlayerAttackState.STABBED);
 		};
 
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 		{
 			Aura.Larry_DRG_ShortStab();
 		}
@@ -1313,7 +1313,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 
 	private void Stabbed_Start(PlayerAttackState oldState)
 	{
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 		{
 			Aura.ResetFireEffectIntensity();
 		}
@@ -1337,7 +1337,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			ChangeAttackState(PlayerAttackState.REGAINBALANCE);
 		};
 
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 		{
 			Aura.Larry_DRG_LosingBalance();
 			Aura.ResetFireEffectIntensity();
@@ -1358,7 +1358,7 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			ChangeAttackState(PlayerAttackState.RAISED);
 		};
 
-		if (whichChar == Character.SYDNEY)
+		if (whichChar == Character.Syd)
 		{
 			Aura.Larry_DRG_SwordUp();
 			Aura.FireEffectIntensity(2f);

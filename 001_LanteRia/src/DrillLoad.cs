@@ -89,10 +89,10 @@ public class DrillLoad : MonoBehaviour
 
         // Both character variants are loaded up front and hidden; StartDrillLoad decides which one
         // is shown.
-        drillCharacter = Instantiate(Resources.Load<GameObject>(DRILL_CHAR_PATH + ((jCharInterface.instance.WhoAmI == jCharacter.CHARACTER.syd) ? DRILL_CHAR_SYD : DRILL_CHAR_STAN)), drillCharPar);
+        drillCharacter = Instantiate(Resources.Load<GameObject>(DRILL_CHAR_PATH + ((jCharInterface.instance.WhoAmI == Character.Syd) ? DRILL_CHAR_SYD : DRILL_CHAR_STAN)), drillCharPar);
         drillCharacter.SetActive(false);
 
-        drillCharacterIjeoma = Instantiate(Resources.Load<GameObject>(DRILL_CHAR_PATH + ((jCharInterface.instance.WhoAmI == jCharacter.CHARACTER.syd) ? DRILL_CHAR_SYD_IJEOMA : DRILL_CHAR_STAN_IJEOMA)), drillCharPar);
+        drillCharacterIjeoma = Instantiate(Resources.Load<GameObject>(DRILL_CHAR_PATH + ((jCharInterface.instance.WhoAmI == Character.Syd) ? DRILL_CHAR_SYD_IJEOMA : DRILL_CHAR_STAN_IJEOMA)), drillCharPar);
         drillCharacterIjeoma.SetActive(false);
     }
 

@@ -101,7 +101,7 @@ public class Ending : MonoBehaviour
 
         // Fade UI stuff out
         BillOfSale.instance.FadeMult(false, true);
-        jUIControl.m_Instance.HUD.FadeScore(false);
+        jUIControl.m_Instance.HUD.FadeScore(false, 0f);
         StartCoroutine(UIFabEggManager.instance.HideFabEggs());
         jUIControl.m_Instance.FadeOffHeart();
         jUIPowerUpManager.m_instance.FadeOutAllPowerups();
@@ -320,7 +320,7 @@ public class Ending : MonoBehaviour
     private void SetAchievements()
     {
         // Update stats
-        if (jCharInterface.instance.WhoAmI == eCharType.SYD)
+        if (jCharInterface.instance.WhoAmI == Character.Syd)
         {
             int sydWins = SavedGameManager.instance.GetSydWins();
             SavedGameManager.instance.StoreSydWins(++sydWins);
@@ -345,7 +345,7 @@ public class Ending : MonoBehaviour
             ServicesInterface.Instance.AddRankScore(LeaderBoard.Complete_RunTime, (long)jCharInterface.instance.runStopwatch);
         }
 
-        ServicesInterface.Instance.UnlockAchievement((jCharInterface.instance.WhoAmI == eCharType.SYD ? Achievement.WIN_SYD : Achievement.WIN_STAN));
+        ServicesInterface.Instance.UnlockAchievement((jCharInterface.instance.WhoAmI == Character.Syd ? Achievement.WIN_SYD : Achievement.WIN_STAN));
         
         // UNITY SERVICES!!!!!! -----------------------
 

@@ -498,7 +498,7 @@ public class MainMenu : MonoBehaviour
         }
         else if (this.rewiredPlayer.GetButtonDown(PAUSE) && !AppraiserRoom.inAppraiserRoom)
         {
-            mainMenuPause.Pause();
+            mainMenuPause.Pause(true);
         }
     }
 

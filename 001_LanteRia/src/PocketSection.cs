@@ -333,7 +333,7 @@ public class PocketSection : MonoBehaviour
 		// Jump count is reset first so the player keeps air jumps after the launch.
 		jCharInterface.instance.movement.FireInDirection(exitLaunchForce);
 
-        if(jCharInterface.instance.WhoAmI == Character.Sydney) {
+        if(jCharInterface.instance.WhoAmI == Character.Syd) {
 			((jSydneyMovement)jCharInterface.instance.movement).KillAura.AuraOff(true);
 		}
 	}

@@ -79,7 +79,7 @@ public class Ron : MonoBehaviour
 		_audioSource.PlayOneShot(eatSFX);
 		jBaseMovement playerMovement = jCharInterface.instance.movement;
 		jCharInterface.instance.blockCollisionsType = BlockCollisionsType.BlockAllButScraps;
-		if(jCharInterface.instance.WhoAmI == Character.Sydney) {
+		if(jCharInterface.instance.WhoAmI == Character.Syd) {
             ((jSydneyMovement)playerMovement).KillAura.AuraOff(false);
 			((jSydneyMovement)playerMovement).queuedDownDash = false;
 		}
@@ -142,7 +142,7 @@ public class Ron : MonoBehaviour
 		// The jump count is reset before the launch so the player can jump afterwards.
 		playerMovement.FireInDirection(transform.forward * firePower);
 
-		if(jCharInterface.instance.WhoAmI == Character.Sydney) {
+		if(jCharInterface.instance.WhoAmI == Character.Syd) {
             ((jSydneyMovement)playerMovement).KillAura.AuraOff(true);
 		}
 		_audioSource.PlayOneShot(spitSFX);

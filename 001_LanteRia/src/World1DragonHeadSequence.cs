@@ -53,7 +53,7 @@ public class World1DragonHeadSequence : DragonHeadSequence
         if (LanteRia.Singleton<jPowerUpManager>.instance.CheckActiveSwordOrBread(jEnemy.SideOfTheForce.LIGHT))
         {
             damage *= 1.1f;
-            if (jCharInterface.instance.WhoAmI == jCharInterface.WhoAmIKey.WhoAmIValue.Ghost)
+            if (jCharInterface.instance.WhoAmI == Character.Syd)
                 jUIPowerUpManager.m_instance.PowerupUsedFeedback(PowerUpType.BREAD_LIGHT, false);
             else
                 jUIPowerUpManager.m_instance.PowerupUsedFeedback(PowerUpType.SWORD_LIGHT, false);

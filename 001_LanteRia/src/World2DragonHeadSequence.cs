@@ -19,7 +19,7 @@ public class World2DragonHeadSequence : DragonHeadSequence
         if (LanteRia.Singleton<jPowerUpManager>.instance.CheckActiveSwordOrBread(jEnemy.SideOfTheForce.DARK))
         {
             damage *= 1.1f;
-            if(jCharInterface.instance.WhoAmI == jCharInterface.WhoAmIKey.WhoAmIValue.Ghost)
+            if(jCharInterface.instance.WhoAmI == Character.Syd)
                 jUIPowerUpManager.m_instance.PowerupUsedFeedback(PowerUpType.BREAD_DARK, false);
             else
                 jUIPowerUpManager.m_instance.PowerupUsedFeedback(PowerUpType.SWORD_DARK, false);

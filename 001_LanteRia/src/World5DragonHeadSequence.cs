@@ -309,7 +309,7 @@ public class World5DragonHeadSequence : DragonHeadSequence
         if (LoadingManager.CurrentGameState != GameState.LevelEditor)
         {
 
-            if (jCharInterface.instance.WhoAmI == Courage.CHARACTER_SYD)
+            if (jCharInterface.instance.WhoAmI == Character.Syd)
             {
 
                 SavedGameManager.instance.PlusOneKillSyd();
@@ -375,7 +375,7 @@ public class World5DragonHeadSequence : DragonHeadSequence
         BillOfSale.instance.FadeMult(false, false);
 
         //disable slide on kill
-        if (jCharInterface.instance.WhoAmI == Courage.CHARACTER_SYD && Aura)
+        if (jCharInterface.instance.WhoAmI == Character.Syd && Aura)
         {
             Aura.Larry_DRG_Exit();
             Aura.ResetFireEffectIntensity();
@@ -498,7 +498,7 @@ public class World5DragonHeadSequence : DragonHeadSequence
     IEnumerator PacifistEnding()
     {
         //Play idle player animation
-        jCharInterface.instance.movement.PlayAnim(jCharInterface.instance.WhoAmI == Courage.CHARACTER_SYD ? "DRG-SwordRaised" : "DRG-OnHead", -1); 
+        jCharInterface.instance.movement.PlayAnim(jCharInterface.instance.WhoAmI == Character.Syd ? "DRG-SwordRaised" : "DRG-OnHead", -1); 
 
         //Teardown, but don't do SFX aka almost exact copy of crashdown
         EarthNightBG.instance.HeadSeqCrashDown();
@@ -611,7 +611,7 @@ public class World5DragonHeadSequence : DragonHeadSequence
         CameraManager.instance._transform.DOMoveY(transform.position.y + EAT_PLAYER_CAM_DOWN_Y, EAT_PLAYER_THROW_UP_TIME).SetEase(Ease.Linear);
         // A negative scale flips the player for the fall. Syd uses 1.3 and the other character
         // 1.25.
-        jCharInterface.instance.transform.localScale = -Vector3.one * (jCharInterface.instance.WhoAmI == Courage.CHARACTER_SYD ? 1.3f : 1.25f);
+        jCharInterface.instance.transform.localScale = -Vector3.one * (jCharInterface.instance.WhoAmI == Character.Syd ? 1.3f : 1.25f);
         jCharInterface.instance.sortingGroup.sortingLayerName = "Playfiled FG";
         jCharInterface.instance.charAnimation.Play("DeathFallLoop");
         jCharInterface.instance.transform.SetParent(transform.parent.parent, true);

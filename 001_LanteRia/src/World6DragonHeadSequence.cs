@@ -148,7 +148,7 @@ public class World6DragonHeadSequence : DragonHeadSequence
         //Larry no slide on kill since drill gets broken
         jUIControl.m_Instance.pauseMode = jUIControl.PauseMode.PauseDisabled;
         BillOfSale.instance.FadeMult(false, false);
-        if (jCharInterface.instance.WhoAmI == Courage.CHARACTER_SYD && Aura)
+        if (jCharInterface.instance.WhoAmI == Character.Syd && Aura)
         {
             Aura.Larry_DRG_Exit();
             Aura.ResetFireEffectIntensity();

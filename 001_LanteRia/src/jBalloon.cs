@@ -104,7 +104,7 @@ public class jBalloon : MonoBehaviour
 
             jCharInterface.instance._rigidbody.AddForce(popForceVec, ForceMode.Impulse);
             
-            if(jCharInterface.instance.WhoAmI == CharacterTypes.Sydney)
+            if(jCharInterface.instance.WhoAmI == Character.Syd)
             {
                 ((jSydneyMovement)jCharInterface.instance.movement).MaxAirSpeedNormalized();
             }

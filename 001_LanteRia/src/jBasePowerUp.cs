@@ -108,7 +108,7 @@ public class jBasePowerUp : MonoBehaviour {
         // For the bread character, sword-type pickups are swapped for bread versions. Pocket
         // pickups are replaced by a fresh instance that inits itself, and pooled ones by a pool
         // spawn.
-        if (jCharInterface.instance.WhoAmI == EPlayer.Bread) {
+        if (jCharInterface.instance.WhoAmI == Character.Syd) {
             if (isPocketSectionPowerup && pocketSectionBreadReplace != null) {
                 GameObject breadInstance = GameObject.Instantiate(pocketSectionBreadReplace, transform.position, Quaternion.identity, transform.parent) as GameObject;
                 jBasePowerUp breadPower = breadInstance.GetComponent<jBasePowerUp>();

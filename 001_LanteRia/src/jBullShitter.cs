@@ -19,7 +19,7 @@ public class jBullShitter : MonoBehaviour {
 	public jEnemyWalker _enemyWalker { get; private set; }
 	public Renderer _renderer { get; private set; }
 	public tk2dAnimatedSprite _animator { get; private set; }
-	[SerializeField] private CameraEvent camEvent = null;
+	[SerializeField] private CameraEvent camEvent;
 	[Header("Cam Event")]
 	[SerializeField] private string camEventName = "BULL";
 	[Header("Speeds and Herding")]

@@ -74,7 +74,7 @@ public class jCharHitbox : MonoBehaviour
         }
 
         // if Lucky
-        if (jCharInterface.instance.WhoAmI == jChar.LUCKY)
+        if (jCharInterface.instance.WhoAmI == Character.Syd)
         {
             // if Downdash
             jSydneyMovement sydney = (jSydneyMovement)jCharInterface.instance.movement;
@@ -94,7 +94,7 @@ public class jCharHitbox : MonoBehaviour
         else
         {
             // if Sydney hitbox is on the enemy's side
-            if (enemy.Side != jSide.NONE)
+            if (enemy.Side != jEnemy.SideOfTheForce.NONE)
             {
                 // attack (delegate)
                 if (jCharInterface.instance.movement.AttackEnemy(enemy))

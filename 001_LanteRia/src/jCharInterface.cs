@@ -1152,7 +1152,7 @@ public class jCharInterface : MonoBehaviour
         LanteRia.Singleton<Inventory>.instance.AddToInventory(spriteName, eggMoney, InventoryItemType.Egg);
 
         //Achievement Check
-        if (ServicesInterface.Instance != null && LanteRia.Singleton<LoadingManager>.instance.currentWorld == World.Space
+        if (ServicesInterface.Instance != null && LanteRia.Singleton<LoadingManager>.instance.currentWorld == 1
             && LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(PowerUpType.FABERGE1)
             && LanteRia.Singleton<Inventory>.instance.eggs.TryGetValue("PU_Egg-Space", out InventoryItemData eggData) && eggData.numberCollected >= 3)
         {

@@ -138,7 +138,7 @@ public class jCharacterMovement : jBaseMovement
             case eMovementMode.DIVE:
                 switch (diveState)
                 {
-                    case eDiveState.JUMOPINGOFF:  
+                    case eDiveState.DIVING:  
                         SkydiveMovement();
                         break;
                     default:

@@ -204,7 +204,7 @@ public class jEnemySmashBox : MonoBehaviour
     public void PlayerHitSmashBox(Collider _other)
     {
         // Any collision-blocking state keeps the player from interacting with the smash box.
-        if (jCharInterface.instance.blockCollisionsType != jCharInterface.BlockCollisionTypes.OFF) {
+        if (jCharInterface.instance.blockCollisionsType != BlockCollisionsType.None) {
             return;
         }
 

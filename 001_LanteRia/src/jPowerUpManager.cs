@@ -555,7 +555,7 @@ public class jPowerUpManager : Singleton<jPowerUpManager> {
     /// </summary>
     public bool CheckAnySwordOrBread()
     {
-        if (jCharInterface.instance.WhoAmI == jCharInterface.Character.TIMMY)
+        if (jCharInterface.instance.WhoAmI == Character.Syd)
             return CheckAnyBread();
         else
             return CheckAnySword();

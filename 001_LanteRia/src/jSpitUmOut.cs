@@ -57,10 +57,10 @@ public class jSpitUmOut : MonoBehaviour
                 Vector3 NewTarget = Player.transform.position;
                 NewTarget.z -= 20;
                 Head.transform.LookAt(NewTarget);
-                Vector3 BackUp = Head.transform.rotation.eulerAngles;
+                Vector3 BackUpEuler = Head.transform.rotation.eulerAngles;
 		        // LookAt aims the head's forward axis; remapping pitch into z and adding 91 to yaw
 		        // matches the head model's own orientation.
-		        Head.transform.rotation = Quaternion.Euler(new Vector3(0, BackUp.y+91, BackUp.x));
+		        Head.transform.rotation = Quaternion.Euler(new Vector3(0, BackUpEuler.y+91, BackUpEuler.x));
 	            // WATCH keeps resetting these so a catch always starts from the same values.
 	            Acceleration = 3;
 	            FiringTime = 2.0f;

@@ -36,7 +36,7 @@ public class jSwordCollider : MonoBehaviour
             if (jCharInterface.instance.movement.inBlockCave && enemy.CompareTag("DontHitInsideCave"))
                 return;
 
-            if (enemy.Side != eSide.FRIENDLY)
+            if (enemy.Side != jEnemy.SideOfTheForce.NONE)
             {
                 // The explosion is delayed 0.15 seconds and only happens when AttackEnemy reports
                 // success; friendly enemies are never attacked.

@@ -457,7 +457,7 @@ public class jSydneyMovement : jBaseMovement
             case eMovementMode.PAUSE:
                 break;
             case eMovementMode.DIVE:
-                if (diveState == eDiveState.JUMPINGOUT)
+                if (diveState == eDiveState.DIVING)
                 {
                     SkydiveMovement();
                 }

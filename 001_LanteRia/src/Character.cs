@@ -1,0 +1,8 @@
+/// <summary>
+/// The playable character. Syd is 0: code casts it to an int (0 = Syd) and stores it as one.
+/// </summary>
+public enum Character
+{
+    Syd = 0,
+    Stan = 1
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Which device's button icons the prompts show, picked by LoadingManager.DetermineCurrentController.
+/// </summary>
+public enum ControlsIconSet
+{
+    Keyboard,
+    Xbox,
+    XboxOne,
+    PS4
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Which ranks of a board to show. LeaderboardScreen wraps around from YourPlace (first) to
+/// FriendsPlaces (last before MaxOption).
+/// </summary>
+public enum PlaceOption
+{
+    YourPlace,
+    TopPlaces,
+    FriendsPlaces,
+    MaxOption
+}

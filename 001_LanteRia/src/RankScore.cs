@@ -1,0 +1,14 @@
+/// <summary>
+/// A score waiting in ServicesInterface's queue to be sent to one board.
+/// </summary>
+public class RankScore
+{
+    public LeaderBoard m_BoardID;
+    public long m_Score;
+
+    public RankScore(long _score, LeaderBoard _board)
+    {
+        m_Score = _score;
+        m_BoardID = _board;
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for Advanced FPS Counter's AFPSCounter component: the live one is Instance; while its mode is not
+// Disabled it measures each frame's rate on the unscaled clock. It draws no overlay.
+using UnityEngine;
+
+namespace CodeStage.AdvancedFPSCounter
+{
+    public class AFPSCounter : MonoBehaviour
+    {
+        public static AFPSCounter Instance { get; private set; }
+
+        public OperationMode OperationMode = OperationMode.Normal;
+        public FPSCounterData fpsCounter = new FPSCounterData();
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void HookReset()
+        {
+            HostLoop.Resetting += () => Instance = null;
+        }
+
+        void Awake()
+        {
+            if (Instance == null) Instance = this;
+            fpsCounter = new FPSCounterData();
+        }
+
+        void OnDestroy()
+        {
+            if (Instance == this) Instance = null;
+        }
+
+        void Update()
+        {
+            if (OperationMode != OperationMode.Disabled) fpsCounter.Sample(Time.unscaledDeltaTime);
+        }
+    }
+}

@@ -1,0 +1,148 @@
+// Stand-in for PoolManager's SpawnPool (PathologicalGames): a named pool of prefab instances. Spawn reuses a
+// despawned instance of the same prefab or instantiates a new one; Despawn (at once or after a delay)
+// deactivates the instance under the pool. Instances get OnSpawned/OnDespawned with the pool as argument.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace PathologicalGames
+{
+    public class SpawnPool : MonoBehaviour
+    {
+        public string poolName = "";
+
+        // The prefabs the pool holds, as its scene lists them; each is found by its name.
+        public List<Transform> prefabList = new List<Transform>();
+
+        PrefabsDict prefabsDict;
+        Dictionary<Transform, Transform> prefabOf; // spawned instance -> its prefab
+        Dictionary<Transform, Stack<Transform>> despawned;
+        Dictionary<Transform, int> spawnCount;
+
+        public PrefabsDict prefabs => Setup().prefabsDict;
+
+        void Awake()
+        {
+            if (string.IsNullOrEmpty(poolName)) poolName = gameObject.name;
+            Setup();
+            PoolManager.Pools.Add(this);
+        }
+
+        void OnDestroy() => PoolManager.Pools.Remove(this);
+
+        // Built on first use rather than by field initializers, so an instantiated copy of a pool gets its own.
+        SpawnPool Setup()
+        {
+            if (prefabsDict != null) return this;
+            prefabsDict = new PrefabsDict(this);
+            prefabOf = new Dictionary<Transform, Transform>();
+            despawned = new Dictionary<Transform, Stack<Transform>>();
+            spawnCount = new Dictionary<Transform, int>();
+            return this;
+        }
+
+        internal Transform FindPrefab(string prefabName)
+        {
+            foreach (Transform p in prefabList)
+            {
+                if (p != null && p.name == prefabName) return p;
+            }
+            return null;
+        }
+
+        public Transform Spawn(string prefabName) => Spawn(prefabName, Vector3.zero, Quaternion.identity, null);
+
+        public Transform Spawn(string prefabName, Vector3 pos, Quaternion rot) => Spawn(prefabName, pos, rot, null);
+
+        public Transform Spawn(string prefabName, Vector3 pos, Quaternion rot, Transform parent)
+        {
+            Transform prefab = prefabs[prefabName];
+            return prefab == null ? null : Spawn(prefab, pos, rot, parent);
+        }
+
+        public T Spawn<T>(T prefab) where T : Component => Spawn(prefab, prefab.transform.position, prefab.transform.rotation, null);
+
+        public T Spawn<T>(T prefab, Vector3 pos, Quaternion rot) where T : Component => Spawn(prefab, pos, rot, null);
+
+        public T Spawn<T>(T prefab, Vector3 pos, Quaternion rot, Transform parent) where T : Component
+        {
+            Transform instance = Spawn(prefab.transform, pos, rot, parent);
+            return instance == null ? null : instance.GetComponent<T>();
+        }
+
+        Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Transform parent)
+        {
+            Setup();
+            if (prefab == null) return null;
+            if (FindPrefab(prefab.name) == null) prefabList.Add(prefab);
+            Transform instance = null;
+            if (despawned.TryGetValue(prefab, out Stack<Transform> free))
+            {
+                while (instance == null && free.Count > 0) instance = free.Pop();
+            }
+            if (instance == null)
+            {
+                instance = Instantiate(prefab, pos, rot);
+                instance.name = prefab.name;
+            }
+            prefabOf[instance] = prefab;
+            spawnCount.TryGetValue(instance, out int n);
+            spawnCount[instance] = n + 1;
+            instance.SetParent(parent != null ? parent : transform);
+            instance.position = pos;
+            instance.rotation = rot;
+            instance.gameObject.SetActive(true);
+            instance.gameObject.SendMessage("OnSpawned", this, SendMessageOptions.DontRequireReceiver);
+            return instance;
+        }
+
+        bool IsSpawned(Transform instance) => instance != null && Setup().prefabOf.ContainsKey(instance);
+
+        public void Despawn(Transform instance)
+        {
+            if (!IsSpawned(instance))
+            {
+                Debug.LogWarning("SpawnPool " + poolName + ": " + (instance == null ? "null" : instance.name) + " is not spawned from this pool");
+                return;
+            }
+            Transform prefab = prefabOf[instance];
+            prefabOf.Remove(instance);
+            instance.gameObject.SendMessage("OnDespawned", this, SendMessageOptions.DontRequireReceiver);
+            instance.gameObject.SetActive(false);
+            instance.SetParent(transform);
+            if (!despawned.TryGetValue(prefab, out Stack<Transform> free)) despawned[prefab] = free = new Stack<Transform>();
+            free.Push(instance);
+        }
+
+        public void Despawn(Transform instance, float seconds)
+        {
+            if (!IsSpawned(instance)) return;
+            StartCoroutine(DespawnLater(instance, spawnCount[instance], seconds));
+        }
+
+        IEnumerator DespawnLater(Transform instance, int spawn, float seconds)
+        {
+            yield return new WaitForSeconds(seconds);
+            // Only the same spawn: an instance despawned and spawned again meanwhile stays.
+            if (IsSpawned(instance) && spawnCount[instance] == spawn) Despawn(instance);
+        }
+    }
+
+    // The pool's prefabs by name.
+    public sealed class PrefabsDict
+    {
+        readonly SpawnPool pool;
+
+        internal PrefabsDict(SpawnPool pool) { this.pool = pool; }
+
+        public Transform this[string prefabName]
+        {
+            get
+            {
+                Transform prefab = pool.FindPrefab(prefabName);
+                if (prefab == null) Debug.LogError("SpawnPool " + pool.poolName + ": no prefab named '" + prefabName + "'");
+                return prefab;
+            }
+        }
+    }
+}

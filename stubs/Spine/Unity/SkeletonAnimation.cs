@@ -1,0 +1,56 @@
+// Stand-in for Spine's SkeletonAnimation component: owns an AnimationState over its skeleton's animations and
+// advances it each frame by Time.deltaTime * timeScale. Nothing is drawn.
+using UnityEngine;
+
+namespace Spine.Unity
+{
+    public class SkeletonAnimation : MonoBehaviour
+    {
+        public float timeScale = 1f;
+        public bool loop;
+
+        Skeleton skeleton;
+        // Kept outside the fields, so that a copy made by Instantiate gets its own state, not the original's.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<SkeletonAnimation, AnimationState> states =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<SkeletonAnimation, AnimationState>();
+
+        public Skeleton Skeleton
+        {
+            get
+            {
+                if (skeleton == null) skeleton = new Skeleton(new SkeletonData());
+                return skeleton;
+            }
+        }
+
+        public AnimationState AnimationState
+        {
+            get { return states.GetValue(this, sa => new AnimationState(sa.Skeleton.Data)); }
+        }
+
+        public string AnimationName
+        {
+            get
+            {
+                TrackEntry entry = AnimationState.GetCurrent(0);
+                return entry != null ? entry.Animation.Name : null;
+            }
+            set
+            {
+                if (value == AnimationName) return;
+                if (string.IsNullOrEmpty(value)) AnimationState.ClearTracks();
+                else AnimationState.SetAnimation(0, value, loop);
+            }
+        }
+
+        public void ClearState()
+        {
+            AnimationState.ClearTracks();
+        }
+
+        void Update()
+        {
+            AnimationState.Update(Time.deltaTime * timeScale);
+        }
+    }
+}

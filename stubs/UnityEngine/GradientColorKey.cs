@@ -1,0 +1,15 @@
+// Stand-in for Unity's GradientColorKey: a colour at a time in 0..1.
+namespace UnityEngine
+{
+    public partial struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+
+        public GradientColorKey(Color col, float time)
+        {
+            color = col;
+            this.time = time;
+        }
+    }
+}

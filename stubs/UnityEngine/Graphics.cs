@@ -1,0 +1,38 @@
+// Stand-in for Unity's Graphics: DrawMeshNow draws nothing but records each draw (mesh, matrix and the material pass
+// set last) in MeshDraws, which a test can read and clear; HostLoop.Reset clears it.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static partial class Graphics
+    {
+        public struct MeshDraw
+        {
+            public Mesh mesh;
+            public Matrix4x4 matrix;
+            public Material material;
+            public int pass;
+        }
+
+        public static readonly List<MeshDraw> MeshDraws = new List<MeshDraw>();
+        internal static Material s_currentMaterial;
+        internal static int s_currentPass;
+
+        public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
+        {
+            MeshDraws.Add(new MeshDraw { mesh = mesh, matrix = matrix, material = s_currentMaterial, pass = s_currentPass });
+        }
+
+        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
+        {
+            DrawMeshNow(mesh, Matrix4x4.TRS(position, rotation, Vector3.one));
+        }
+
+        internal static void Reset()
+        {
+            MeshDraws.Clear();
+            s_currentMaterial = null;
+            s_currentPass = 0;
+        }
+    }
+}

@@ -1,0 +1,170 @@
+// Stand-in for Unity's Object: name, hide flags and instance id; a destroyed object compares equal to null.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Object
+    {
+        static int s_nextId;
+        internal static readonly List<Object> s_all = new List<Object>();
+        internal int m_id;
+        internal bool m_destroyed;
+        internal bool m_destroyQueued;
+        string m_name = "";
+
+        public Object()
+        {
+            Register();
+        }
+
+        internal void Register()
+        {
+            m_id = ++s_nextId;
+            m_destroyed = false;
+            m_destroyQueued = false;
+            s_all.Add(this);
+        }
+
+        internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
+
+        public string name
+        {
+            get { return this is Component c ? (c.m_gameObject != null ? c.m_gameObject.name : "") : m_name; }
+            set
+            {
+                if (this is Component c)
+                {
+                    if (c.m_gameObject != null) c.m_gameObject.name = value;
+                }
+                else
+                {
+                    m_name = value;
+                }
+            }
+        }
+
+        public HideFlags hideFlags { get; set; }
+
+        public int GetInstanceID() { return m_id; }
+
+        public override int GetHashCode() { return m_id; }
+
+        public override bool Equals(object other)
+        {
+            Object o = other as Object;
+            if (o is null && other != null) return false;
+            return Same(this, o);
+        }
+
+        public override string ToString() { return m_destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
+
+        static bool Same(Object a, Object b)
+        {
+            bool an = a is null || a.m_destroyed, bn = b is null || b.m_destroyed;
+            if (an || bn) return an && bn;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator ==(Object a, Object b) { return Same(a, b); }
+        public static bool operator !=(Object a, Object b) { return !Same(a, b); }
+        public static implicit operator bool(Object o) { return !(o is null) && !o.m_destroyed; }
+
+        public static void Destroy(Object obj) { Destroy(obj, 0f); }
+
+        public static void Destroy(Object obj, float t)
+        {
+            if (obj is null || obj.m_destroyed) return;
+            HostLoop.QueueDestroy(obj, t);
+        }
+
+        public static void DestroyImmediate(Object obj) { HostLoop.DestroyNow(obj); }
+
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { HostLoop.DestroyNow(obj); }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go == null) return;
+            if (go.transform.m_parent != null)
+            {
+                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                return;
+            }
+            if (go.m_scene != null) go.SetSceneRecursive(SceneManagement.SceneManager.DontDestroyScene);
+        }
+
+        public static Object Instantiate(Object original) { return ObjectCloner.Clone(original, null, false, null, null); }
+
+        public static Object Instantiate(Object original, Transform parent) { return ObjectCloner.Clone(original, parent, false, null, null); }
+
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+        {
+            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        {
+            return ObjectCloner.Clone(original, null, true, position, rotation);
+        }
+
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
+        {
+            return ObjectCloner.Clone(original, parent, true, position, rotation);
+        }
+
+        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
+
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            return (T)Instantiate((Object)original, parent, worldPositionStays);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation);
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            return (T)Instantiate((Object)original, position, rotation, parent);
+        }
+
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+
+        public static Object FindObjectOfType(Type type)
+        {
+            foreach (Object o in FindLive(type)) return o;
+            return null;
+        }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            List<T> list = new List<T>();
+            foreach (Object o in FindLive(typeof(T))) list.Add((T)o);
+            return list.ToArray();
+        }
+
+        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(FindLive(type)).ToArray(); }
+
+        // Objects in loaded scenes on active GameObjects, and loaded non-scene objects (ScriptableObjects, materials...).
+        internal static IEnumerable<Object> FindLive(Type type)
+        {
+            foreach (Object o in Snapshot())
+            {
+                if (o.m_destroyed || !type.IsInstanceOfType(o)) continue;
+                GameObject go = o as GameObject ?? (o as Component)?.m_gameObject;
+                if (go != null && (!go.IsLive || !go.activeInHierarchy)) continue;
+                yield return o;
+            }
+        }
+
+        internal static Object[] Snapshot()
+        {
+            s_all.RemoveAll(o => o.m_destroyed);
+            return s_all.ToArray();
+        }
+    }
+}

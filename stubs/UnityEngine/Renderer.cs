@@ -1,0 +1,91 @@
+// Stand-in for Unity's Renderer: keeps its materials, sorting and enabled state; bounds are its local bounds (the
+// MeshFilter's mesh by default) placed in the world by the transform. Draws nothing.
+namespace UnityEngine
+{
+    public partial class Renderer : Component
+    {
+        Material[] m_materials = new Material[0];
+        [System.NonSerialized] bool m_instanced;
+
+        public bool enabled { get; set; } = true;
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
+
+        // No camera draws here: a renderer counts as seen while it is enabled on an active object.
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+
+        public Material sharedMaterial
+        {
+            get { return m_materials.Length > 0 ? m_materials[0] : null; }
+            set
+            {
+                if (m_materials.Length == 0) m_materials = new Material[1];
+                m_materials[0] = value;
+                m_instanced = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_materials.Clone(); }
+            set
+            {
+                m_materials = value != null ? (Material[])value.Clone() : new Material[0];
+                m_instanced = false;
+            }
+        }
+
+        // The renderer's own copies of its materials, made on first use.
+        public Material material
+        {
+            get
+            {
+                Instance();
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; m_instanced = true; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Instance();
+                return sharedMaterials;
+            }
+            set { sharedMaterials = value; m_instanced = true; }
+        }
+
+        void Instance()
+        {
+            if (m_instanced) return;
+            m_instanced = true;
+            for (int i = 0; i < m_materials.Length; i++)
+            {
+                if (m_materials[i] != null) m_materials[i] = new Material(m_materials[i]) { name = m_materials[i].name + " (Instance)" };
+            }
+        }
+
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds local = LocalBounds();
+                Vector3 c = local.center, e = local.extents;
+                Bounds world = new Bounds(transform.TransformPoint(c - e), Vector3.zero);
+                for (int i = 1; i < 8; i++)
+                {
+                    world.Encapsulate(transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
+                }
+                return world;
+            }
+        }
+
+        internal virtual Bounds LocalBounds()
+        {
+            MeshFilter filter = GetComponent<MeshFilter>();
+            return filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
+        }
+    }
+}

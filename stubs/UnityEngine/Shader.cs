@@ -1,0 +1,16 @@
+// Stand-in for Unity's Shader: a named shader; Find gives the same shader for the same name.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed partial class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> s_found = new Dictionary<string, Shader>();
+
+        public static Shader Find(string name)
+        {
+            if (!s_found.TryGetValue(name, out Shader s) || s == null) s_found[name] = s = new Shader { name = name };
+            return s;
+        }
+    }
+}
