@@ -8,7 +8,6 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    [Collection("HostLoop")]
     public class ReactTests
     {
         // A unit cube's mesh and renderer at a local position under a parent.

@@ -94,7 +94,6 @@ namespace Tests
         }
     }
 
-    [Collection("HostLoop")]
     public class ReactTilesTests
     {
         // T1

@@ -462,12 +462,12 @@ public class LoadingManager : Singleton<LoadingManager>
             {
                 continue;
             }
-            string name = joystick.ToLower();
-            if (name.Contains("xbox one"))
+            string padName = joystick.ToLower();
+            if (padName.Contains("xbox one"))
             {
                 controlsIconSet = ControlsIconSet.XboxOne;
             }
-            else if (name.Contains("wireless controller") || name.Contains("ps4") || name.Contains("dualshock"))
+            else if (padName.Contains("wireless controller") || padName.Contains("ps4") || padName.Contains("dualshock"))
             {
                 controlsIconSet = ControlsIconSet.PS4;
             }

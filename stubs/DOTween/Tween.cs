@@ -61,19 +61,17 @@ namespace DG.Tweening
             EnsureStarted();
             float full = parent != null && loops < 0 ? duration : FullDuration;
             float e = Math.Min(t - delay, full);
-            int loopCount = loops < 0 ? int.MaxValue : loops;
-            int loop;
-            float pos;
-            if (duration <= 0f || e >= full) { loop = duration <= 0f || loops < 0 ? Math.Max(lastLoop, 0) : loopCount - 1; pos = duration; }
-            else { loop = (int)(e / duration); pos = e - loop * duration; }
+            bool done = duration <= 0f || e >= full;
+            int loop = done ? (loops > 0 && duration > 0f ? loops - 1 : Math.Max(lastLoop, 0)) : (int)(e / duration);
+            float pos = done ? duration : e - loop * duration;
+            // Crossing into a later loop first finishes the one before (a sequence's nested tweens reach their ends).
             if (lastLoop >= 0 && loop > lastLoop) RenderLoop(duration, lastLoop);
             RenderLoop(pos, loop);
             lastLoop = loop;
-            bool done = duration <= 0f || e >= full;
             elapsed = t;
-            if (!callbacks) { complete = done; return; }
+            if (!callbacks || !active) { complete = done; return; }
             onUpdate?.Invoke();
-            if (done && !complete) Finish();
+            if (done && !complete && active) Finish();
             complete = done;
         }
 

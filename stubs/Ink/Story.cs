@@ -15,6 +15,7 @@ namespace Ink.Runtime
         readonly JsonArray root;
         readonly List<string> lines = new List<string>();
         int next;
+        StringBuilder stringValue;
 
         public VariablesState variablesState { get; private set; }
         public string currentText { get; private set; }
@@ -38,6 +39,7 @@ namespace Ink.Runtime
         {
             lines.Clear();
             next = 0;
+            stringValue = null;
             JsonArray container = Find(path);
             // A knot with no content of its own runs into its first stitch.
             JsonObject named = container.Count > 0 ? container[container.Count - 1] as JsonObject : null;
@@ -116,7 +118,13 @@ namespace Ink.Runtime
                     object v = Value(value);
                     string s = v as string;
                     if (s == null) eval.Push(v);
-                    else if (s.StartsWith("^")) line.Append(s, 1, s.Length - 1);
+                    else if (s.StartsWith("^")) (stringValue ?? line).Append(s, 1, s.Length - 1);
+                    else if (s == "str") stringValue = new StringBuilder();
+                    else if (s == "/str" && stringValue != null)
+                    {
+                        eval.Push(stringValue.ToString());
+                        stringValue = null;
+                    }
                     else if (s == "\n") EndLine(line);
                     else if (s == "<>" && line.Length == 0 && lines.Count > 0)
                     {

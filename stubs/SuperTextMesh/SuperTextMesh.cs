@@ -82,7 +82,7 @@ public class SuperTextMesh : MonoBehaviour
         bool wasReading = reading;
         reading = false;
         Reveal(plain.Length);
-        if (wasReading || readDelay <= 0f) onCompleteEvent?.Invoke();
+        if (plain.Length > 0 && (wasReading || readDelay <= 0f)) onCompleteEvent?.Invoke();
     }
 
     public void UnRead()

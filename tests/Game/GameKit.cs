@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Game
+{
+    /// <summary>
+    /// What the game's tests share: a fresh world in its own working folder, scenes built as Unity
+    /// loads them (serialized fields set before Awake), and Rewired presses for player 0.
+    /// </summary>
+    public static class GameKit
+    {
+        const int TEST_SCENE = 90;
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "lanteria-tests-" + Environment.ProcessId);
+
+        /// <summary>
+        /// Resets the world and the game's statics the scenes would reset, and starts from an
+        /// empty working folder (saves are written under it).
+        /// </summary>
+        public static void Reset()
+        {
+            HostLoop.Reset();
+            if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
+            Directory.CreateDirectory(Root);
+            Directory.SetCurrentDirectory(Root);
+            HostLoop.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        }
+
+        /// <summary>
+        /// Loads a scene whose objects the builder makes; their Awake and OnEnable run after the
+        /// builder, as they do after Unity deserializes a scene.
+        /// </summary>
+        public static void LoadScene(Action builder, int frames = 1)
+        {
+            HostLoop.RegisterScene(TEST_SCENE, "Test", builder);
+            SceneManager.LoadScene(TEST_SCENE);
+            HostLoop.Run(frames);
+        }
+
+        public static void Set(object target, string field, object value)
+        {
+            Program.SetField(target, field, value);
+        }
+
+        public static T Add<T>(string name, Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            return go.AddComponent<T>();
+        }
+
+        public static Player Player
+        {
+            get { return ReInput.players.GetPlayer(0); }
+        }
+
+        /// <summary>
+        /// Presses a Rewired action of player 0 for one frame, then runs the frames given.
+        /// </summary>
+        public static void Press(string action, int frames = 1)
+        {
+            Player.HostPress(action);
+            HostLoop.Run(frames);
+        }
+    }
+}
