@@ -44,6 +44,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Update_keeps_the_bounds_that_the_gizmo_draws()
+        {
+            HostLoop.Reset();
+            var root = new GameObject("Root");
+            root.AddComponent<HierarchyBounds>();
+            GameObject cube = Cube("A", new Vector3(2, 0, 0), root.transform);
+            HostLoop.Step();
+            cube.transform.localPosition = new Vector3(4, 0, 0);
+            HostLoop.Step();
+
+            root.SendMessage("OnDrawGizmosSelected");
+
+            Gizmos.WireCube drawn = Gizmos.WireCubes.Single();
+            Assert.Equal(new Vector3(4, 0, 0), drawn.center);
+            Assert.Equal(Vector3.one, drawn.size);
+            Assert.Equal(Color.magenta, drawn.color);
+        }
+
+        [Fact]
         public void FindHierarchyBounds_of_a_hierarchy_without_renderers_is_empty_at_the_origin()
         {
             HostLoop.Reset();
@@ -108,6 +127,19 @@ namespace Tests
             ObjectRenderer.RenderObject(cube, Matrix4x4.identity, 2);
 
             Assert.Equal(new[] { 0, 1 }, Graphics.MeshDraws.Select(d => d.pass));
+        }
+
+        [Fact]
+        public void RenderObject_draws_nothing_where_SetPass_fails()
+        {
+            HostLoop.Reset();
+            Shader unsupported = Shader.Find("Unsupported");
+            unsupported.isSupported = false;
+            GameObject cube = Cube("Cube", Vector3.zero, null, new Material(unsupported) { passCount = 2 });
+
+            ObjectRenderer.RenderObject(cube, Matrix4x4.identity, 2);
+
+            Assert.Empty(Graphics.MeshDraws);
         }
 
         // R3

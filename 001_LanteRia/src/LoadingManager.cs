@@ -65,8 +65,6 @@ public class LoadingManager : Singleton<LoadingManager>
     /// Raised before a world scene is unloaded, so pooled pieces can go back to their pools.
     /// </summary>
     public event Action OnPreWorldLoaded;
-
-    private int loadedScene;
     #endregion
 
     #region Audio
@@ -156,9 +154,8 @@ public class LoadingManager : Singleton<LoadingManager>
 
         // The scene the game starts in: straight into the main loader only happens when debugging.
         currentScene = SceneManager.GetActiveScene();
-        loadedScene = currentScene.buildIndex;
-        DebugControlManager.startedInMainLoader = loadedScene == MAIN_LOADER_SCENE;
-        CurrentGameState = loadedScene == MAIN_LOADER_SCENE ? GameState.Running : GameState.MainMenu;
+        DebugControlManager.startedInMainLoader = currentScene.buildIndex == MAIN_LOADER_SCENE;
+        CurrentGameState = DebugControlManager.startedInMainLoader ? GameState.Running : GameState.MainMenu;
 
         if (confirmButton != null) confirmRestPos = confirmButton.rectTransform.localPosition;
         if (cancelButton != null) cancelRestPos = cancelButton.rectTransform.localPosition;
@@ -267,7 +264,7 @@ public class LoadingManager : Singleton<LoadingManager>
     {
         isLoading = true;
         loadingComplete = false;
-        comingFromMainLoader = loadedScene == MAIN_LOADER_SCENE;
+        comingFromMainLoader = SceneManager.GetSceneByBuildIndex(MAIN_LOADER_SCENE).isLoaded;
 
         yield return StartCoroutine(FadeLoadScreen(true));
         yield return StartCoroutine(StartLoadIcon(showTip, false));
@@ -281,7 +278,6 @@ public class LoadingManager : Singleton<LoadingManager>
         {
             yield return null;
         }
-        loadedScene = scene;
         currentScene = SceneManager.GetSceneByBuildIndex(scene);
     }
 

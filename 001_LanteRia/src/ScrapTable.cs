@@ -6,7 +6,7 @@ using UnityEngine;
 /// water tank levels. The lookups are built from the lists on first read, so fill the lists before
 /// reading any of them.
 /// </summary>
-[CreateAssetMenu(fileName = "Scrap Table", menuName = "EarthNight/Scrap Table")]
+[CreateAssetMenu(fileName = "Scrap Table", menuName = "LanteRia/Scrap Table")]
 public class ScrapTable : ScriptableObject
 {
     public List<ScrapData> scrapList = new List<ScrapData>();

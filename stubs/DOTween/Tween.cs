@@ -13,7 +13,7 @@ namespace DG.Tweening
         internal LoopType loopType;
         internal Ease ease;
         internal AnimationCurve easeCurve;
-        internal bool isRelative, isFrom, isIndependentUpdate, autoKill = true;
+        internal bool isRelative, isIndependentUpdate, autoKill = true;
         internal UpdateType updateType;
         internal TweenCallback onStart, onUpdate, onComplete;
         internal Sequence parent;

@@ -45,7 +45,7 @@ namespace DG.Tweening
         internal override void MakeFrom()
         {
             if (started) return;
-            isFrom = captured = true;
+            captured = true;
             end = getter();
             start = isRelative ? add(end, endArg) : endArg;
             setter(start);

@@ -31,6 +31,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             MeshDraws.Clear();
+            Gizmos.WireCubes.Clear();
             s_currentMaterial = null;
             s_currentPass = 0;
         }

@@ -34,7 +34,7 @@ namespace UnityEngine
 
         public bool SetPass(int pass)
         {
-            if (pass < 0 || pass >= passCount) return false;
+            if (pass < 0 || pass >= passCount || (shader != null && !shader.isSupported)) return false;
             Graphics.s_currentMaterial = this;
             Graphics.s_currentPass = pass;
             return true;

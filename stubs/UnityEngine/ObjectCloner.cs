@@ -107,7 +107,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || Skipped(f.FieldType)) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || Skipped(f.FieldType)) continue;
                     f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
                 }
             }
@@ -139,7 +139,7 @@ namespace UnityEngine
                 foreach (object item in list) nl.Add(CloneValue(item, map, depth + 1));
                 return nl;
             }
-            bool own = (type.Attributes & TypeAttributes.Serializable) != 0 && type.Namespace != "System" && !(type.Namespace ?? "").StartsWith("System.") && depth < 8;
+            bool own = type.IsDefined(typeof(SerializableAttribute), false) && type.Namespace != "System" && !(type.Namespace ?? "").StartsWith("System.") && depth < 8;
             if (!own) return value;
             if (type.IsValueType && type.Namespace == "UnityEngine") return value;
             object nv = type.IsValueType ? RuntimeHelpers.GetObjectValue(value) : RuntimeHelpers.GetUninitializedObject(type);

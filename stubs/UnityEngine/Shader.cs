@@ -1,4 +1,5 @@
-// Stand-in for Unity's Shader: a named shader; Find gives the same shader for the same name.
+// Stand-in for Unity's Shader: a named shader; Find gives the same shader for the same name. The host
+// may mark one unsupported on this machine, as a shader whose passes can't run.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,6 +7,8 @@ namespace UnityEngine
     public sealed partial class Shader : Object
     {
         static readonly Dictionary<string, Shader> s_found = new Dictionary<string, Shader>();
+
+        public bool isSupported { get; set; } = true;
 
         public static Shader Find(string name)
         {

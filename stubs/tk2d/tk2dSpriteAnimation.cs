@@ -7,7 +7,7 @@ public class tk2dSpriteAnimation : ScriptableObject
 {
     public List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>();
 
-    public int GetClipIdByName(string name)
+    internal int GetClipIdByName(string name)
     {
         int id = clips.FindIndex(c => c != null && c.name == name);
         if (id >= 0) return id;
@@ -15,5 +15,5 @@ public class tk2dSpriteAnimation : ScriptableObject
         return clips.Count - 1;
     }
 
-    public tk2dSpriteAnimationClip GetClipByName(string name) => clips[GetClipIdByName(name)];
+    internal tk2dSpriteAnimationClip GetClipByName(string name) => clips[GetClipIdByName(name)];
 }

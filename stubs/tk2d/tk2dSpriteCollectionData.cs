@@ -7,7 +7,7 @@ public class tk2dSpriteCollectionData : ScriptableObject
 {
     public List<tk2dSpriteDefinition> spriteDefinitions = new List<tk2dSpriteDefinition>();
 
-    public int GetSpriteIdByName(string name)
+    internal int GetSpriteIdByName(string name)
     {
         for (int i = 0; i < spriteDefinitions.Count; i++)
         {
