@@ -693,9 +693,6 @@ public abstract class DragonHeadSequence : MonoBehaviour
 			slowDownFinished = true;
 		}
 
-		// timeSinceDeath is also advanced by AttackUpdate, so it grows twice per frame.
-		timeSinceDeath += Time.deltaTime;
-
 	}
 
 	protected virtual void OutOfTime()

@@ -70,9 +70,8 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
             errorCanvas.SetActive(false);
         }
         gameData = new GameData();
-        // Only upgradeablePUs is created here; purchaseablePUs must already exist before
-        // CheckCanAffordPowerupPurchase clears it.
         upgradeablePUs = new List<string>();
+        purchaseablePUs = new List<string>();
         // Loads before the tooth and power-up tables are built. DetermineHardMode and
         // DeterminePlayerNoob run after both, because they need the loaded data and
         // toothToPowerupDict.
@@ -809,7 +808,7 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
 
     private void SystemIOSave()
     {
-        // The save icon is started here, but this method never ends it.
+        // The save icon is started here and ended by WaitAndEndSaveIcon once the file is written.
         LoadingManager.instance.StartSaveIcon(1f);
         // Stamped here as well as in WriteToBuffer; both set the same value.
         gameData.currentSaveDataVer = SAVE_DATA_VERSION;
@@ -835,6 +834,7 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
         {
             writer.Write(gameData.WriteToBuffer());
         }
+        StartCoroutine(WaitAndEndSaveIcon());
     }
 
     private void SystemIOLoad()

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Loads the loader scene as soon as this object wakes.
 /// </summary>
-public class temploadup : MonoBehaviour
+public class Temploadup : MonoBehaviour
 {
     void Awake()
     {

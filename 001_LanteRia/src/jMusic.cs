@@ -566,8 +566,7 @@ public class jMusic : MonoBehaviour {
 	}
 
 	public void EndWarpSFX() {
-		// The OnComplete stops specialBGMSource, not the faded specialSFXSource.
-		specialSFXSource.DOFade(0f, sound.warpFadeTime).OnComplete(specialBGMSource.Stop);
+		specialSFXSource.DOFade(0f, sound.warpFadeTime).OnComplete(specialSFXSource.Stop);
 	}
 
 	/// <summary>
@@ -819,7 +818,7 @@ public class jMusic : MonoBehaviour {
 			if(DebugControlManager.instance.trailerModeSFXWorld == 0) {
 				PlayShadowComboSFX();
 			} else {
-				comboNotesSource.PlayOneShot(sound.worldSoundData[DebugControlManager.instance.trailerModeSFXWorld-1].comboNotes[(comboCounter-1) % sound.worldSoundData[0].comboNotes.Length]);
+				comboNotesSource.PlayOneShot(sound.worldSoundData[DebugControlManager.instance.trailerModeSFXWorld-1].comboNotes[(comboCounter-1) % sound.worldSoundData[DebugControlManager.instance.trailerModeSFXWorld-1].comboNotes.Length]);
 			}
 			return;
 		}

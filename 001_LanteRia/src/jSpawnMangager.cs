@@ -1363,6 +1363,7 @@ public class jSpawnMangager : MonoBehaviour
 	[Serializable]
 	public class jSingleSpawnData
 	{
+		[XmlType("SingleSpawnTypes")]
 		public enum SpawnTypes
 		{
 			DISTANCE,
@@ -1384,6 +1385,7 @@ public class jSpawnMangager : MonoBehaviour
 	[Serializable]
 	public class jBodyTriggerData
 	{
+		[XmlType("BodySpawnTypes")]
 		public enum SpawnTypes
 		{
 			DISTANCE,

@@ -53,7 +53,7 @@ public class jUIPowerUpSlot : MonoBehaviour
 		jUIControl.OnUnpause += OnUnPause;
 	}
 
-	private void OnDestroy()
+	private void OnDisable()
 	{
 		jUIControl.OnPause -= OnPause;
 		jUIControl.OnUnpause -= OnUnPause;

@@ -74,6 +74,7 @@ namespace UnityEngine
             Raise(Updating);
             SendToAll("LateUpdate");
             PostRender();
+            SendToAll("OnGUI");
             Coroutines.Run(Coroutine.Wait.EndOfFrame);
             ProcessDestroys(false);
             s_inStep = false;

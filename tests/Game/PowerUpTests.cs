@@ -1,0 +1,480 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using PathologicalGames;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Game
+{
+    public class PowerUpTests
+    {
+        // G13
+        [Fact]
+        public void Running_into_a_shield_pickup_turns_the_shield_on_with_a_HUD_slot_until_its_time_runs_out()
+        {
+            RunScene.Build(false, player => RunScene.AddShield(player), PowerUpType.SHIELD);
+            jBasePowerUp pickup = RunScene.AddPickup(PowerUpType.SHIELD, new Vector3(100f, 0f, 0f));
+            HostLoop.Run(1);
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SHIELD));
+
+            RunScene.Player.transform.position = pickup.transform.position;
+            HostLoop.Run(2);
+
+            Assert.True(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SHIELD));
+            Assert.False(pickup.GetComponent<MeshRenderer>().enabled);
+            jUIPowerUpSlot slot = RunScene.Slots.PowerUpSlots[PowerUpType.SHIELD];
+            Assert.Equal("PU_Shield", slot.mySprite.CurrentSprite.name);
+            Assert.True(RunScene.Player.shieldEffectControl.shieldEnabled);
+
+            RunScene.Player.transform.position = Vector3.zero;
+            HostLoop.RunSeconds(7f);
+            Assert.True(RunScene.PowerUps.GetPowerupCountdown(PowerUpType.SHIELD));
+            Assert.True(slot.GetComponent<AudioSource>().isPlaying);
+
+            HostLoop.RunSeconds(3f);
+
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SHIELD));
+            Assert.False(RunScene.Slots.PowerUpSlots.ContainsKey(PowerUpType.SHIELD));
+            Assert.True(slot == null);
+            Assert.False(RunScene.Player.shieldEffectControl.shieldEnabled);
+        }
+
+        [Fact]
+        public void A_second_boot_merges_into_the_combined_boots_with_the_time_left_carried_over()
+        {
+            RunScene.Build(false, null, PowerUpType.DOUBLE_JUMP, PowerUpType.SPIKE_BOOTS);
+            RunScene.PowerUps.PickupPowerup(PowerUpType.DOUBLE_JUMP);
+            HostLoop.RunSeconds(4f);
+            float left = RunScene.PowerUps.GetPowerupTime(PowerUpType.DOUBLE_JUMP);
+
+            RunScene.PowerUps.PickupPowerup(PowerUpType.SPIKE_BOOTS);
+            HostLoop.Run(1);
+
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.DOUBLE_JUMP));
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SPIKE_BOOTS));
+            Assert.True(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.DOUBLE_SPIKE));
+            Assert.InRange(RunScene.PowerUps.GetPowerupTime(PowerUpType.DOUBLE_SPIKE), 10f + left - 0.1f, 10f + left);
+            Assert.True(RunScene.PowerUps.CheckBootDouble() && RunScene.PowerUps.CheckBootSpike());
+            Assert.Equal(new[] { PowerUpType.DOUBLE_SPIKE }, RunScene.Slots.PowerUpSlots.Keys);
+            Assert.False(RunScene.PowerUps.GetPowerUpLocked(PowerUpType.DOUBLE_SPIKE));
+        }
+
+        [Fact]
+        public void A_pickup_the_save_has_not_unlocked_is_grey_and_cannot_be_taken_and_an_upgraded_one_shows_its_upgrade()
+        {
+            RunScene.Build(false, null, PowerUpType.HOVER);
+            SavedGameManager.instance.GetPowerUps()[PowerUpType.HOVER].ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.UPGRADED;
+            RunScene.PowerUps.SendMessage("Start");
+
+            jBasePowerUp locked = RunScene.AddPickup(PowerUpType.SHIELD, Vector3.zero);
+            jBasePowerUp upgraded = RunScene.AddPickup(PowerUpType.HOVER, new Vector3(100f, 0f, 0f));
+            HostLoop.Run(2);
+
+            Assert.Equal("PU_GREY-Shield", locked.GetComponent<tk2dSprite>().CurrentSprite.name);
+            Assert.False(locked.GetComponent<Collider>().enabled);
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SHIELD));
+            Assert.Equal("PU_HOVER 1", upgraded.GetComponent<tk2dSprite>().CurrentSprite.name);
+
+            RunScene.Player.transform.position = upgraded.transform.position;
+            HostLoop.Run(2);
+            Assert.InRange(RunScene.PowerUps.GetPowerupTime(PowerUpType.HOVER), 11.9f, 12f);
+        }
+
+        [Fact]
+        public void A_sword_pickup_spawned_for_Syd_is_swapped_for_bread()
+        {
+            RunScene.Build(true, null, PowerUpType.SWORD_LIGHT, PowerUpType.BREAD_LIGHT);
+            SpawnPool pool = RunScene.AddPool("Persistent", RunScene.PickupPrefab(PowerUpType.SWORD_LIGHT, "PU_SwordLight"), RunScene.PickupPrefab(PowerUpType.BREAD_LIGHT, "PU_BreadLight"));
+
+            Transform sword = pool.Spawn("PU_SwordLight", new Vector3(5f, 0f, 0f), Quaternion.identity);
+            HostLoop.Run(1);
+
+            Assert.False(sword.gameObject.activeSelf);
+            jBasePowerUp bread = Assert.Single(UnityEngine.Object.FindObjectsOfType<jBasePowerUp>());
+            Assert.Equal(PowerUpType.BREAD_LIGHT, bread.MyType);
+            Assert.Equal(new Vector3(5f, 0f, 0f), bread.transform.position);
+        }
+
+        [Fact]
+        public void A_tooth_is_counted_scored_and_filed_and_only_teeth_held_can_be_spent()
+        {
+            RunScene.Build();
+            RunScene.PowerUps.GiveTooth(jPowerUpManager.DragonToothType.WORLD_1_2, 2);
+
+            Assert.Equal(2, RunScene.PowerUps.DragonTeeth[jPowerUpManager.DragonToothType.WORLD_1_2]);
+            Assert.Equal(RunScene.Value("WORLD_1_2"), RunScene.Player.water);
+            Assert.Equal(RunScene.Value("WORLD_1_2"), Inventory.instance.teeth["Shelf_1-2ThermoTooth"].waterValue);
+
+            Assert.False(RunScene.PowerUps.SpendTooth(jPowerUpManager.DragonToothType.WORLD_1_2, 3));
+            Assert.False(RunScene.PowerUps.SpendTooth(jPowerUpManager.DragonToothType.WORLD_1_1));
+            Assert.True(RunScene.PowerUps.SpendTooth(jPowerUpManager.DragonToothType.WORLD_1_2, 2));
+            Assert.Equal(0, RunScene.PowerUps.DragonTeeth[jPowerUpManager.DragonToothType.WORLD_1_2]);
+        }
+
+        [Fact]
+        public void A_HUD_slot_hidden_and_shown_again_leaves_no_pause_listener_once_it_is_gone()
+        {
+            RunScene.Build(false, null, PowerUpType.SHIELD);
+            int listeners = RunScene.PauseListeners();
+            RunScene.PowerUps.PickupPowerup(PowerUpType.SHIELD);
+            HostLoop.Run(1);
+            jUIPowerUpSlot slot = RunScene.Slots.PowerUpSlots[PowerUpType.SHIELD];
+
+            // The HUD is hidden and shown again while the shield runs.
+            RunScene.Slots.gameObject.SetActive(false);
+            RunScene.Slots.gameObject.SetActive(true);
+            Assert.Equal(listeners + 1, RunScene.PauseListeners());
+
+            HostLoop.RunSeconds(10.5f);
+            Assert.True(slot == null);
+            Assert.Equal(listeners, RunScene.PauseListeners());
+        }
+
+        [Fact]
+        public void Juice_pixelates_and_greys_the_camera_and_boosts_the_combo_until_it_runs_out()
+        {
+            PUCameraEffectManager fx = null;
+            RunScene.Build(false, player =>
+            {
+                fx = GameKit.Add<PUCameraEffectManager>("Camera");
+                RunScene.Fill(fx);
+                GameKit.Set(fx, "RampUpTime", 1f);
+                GameKit.Set(fx, "RampDownTime", 2f);
+                GameKit.Set(fx, "MaxPixelization", 8);
+            }, PowerUpType.PIXELATE, PowerUpType.BLACK_WHITE);
+            SimplePixelizer pixelizer = fx.GetComponentInChildren<SimplePixelizer>();
+            UnityStandardAssets.ImageEffects.ColorCorrectionCurves colours = fx.GetComponentInChildren<UnityStandardAssets.ImageEffects.ColorCorrectionCurves>();
+
+            RunScene.PowerUps.PickupPowerup(PowerUpType.PIXELATE);
+            HostLoop.RunSeconds(1.5f);
+            Assert.Equal(8, pixelizer.pixelize);
+            Assert.Equal(20, RunScene.Player.comboCounter);
+
+            RunScene.PowerUps.PickupPowerup(PowerUpType.BLACK_WHITE);
+            HostLoop.RunSeconds(1.5f);
+            Assert.True(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.PIXEL_BW));
+            Assert.Equal(8, pixelizer.pixelize);
+            Assert.Equal(0f, colours.saturation);
+            Assert.Equal(30, RunScene.Player.comboBoost);
+
+            HostLoop.RunSeconds(20f);
+            Assert.Equal(1, pixelizer.pixelize);
+            Assert.Equal(1f, colours.saturation);
+            Assert.Equal(0, RunScene.Player.comboBoost);
+        }
+    }
+
+    /// <summary>
+    /// The run scene the power-up, pickup, combo and HUD jobs live in: the persistent managers, the
+    /// player (jCharInterface with its movement), the HUD (jUIControl, BillOfSale, the power-up
+    /// slots), the music and the power-up manager. Art and sound the scene would hold are blank
+    /// placeholders (see Fill).
+    /// </summary>
+    internal static class RunScene
+    {
+        public static jCharInterface Player;
+        public static jPowerUpManager PowerUps;
+        public static jUIPowerUpManager Slots;
+        public static ScrapTable Table;
+
+        /// <summary>
+        /// Builds the run scene for Stan (or Syd) in world 1 with the given power-ups unlocked
+        /// (BASE in the manager's list), then runs the first frame.
+        /// </summary>
+        public static void Build(bool syd = false, Action<GameObject> extra = null, params PowerUpType[] unlocked)
+        {
+            // The boot scene starts the persistent managers and loads the save; the shop has
+            // saved the unlocked power-ups in it before the run.
+            GameKit.Reset();
+            HostLoop.RegisterScene(Program.BOOT_SCENE, "Boot", Program.BuildBootScene);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Program.BOOT_SCENE);
+            HostLoop.Run(1);
+            Dictionary<PowerUpType, jPowerUpManager.PowerUpItem> saved = new Dictionary<PowerUpType, jPowerUpManager.PowerUpItem>();
+            foreach (PowerUpType type in Enum.GetValues(typeof(PowerUpType)))
+            {
+                saved[type] = new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = Array.IndexOf(unlocked, type) >= 0
+                    ? jPowerUpManager.PowerUpItem.UpgradeTier.BASE : jPowerUpManager.PowerUpItem.UpgradeTier.LOCKED };
+            }
+            SavedGameManager.instance.StorePowerUps(saved);
+
+            GameKit.LoadScene(() =>
+            {
+                Table = Program.LoadAsset<ScrapTable>("ScrapTable");
+                ScrapStockMarket market = GameKit.Add<ScrapStockMarket>("ScrapStockMarket");
+                GameKit.Set(market, "scrapTable", Table);
+
+                jMusic music = GameKit.Add<jMusic>("Music");
+                music.gameObject.AddComponent<AudioSource>();
+                Fill(music);
+                music.sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { length = 1f }) };
+                music.sound.sfxPowerupCountdown = new SoundSettings.SFX(new AudioClip { length = 3f });
+                Fill(GameKit.Add<jLevelManager>("LevelManager"));
+
+                GameObject player = new GameObject("Player");
+                player.tag = "Player";
+                player.AddComponent<Rigidbody>();
+                player.AddComponent<BoxCollider>();
+                player.AddComponent<AudioSource>();
+                player.AddComponent<UnityEngine.Rendering.SortingGroup>();
+                player.AddComponent<tk2dAnimatedSprite>();
+                MonoBehaviour movement = syd ? player.AddComponent<jSydneyMovement>() : (MonoBehaviour)player.AddComponent<jCharacterMovement>();
+                movement.enabled = false;
+                Fill(movement);
+                Fill(Player = player.AddComponent<jCharInterface>());
+                // The movement's dive, loop and invincibility boxes sit on layers pickups don't
+                // touch; only the player's own collider picks things up.
+                foreach (Collider box in player.GetComponentsInChildren<Collider>())
+                {
+                    box.enabled = box.gameObject == player;
+                }
+
+                Fill(GameKit.Add<jUIControl>("UI"));
+                Fill(GameKit.Add<BillOfSale>("BillOfSale"));
+
+                Slots = GameKit.Add<jUIPowerUpManager>("PowerUpSlots");
+                GameObject slot = HostLoop.CreatePrefab("PowerUpSlot");
+                slot.AddComponent<UnityEngine.Rendering.SortingGroup>();
+                slot.AddComponent<AudioSource>();
+                Fill(slot.AddComponent<jUIPowerUpSlot>());
+                Slots.PowerUpSlotPrefab = slot;
+
+                // The inspector list holds every power-up; the save decides which are unlocked.
+                PowerUps = GameKit.Add<jPowerUpManager>("PowerUps");
+                List<jPowerUpManager.PowerUpItem> items = new List<jPowerUpManager.PowerUpItem>();
+                foreach (PowerUpType type in Enum.GetValues(typeof(PowerUpType)))
+                {
+                    items.Add(new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.BASE });
+                }
+                PowerUps.PowerUpList = items.ToArray();
+                Fill(PowerUps);
+
+                jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
+                spawner.enabled = false;
+                spawner.LevelName = "World-1";
+
+                if (extra != null)
+                {
+                    extra(player);
+                }
+            }, 0);
+            // The run starts as the loader starts it: world 1, a fresh inventory, the Running state.
+            LoadingManager.instance.currentWorld = 1;
+            LoadingManager.CurrentGameState = GameState.Running;
+            Inventory.instance.InitInventory();
+            HostLoop.Run(1);
+        }
+
+        /// <summary>
+        /// The shield effect the player carries as a child (Shield with its fire effect, contact
+        /// sphere, particles and rainbow sprite).
+        /// </summary>
+        public static Shield AddShield(GameObject player)
+        {
+            GameObject go = new GameObject("Shield");
+            go.transform.SetParent(player.transform, false);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<_2dxFX_Fire>();
+            Shield shield = go.AddComponent<Shield>();
+            GameObject sphere = new GameObject("ContactSphere");
+            sphere.AddComponent<MeshRenderer>();
+            sphere.transform.SetParent(go.transform, false);
+            GameKit.Set(shield, "contactSphere", sphere);
+            SpriteRenderer rainbow = GameKit.Add<SpriteRenderer>("RainbowShield", go.transform);
+            rainbow.gameObject.AddComponent<_2dxFX_Fire>();
+            GameKit.Set(shield, "rainbowShield", rainbow);
+            Fill(shield);
+            return shield;
+        }
+
+        /// <summary>
+        /// A power-up pickup as a level piece holds it: sprite, trigger collider, clouds, and the
+        /// power-up script, set up as its pool spawn would (OnSpawned).
+        /// </summary>
+        public static jBasePowerUp AddPickup(PowerUpType type, Vector3 position)
+        {
+            GameObject go = new GameObject(type + " Pickup");
+            go.transform.position = position;
+            go.AddComponent<tk2dSprite>().SetSprite("PU_" + type);
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            jCloudPickup clouds = go.AddComponent<jCloudPickup>();
+            clouds.FadeCloud1 = GameKit.Add<tk2dSprite>("Cloud1", go.transform).gameObject.AddComponent<jFadeMe>();
+            clouds.FadeCloud2 = GameKit.Add<tk2dSprite>("Cloud2", go.transform).gameObject.AddComponent<jFadeMe>();
+            Fill(clouds.FadeCloud1);
+            Fill(clouds.FadeCloud2);
+            jBasePowerUp pickup = go.AddComponent<jBasePowerUp>();
+            pickup.MyType = type;
+            go.SendMessage("OnSpawned");
+            return pickup;
+        }
+
+        /// <summary>
+        /// A pickup prefab as a pool lists it.
+        /// </summary>
+        public static Transform PickupPrefab(PowerUpType type, string name)
+        {
+            GameObject go = HostLoop.CreatePrefab(name);
+            go.AddComponent<tk2dSprite>().SetSprite(name);
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            jCloudPickup clouds = go.AddComponent<jCloudPickup>();
+            GameObject cloud = new GameObject("Cloud");
+            cloud.transform.SetParent(go.transform, false);
+            clouds.FadeCloud1 = clouds.FadeCloud2 = cloud.AddComponent<tk2dSprite>().gameObject.AddComponent<jFadeMe>();
+            go.AddComponent<jBasePowerUp>().MyType = type;
+            return go.transform;
+        }
+
+        /// <summary>
+        /// A spawn pool of the run scene holding the given prefabs.
+        /// </summary>
+        public static SpawnPool AddPool(string name, params Transform[] prefabs)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            SpawnPool pool = go.AddComponent<SpawnPool>();
+            pool.poolName = name;
+            pool.prefabList.AddRange(prefabs);
+            go.SetActive(true);
+            return pool;
+        }
+
+        /// <summary>
+        /// The market's value today of an item by its market name.
+        /// </summary>
+        public static int Value(string name)
+        {
+            return (int)typeof(ScrapStockMarket).GetMethod("GetValue", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(ScrapStockMarket.instance, new object[] { name, (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay) });
+        }
+
+        public static int PauseListeners()
+        {
+            Delegate pause = (Delegate)typeof(jUIControl).GetField("OnPause", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            return pause == null ? 0 : pause.GetInvocationList().Length;
+        }
+
+        /// <summary>
+        /// What a scene holds for a component: every serialized reference the scene would have
+        /// filled gets a blank placeholder (a child object with the component, an empty asset, an
+        /// empty list), and serializable classes are created, as Unity does on load. Only fields
+        /// still null are set.
+        /// </summary>
+        public static void Fill(object target, int depth = 0, Component owner = null)
+        {
+            owner = target as Component ?? owner;
+            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(ScriptableObject) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                        && !field.IsDefined(typeof(NonSerializedAttribute), false) && !field.IsDefined(typeof(HideInInspector), false) && !field.IsInitOnly;
+                    if (!serialized)
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(target);
+                    if (value == null || (value is UnityEngine.Object o && o == null))
+                    {
+                        value = Placeholder(field.FieldType, field.Name, owner, depth);
+                        if (value != null)
+                        {
+                            field.SetValue(target, value);
+                        }
+                    }
+                    else if (depth < 3 && IsSerializableClass(field.FieldType))
+                    {
+                        Fill(value, depth + 1, owner);
+                    }
+                }
+            }
+        }
+
+        static bool IsSerializableClass(Type type)
+        {
+            return type.IsClass && !type.IsAbstract && type != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+                && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type);
+        }
+
+        static object Placeholder(Type type, string name, Component owner, int depth)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return Activator.CreateInstance(type);
+            }
+            if (IsSerializableClass(type))
+            {
+                // Unity makes a serializable class without a parameterless constructor uninitialized.
+                object value = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                if (depth < 3)
+                {
+                    Fill(value, depth + 1, owner);
+                }
+                return value;
+            }
+            if (type == typeof(AnimationCurve))
+            {
+                return new AnimationCurve();
+            }
+            if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+            {
+                // An abstract part is held in the scene as one of its kinds.
+                type = Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && !t.IsAbstract);
+            }
+            if (type == null || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract)
+            {
+                return null;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                Fill(asset, depth + 1);
+                return asset;
+            }
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                if (owner == null || depth > 2)
+                {
+                    return null;
+                }
+                GameObject child = new GameObject(name);
+                child.transform.SetParent(owner.transform, false);
+                if (type == typeof(GameObject))
+                {
+                    return child;
+                }
+                if (type == typeof(Transform))
+                {
+                    return child.transform;
+                }
+                // The game's own parts the test doesn't build stay switched off: a blank of them
+                // would only fail in its own Awake.
+                if (type.Assembly == typeof(jCharInterface).Assembly)
+                {
+                    child.SetActive(false);
+                }
+                Component component = child.GetComponent(type) ?? child.AddComponent(type);
+                if (component is tk2dSpriteAnimator && child.GetComponent<tk2dSprite>() == null)
+                {
+                    child.AddComponent<tk2dSprite>();
+                }
+                if (component is UITweener && child.GetComponent<UITexture>() == null)
+                {
+                    child.AddComponent<UITexture>();
+                }
+                return component;
+            }
+            ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
+            return ctor != null ? ctor.Invoke(null) : null;
+        }
+    }
+}
