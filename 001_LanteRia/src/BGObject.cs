@@ -49,8 +49,8 @@ public class BGObject : MonoBehaviour
         if (MySprite == null)
         {
             MySprite = GetComponent<tk2dSprite>();
-            spriteBounds = MySprite.GetBounds();
         }
+        spriteBounds = MySprite.GetBounds();
         screenVec = BGCam.WorldToScreenPoint(this.transform.position);
     }
 

@@ -27,7 +27,7 @@ public class BGScroll : MonoBehaviour
 
         if (MySprite == null)
         {
-            MySprite = GetComponent<tk2dSprite>();
+            MySprite = GetComponent<tk2dTiledSprite>();
         }
 
         // Throws InvalidCastException unless the sprite is a tk2dTiledSprite.

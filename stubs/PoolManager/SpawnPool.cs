@@ -1,6 +1,6 @@
 // Stand-in for PoolManager's SpawnPool (PathologicalGames): a named pool of prefab instances. Spawn reuses a
 // despawned instance of the same prefab or instantiates a new one; Despawn (at once or after a delay)
-// deactivates the instance under the pool. Instances get OnSpawned/OnDespawned with the pool as argument.
+// deactivates the instance under the pool. Instances and their children get OnSpawned/OnDespawned with the pool as argument.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -92,7 +92,7 @@ namespace PathologicalGames
             instance.position = pos;
             instance.rotation = rot;
             instance.gameObject.SetActive(true);
-            instance.gameObject.SendMessage("OnSpawned", this, SendMessageOptions.DontRequireReceiver);
+            instance.gameObject.BroadcastMessage("OnSpawned", this, SendMessageOptions.DontRequireReceiver);
             return instance;
         }
 
@@ -107,7 +107,7 @@ namespace PathologicalGames
             }
             Transform prefab = prefabOf[instance];
             prefabOf.Remove(instance);
-            instance.gameObject.SendMessage("OnDespawned", this, SendMessageOptions.DontRequireReceiver);
+            instance.gameObject.BroadcastMessage("OnDespawned", this, SendMessageOptions.DontRequireReceiver);
             instance.gameObject.SetActive(false);
             instance.SetParent(transform);
             if (!despawned.TryGetValue(prefab, out Stack<Transform> free)) despawned[prefab] = free = new Stack<Transform>();

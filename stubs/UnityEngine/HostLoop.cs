@@ -20,6 +20,8 @@ namespace UnityEngine
         static double s_fixedAccumulator;
         static bool s_deferring;
         static readonly List<MonoBehaviour> s_deferred = new List<MonoBehaviour>();
+        // Behaviours added while a scene builder runs: they get the serializer's defaults before they wake.
+        static readonly List<MonoBehaviour> s_sceneBuilt = new List<MonoBehaviour>();
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float due, bool early)> s_destroyQueue = new List<(Object, float, bool)>();
         static bool s_inStep;
@@ -90,6 +92,7 @@ namespace UnityEngine
             s_behaviours.Clear();
             s_destroyQueue.Clear();
             s_deferred.Clear();
+            s_sceneBuilt.Clear();
             s_deferring = false;
             s_inStep = false;
             Coroutines.s_running.Clear();
@@ -186,6 +189,7 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb)) return;
             s_behaviours.Add(mb);
+            if (s_deferring) s_sceneBuilt.Add(mb);
             if (mb.m_gameObject.IsLive && mb.m_gameObject.activeInHierarchy) Wake(mb);
         }
 
@@ -223,6 +227,8 @@ namespace UnityEngine
             s_deferring = false;
             MonoBehaviour[] list = s_deferred.ToArray();
             s_deferred.Clear();
+            foreach (MonoBehaviour mb in s_sceneBuilt) SerializedDefaults.Fill(mb);
+            s_sceneBuilt.Clear();
             foreach (MonoBehaviour mb in list)
             {
                 if (!mb.m_destroyed && mb.m_gameObject.IsLive && mb.m_gameObject.activeInHierarchy) Wake(mb);

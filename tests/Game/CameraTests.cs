@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.Rendering;
 using UnityStandardAssets.ImageEffects;
 using Xunit;
@@ -30,7 +31,9 @@ namespace Tests.Game
             go.tag = "Player";
             go.transform.position = position;
             go.AddComponent<BoxCollider>().size = Vector3.one * 10f;
-            go.AddComponent<Rigidbody>().isKinematic = true;
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            body.useGravity = false;
             go.AddComponent<SortingGroup>();
             jCharInterface player = go.AddComponent<jCharInterface>();
             player.editorTrailRenderer = GameKit.Add<TrailRenderer>("Trail", go.transform);
@@ -38,7 +41,9 @@ namespace Tests.Game
             {
                 GameKit.Set(player, field, GameKit.Add<SpriteRenderer>(field, go.transform));
             }
+            player.runPuffsControl = GameKit.Add<RunPuffsPlayer>("Run Puffs", go.transform);
             jSydneyMovement movement = go.AddComponent<jSydneyMovement>();
+            GameKit.Set(movement, "Trail", GameKit.Add<TrailRenderer>("Trail", go.transform).gameObject.AddComponent<PlayerTrail>());
             GameKit.Set(movement, "downSmashCollider", GameKit.Add<BoxCollider>("Smash", go.transform));
             foreach (string field in new[] { "downSmashChargeParticles", "downSmashBurstParticles", "downSmashLandParticles" })
             {
@@ -66,6 +71,37 @@ namespace Tests.Game
             ui.HUD.HurtTween = GameKit.Add<TweenAlpha>("Hurt", ui.transform);
             ui.enabled = false;
             return ui;
+        }
+
+        static readonly string[] SOURCES =
+        {
+            "headBGMSource", "chipBGMSource", "chipHeadBGMSource", "pauseBGMSource", "miscOneShotsSource",
+            "specialBGMSource", "specialSFXSource", "comboNotesSource", "menuAudioSource", "fabEggBGMSource",
+            "powerupSource", "downSmashSource",
+        };
+
+        /// <summary>
+        /// The music object of the main loader scene: its sources, the mixer and its snapshots.
+        /// </summary>
+        public static jMusic Music(AudioMixer mixer, SoundSettings sound)
+        {
+            GameObject go = new GameObject("Music");
+            go.AddComponent<AudioSource>();
+            jMusic music = go.AddComponent<jMusic>();
+            music.sound = sound;
+            GameKit.Set(music, "mixer", mixer);
+            foreach (string field in SOURCES)
+            {
+                GameKit.Set(music, field, GameKit.Add<AudioSource>(field, go.transform));
+            }
+            GameKit.Set(music, "skydiveSources", new[] { GameKit.Add<AudioSource>("Skydive", go.transform) });
+            GameKit.Set(music, "dragonGrowlSources", new[] { GameKit.Add<AudioSource>("Growl", go.transform) });
+            GameKit.Set(music, "fabEggData", new jMusic.FabEggData());
+            foreach (string field in new[] { "neutralSnapshot", "pocketSectionSnapshot", "blackAndWhiteSnapshot", "chomboSnapshot" })
+            {
+                GameKit.Set(music, field, new AudioMixerSnapshot { name = field, audioMixer = mixer });
+            }
+            return music;
         }
 
         public static CameraManager Camera(Vector3 position)

@@ -20,6 +20,8 @@ namespace Tests.Game
                 GameKit.Set(Object.FindObjectOfType<jPowerUpManager>(), "PowerUpList", items);
             });
             FightKit.Ready();
+            // Standing on the ground, as the (here idle) movement would hold him.
+            jCharInterface.instance._rigidbody.isKinematic = true;
             jCharHitbox hitbox = jCharInterface.instance.charHitBox;
             hitbox.tag = "PLDamageCollider";
             hitbox.gameObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -112,7 +114,6 @@ namespace Tests.Game
             hurt.AddComponent<BoxCollider>().isTrigger = true;
             GameKit.Set(hurt.AddComponent<HurtCollider>(), "damage", 2);
             HostLoop.Run(2);
-            System.Console.WriteLine("DBG bull=" + (jCharInterface.instance.movement.bullRef == null) + " until=" + typeof(jCharHitbox).GetField("invulnerableUntil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(jCharInterface.instance.charHitBox) + " hp=" + jCharInterface.instance.myHP + " t=" + Time.time + " last=" + HostLoop.LastException);
             Assert.Equal(5, jCharInterface.instance.myHP);
         }
 

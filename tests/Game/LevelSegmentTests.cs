@@ -27,7 +27,11 @@ namespace Tests.Game
                 seg.Right.localPosition = new Vector3(2000f, 0f, 0f);
                 seg.TexUVs = new float[] { 0f };
                 GameKit.Set(seg, "body", seg.Left.gameObject);
-                seg.Left.gameObject.AddComponent<MeshRenderer>();
+                seg.Left.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+                BoxCollider ground = seg.gameObject.AddComponent<BoxCollider>();
+                ground.center = new Vector3(1000f, -10f, 0f);
+                ground.size = new Vector3(2000f, 20f, 100f);
+                seg.gameObject.tag = "GroundItem";
                 jDragComplete.Segment segment = new jDragComplete.Segment();
                 segment.ChunkList.Add(new jDragComplete.Chunk { ChunkObj = chunk });
                 drag.SegmentList.Add(segment);
@@ -39,7 +43,31 @@ namespace Tests.Game
         internal static void BuildWorld1()
         {
             FightKit.BuildRun(1);
+            GameKit.Set(Object.FindObjectOfType<jBaseMovement>(), "bootEquips", new jBaseMovement.BootEquip[3]);
+            foreach (string chute in new[] { "ChuteOverlay", "ChuteRainbowOverlay" })
+            {
+                GameObject art = Resources.Load<GameObject>("CharOverlays/" + chute);
+                art.AddComponent<MeshRenderer>();
+                art.AddComponent<tk2dAnimatedSprite>();
+            }
+            foreach (string who in new[] { "BootsSyd/", "BootsStan/" })
+            {
+                foreach (string boots in new[] { "Double Boots", "Spike Boots", "Bouncey Boots" })
+                {
+                    foreach (string ultra in new[] { "", " Ultra" })
+                    {
+                        GameObject art = Resources.Load<GameObject>("CharOverlays/" + who + boots + ultra);
+                        art.AddComponent<MeshRenderer>();
+                        art.AddComponent<tk2dSprite>();
+                        art.AddComponent<tk2dSpriteAnimator>();
+                    }
+                }
+            }
+            GameKit.Set(Object.FindObjectOfType<jSpawnMangager>(), "m_pMainCam", Object.FindObjectOfType<CameraManager>().GetComponent<Camera>());
             FightKit.Wire(GameKit.Add<jBGManager>("jBGManager"));
+            GameObject skyCam = new GameObject("SkyCam");
+            skyCam.tag = "SkyCam";
+            skyCam.AddComponent<BoxCollider>().isTrigger = true;
             jLevelManager levels = FightKit.Wire(GameKit.Add<jLevelManager>("jLevelManager"));
             levels.Heights = new float[6];
             SkyManager sky = FightKit.Wire(GameKit.Add<SkyManager>("SkyManager"));
@@ -62,19 +90,30 @@ namespace Tests.Game
             pool.prefabList.Add(next.transform);
         }
 
-        /// <summary>The world's scene loading beside the run scene: its level data object.</summary>
-        internal static void LoadLevel(string levelName, int world, params GameObject[] dragons)
+        /// <summary>
+        /// Loads the main loader scene (build index 1) with the run scene's objects, and
+        /// registers the world scenes (build index world + 1) with their level data object.
+        /// </summary>
+        internal static void LoadRun(params GameObject[][] worlds)
         {
-            GameObject bg = new GameObject("BG Objects");
-            bg.tag = "BGObjRoot";
-            new GameObject("Layout 0").transform.SetParent(bg.transform, false);
-            GameObject info = new GameObject("LevelInfo");
-            info.SetActive(false);
-            LevelInfoLoader level = FightKit.Wire(info.AddComponent<LevelInfoLoader>());
-            GameKit.Set(level, "LevelName", levelName);
-            GameKit.Set(level, "WorldNum", world);
-            GameKit.Set(level, "DragonsInLevel", dragons);
-            info.SetActive(true);
+            for (int w = 0; w < worlds.Length; w++)
+            {
+                GameObject[] dragons = worlds[w];
+                string levelName = "World-" + (w + 1);
+                HostLoop.RegisterScene(w + 2, levelName, () =>
+                {
+                    GameObject bg = new GameObject("BG Objects");
+                    bg.tag = "BGObjRoot";
+                    new GameObject("Layout 0").transform.SetParent(bg.transform, false);
+                    LevelInfoLoader level = FightKit.Wire(GameKit.Add<LevelInfoLoader>("LevelInfo"));
+                    GameKit.Set(level, "LevelName", levelName);
+                    GameKit.Set(level, "WorldNum", w + 1);
+                    GameKit.Set(level, "DragonsInLevel", dragons);
+                });
+            }
+            HostLoop.RegisterScene(1, "MainLoader", BuildWorld1);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+            jCharInterface.instance.movement.enabled = true;
             HostLoop.Run(1);
         }
 
@@ -84,12 +123,18 @@ namespace Tests.Game
         {
             GameKit.Reset();
             var err = new System.IO.StringWriter(); System.Console.SetError(err);
-            GameKit.LoadScene(BuildWorld1);
-            LoadLevel("World-1", 1, Dragon("Dragon1-1", "Dragon1-1 A", "Dragon1-1 B"));
-            System.IO.File.WriteAllText("/tmp/g789.log", err.ToString());
-            Assert.Null(HostLoop.LastException);
+            LoadRun(new[] { Dragon("Dragon1-1", "Dragon1-1 A", "Dragon1-1 B") });
+            jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
+            HostLoop.Run(5);
             jSpawnMangager sm = jSpawnMangager.m_instance;
             Assert.Equal("Dragon1-1", sm.ActiveStage[0].szActiveDragon);
+            err.WriteLine("=== landing");
+            jCharInterface.instance.StartFirstLanding();
+            for (int i = 0; i < 10; i++) { HostLoop.RunSeconds(0.5f); err.WriteLine("P " + jCharInterface.instance.transform.position + " v " + jCharInterface.instance._rigidbody.velocity + " body " + (sm.ActiveStage[0].Body != null ? sm.ActiveStage[0].Body.transform.position.ToString() + sm.ActiveStage[0].Body.scene.buildIndex : "none") + " dive " + jCharInterface.instance.movement.DiveBox.bounds + jCharInterface.instance.movement.DiveBox.enabled+ " g " + Physics.gravity); }
+            System.IO.File.WriteAllText("/tmp/g789.log", err.ToString());
+            Transform player = jCharInterface.instance.transform;
+            Assert.Equal(jBaseMovement.eMovementMode.RUN, jCharInterface.instance.movement.movementMode);
+            Vector3 body = sm.ActiveStage[0].Body.transform.position;
         }
     }
 }

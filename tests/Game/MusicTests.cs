@@ -8,13 +8,6 @@ namespace Tests.Game
 {
     public class MusicTests
     {
-        static readonly string[] SOURCES =
-        {
-            "headBGMSource", "chipBGMSource", "chipHeadBGMSource", "pauseBGMSource", "miscOneShotsSource",
-            "specialBGMSource", "specialSFXSource", "comboNotesSource", "menuAudioSource", "fabEggBGMSource",
-            "powerupSource", "downSmashSource",
-        };
-
         static AudioClip Clip(string name, float length = 60f)
         {
             return new AudioClip { name = name, length = length };
@@ -48,18 +41,7 @@ namespace Tests.Game
                 SetPieceKit.Loading(2);
                 GameKit.Add<jSpawnMangager>("SpawnManager").enabled = false;
                 Object.FindObjectOfType<jSpawnMangager>().currentDragonName = "2-1";
-                GameObject go = new GameObject("Music");
-                go.AddComponent<AudioSource>();
-                music = go.AddComponent<jMusic>();
-                music.sound = Sound();
-                GameKit.Set(music, "mixer", mixer);
-                foreach (string field in SOURCES)
-                {
-                    GameKit.Set(music, field, GameKit.Add<AudioSource>(field, go.transform));
-                }
-                GameKit.Set(music, "skydiveSources", new[] { GameKit.Add<AudioSource>("Skydive", go.transform) });
-                GameKit.Set(music, "dragonGrowlSources", new[] { GameKit.Add<AudioSource>("Growl", go.transform) });
-                GameKit.Set(music, "fabEggData", new jMusic.FabEggData());
+                music = SetPieceKit.Music(mixer, Sound());
             });
             return music;
         }

@@ -86,7 +86,9 @@ namespace Tests.Game
         public void A_sword_pickup_spawned_for_Syd_is_swapped_for_bread()
         {
             RunScene.Build(true, null, PowerUpType.SWORD_LIGHT, PowerUpType.BREAD_LIGHT);
-            SpawnPool pool = RunScene.AddPool("Persistent", RunScene.PickupPrefab(PowerUpType.SWORD_LIGHT, "PU_SwordLight"), RunScene.PickupPrefab(PowerUpType.BREAD_LIGHT, "PU_BreadLight"));
+            SpawnPool pool = PoolManager.Pools["Persistent"];
+            pool.prefabList.Add(RunScene.PickupPrefab(PowerUpType.SWORD_LIGHT, "PU_SwordLight"));
+            pool.prefabList.Add(RunScene.PickupPrefab(PowerUpType.BREAD_LIGHT, "PU_BreadLight"));
 
             Transform sword = pool.Spawn("PU_SwordLight", new Vector3(5f, 0f, 0f), Quaternion.identity);
             HostLoop.Run(1);
@@ -215,7 +217,8 @@ namespace Tests.Game
                 GameObject player = new GameObject("Player");
                 player.tag = "Player";
                 player.AddComponent<Rigidbody>();
-                player.AddComponent<BoxCollider>();
+                // The player's box is its hit box: a trigger, as pickups and scraps meet it.
+                player.AddComponent<BoxCollider>().isTrigger = true;
                 player.AddComponent<AudioSource>();
                 player.AddComponent<UnityEngine.Rendering.SortingGroup>();
                 player.AddComponent<tk2dAnimatedSprite>();
@@ -230,7 +233,20 @@ namespace Tests.Game
                     box.enabled = box.gameObject == player;
                 }
 
-                Fill(GameKit.Add<jUIControl>("UI"));
+                jUIControl ui = GameKit.Add<jUIControl>("UI");
+                // The HUD's three egg slots: the egg animation (with its anim-event relay) and the
+                // filled egg sprite.
+                ui.HUD = new jUIControl.UI_HUD();
+                ui.HUD.eggAnims = new tk2dSpriteAnimator[3];
+                ui.HUD.eggFilledSprites = new tk2dSprite[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    ui.HUD.eggAnims[i] = GameKit.Add<tk2dSpriteAnimator>("Egg " + (i + 1), ui.transform);
+                    ui.HUD.eggAnims[i].gameObject.AddComponent<tk2dSprite>();
+                    ui.HUD.eggAnims[i].gameObject.AddComponent<UIAnimEvents>();
+                    ui.HUD.eggFilledSprites[i] = GameKit.Add<tk2dSprite>("Egg Filled " + (i + 1), ui.transform);
+                }
+                Fill(ui);
                 Fill(GameKit.Add<BillOfSale>("BillOfSale"));
 
                 Slots = GameKit.Add<jUIPowerUpManager>("PowerUpSlots");
@@ -250,6 +266,14 @@ namespace Tests.Game
                 PowerUps.PowerUpList = items.ToArray();
                 Fill(PowerUps);
 
+                // The camera (its own states are not run here: scraps only measure from it).
+                Camera camera = GameKit.Add<Camera>("Main Camera");
+                camera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Bloom>();
+                CameraManager cam = camera.gameObject.AddComponent<CameraManager>();
+                cam.enabled = false;
+                Fill(cam);
+
+                AddPool("Persistent");
                 jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
                 spawner.enabled = false;
                 spawner.LevelName = "World-1";

@@ -41,6 +41,7 @@ namespace Tests.Game
             LoadingManager.CurrentGameState = GameState.LevelEditor;
             services.UnlockAchievement(Achievement.WIN_STAN);
             Assert.DoesNotContain(Achievement.WIN_STAN, save.GetAchievements());
+            LoadingManager.CurrentGameState = GameState.MainMenu;
 
             // Without Steam nothing is queued, so no send is tried on the missing stats.
             services.AddRankScores(1000, 2, 3);

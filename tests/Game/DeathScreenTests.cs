@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests.Game
+{
+    public class DeathScreenTests
+    {
+        /// <summary>
+        /// The run's death screen as the main loader scene holds it (its tank prefab under
+        /// Resources, its story, two judgements, an item bar per inventory stat), then the run's
+        /// managers and Stan, whose UI takes this death screen.
+        /// </summary>
+        internal static DeathScreen BuildRunWithDeathScreen()
+        {
+            GameObject tankPrefab = Resources.Load<GameObject>("DeathScreenTanks/Water Tank 0");
+            DeathScreenTank tank = tankPrefab.AddComponent<DeathScreenTank>();
+            tank.meterText = tankPrefab.AddComponent<SuperTextMesh>();
+            tank.waterParticles = tankPrefab.AddComponent<ParticleSystem>();
+            tank.waterSprite = tank.tweenRoot = tankPrefab.transform;
+
+            DeathScreen screen = GameKit.Add<DeathScreen>("DeathScreen");
+            screen.gameObject.AddComponent<AudioSource>();
+            GameKit.Set(screen, "inkJSON", Resources.Load<TextAsset>("Ink/DeathScreen"));
+            GameKit.Set(screen, "judgements", new List<DeathScreen.JudgementThreshold>
+            {
+                new DeathScreen.JudgementThreshold { waterThresholdML = 0, judgementWord = "DRY" },
+                new DeathScreen.JudgementThreshold { waterThresholdML = 1000, judgementWord = "WET" },
+            });
+            DeathScreen.DeathScreenStatInventory dragons = new DeathScreen.DeathScreenStatInventory();
+            DeathScreen.DeathScreenStatInventory eggs = new DeathScreen.DeathScreenStatInventory();
+            GameKit.Set(FightKit.Wire(dragons), "itemBar", ItemBar(InventoryItemType.Tooth));
+            GameKit.Set(FightKit.Wire(eggs), "itemBar", ItemBar(InventoryItemType.Egg));
+            GameKit.Set(screen, "dragonsKilledStat", dragons);
+            GameKit.Set(screen, "eggsStat", eggs);
+            FightKit.Wire(screen, 3);
+            screen.GetComponentInChildren<AppraiserDave>().gameObject.AddComponent<Animator>();
+            FightKit.BuildRun(1);
+            SavedGameManager.instance.scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
+            return screen;
+        }
+
+        static InventoryGrid ItemBar(InventoryItemType type)
+        {
+            InventoryGrid grid = GameKit.Add<Image>(type + " Bar").gameObject.AddComponent<InventoryGrid>();
+            grid.gameObject.AddComponent<GridLayoutGroup>();
+            grid.itemType = type;
+            InventoryLayout layout = ScriptableObject.CreateInstance<InventoryLayout>();
+            layout.maxItemCount = 12;
+            layout.numColumns = 6;
+            GameKit.Set(grid, "layouts", new[] { layout });
+            return grid;
+        }
+
+        internal static object Get(object target, string field)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                System.Reflection.FieldInfo info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return info.GetValue(target);
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        static string Said(DeathScreen screen)
+        {
+            return screen.GetComponentInChildren<SpeechBubble>().textMesh.text;
+        }
+
+        // G17
+        [Fact]
+        public void A_death_banks_the_water_counts_the_run_has_the_appraiser_judge_it_and_Confirm_restarts()
+        {
+            GameKit.Reset();
+            DeathScreen screen = null;
+            GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
+            FightKit.Ready();
+            jCharInterface stan = jCharInterface.instance;
+            SavedGameManager.instance.AddWater(100000);
+            stan.waterAtStartOfRun = 100000;
+            stan.water = 250000;
+            stan.timeOfDeath = 83.5f;
+            stan.bestCombo = 7;
+
+            jUIControl.m_Instance.StartDeathScreen();
+            HostLoop.RunSeconds(30f);
+
+            Assert.True(screen.deathScreenOn);
+            Assert.Equal(350000, SavedGameManager.instance.GetWater());
+            Assert.Equal("1:23", ((DeathScreen.DeathScreenStat)Get(screen, "timeStat")).amountText.text);
+            Assert.Equal("You brought me 2.5 liters. Not bad.", Said(screen));
+            Assert.Equal("RESTART", ((Text)Get(screen, "rightButtonText")).text);
+
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(5f);
+            Assert.Equal(LoadingManager.MAIN_LOADER_SCENE, SceneManager.GetActiveScene().buildIndex);
+        }
+    }
+}
