@@ -209,10 +209,9 @@ public class UIFabEggManager : MonoBehaviour
 
         //powerup 
         LanteRia.Singleton<jPowerUpManager>.instance.PickupPowerup(PowerUpType.FABERGE_COMPLETE);
-        // The background object is destroyed after 3 seconds, but for the sprite only the
-        // tk2dSprite component is destroyed.
+        // The background and the sprite's object are destroyed after 3 seconds.
         Destroy(combinedAnimBG, 3);
-        Destroy(combinedAnimSprite, 3);
+        Destroy(combinedAnimSprite.gameObject, 3);
     }
 
     void CompleteEggFX()

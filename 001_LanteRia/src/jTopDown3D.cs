@@ -137,7 +137,7 @@ public class jTopDown3D : MonoBehaviour {
         {
             // Without a transparent shader the fade cannot show, so the loop stops and the delayed
             // despawn still runs.
-            if (Trans == null) return;
+            if (Trans == null) break;
 
             drag.myRenderer.material.shader = Trans;
             iTween.FadeTo(drag.myRenderer.gameObject, 0f, 1f);

@@ -80,7 +80,7 @@ namespace DG.Tweening
             complete = true;
             if (parent == null) playing = false;
             onComplete?.Invoke();
-            if (autoKill && parent == null) Kill();
+            if (autoKill && parent == null) KillTween(false);
         }
 
         void RenderLoop(float pos, int loop)
@@ -94,7 +94,7 @@ namespace DG.Tweening
             Apply(eased, loopType == LoopType.Incremental ? loop : 0);
         }
 
-        public void Kill(bool complete = false)
+        internal void KillTween(bool complete)
         {
             if (!active) return;
             if (complete) Complete();

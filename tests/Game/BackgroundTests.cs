@@ -179,5 +179,96 @@ namespace Tests.Game
                 jSpawnMangager.moonSecretAccess = false;
             }
         }
+
+        [Fact]
+        public void World_5s_ground_darkens_phase_by_phase_turning_on_magma_and_then_lightning()
+        {
+            GameKit.Reset();
+            EarthNightBG earthNight = null;
+            GameKit.LoadScene(() =>
+            {
+                SetPieceKit.Loading(5);
+                earthNight = GameKit.Add<EarthNightBG>("EarthNight BG");
+                GameKit.Set(earthNight, "layers", new EarthNightBG.ParallaxLayer[0]);
+                GameKit.Set(earthNight, "groundSprites", new[] { new Sprite { name = "Ground 0" }, new Sprite { name = "Ground 1" }, new Sprite { name = "Ground 2" } });
+                GameKit.Set(earthNight, "transGroundSprites", new[] { new Sprite { name = "Trans 0" }, new Sprite { name = "Trans 1" } });
+                earthNight.magmaCooldowns = new[] { 0f, 2f, 2f };
+            });
+            int n = 0;
+            jBuilderSegement Segment()
+            {
+                jBuilderSegement segment = GameKit.Add<jBuilderSegement>("Ground Segment " + n++);
+                segment.enabled = false;
+                segment.groundSprites = new[] { GameKit.Add<SpriteRenderer>("Ground", segment.transform) };
+                segment.magmaCollider = GameKit.Add<BoxCollider>("Magma", segment.transform);
+                earthNight.SetGroundSprite(segment);
+                return segment;
+            }
+
+            jBuilderSegement first = Segment();
+            Assert.Equal("Ground 0", first.groundSprites[0].sprite.name);
+            Assert.False(first.magmaCollider.enabled);
+
+            earthNight.NextPhase(false, true);
+            jBuilderSegement trans = Segment();
+            Assert.Equal("Trans 0", trans.groundSprites[0].sprite.name);
+            Assert.True(trans.earthNightTransPiece);
+            jBuilderSegement second = Segment();
+            Assert.Equal("Ground 1", second.groundSprites[0].sprite.name);
+            Assert.True(second.magmaCollider.enabled);
+            Assert.True(earthNight.magmaActive);
+            Assert.False(earthNight.doLightning);
+
+            // A magma hit cools the magma down for the phase's time.
+            earthNight.MagmaHit();
+            Assert.False(earthNight.magmaActive);
+            HostLoop.RunSeconds(1f);
+            Assert.False(earthNight.magmaActive);
+
+            earthNight.NextPhase(false, true);
+            Segment();
+            Assert.Equal("Ground 2", Segment().groundSprites[0].sprite.name);
+            Assert.True(earthNight.doLightning);
+            Assert.Equal(2, EarthNightBG.groundPhase);
+        }
+
+        [Fact]
+        public void Clouds_stretch_with_the_camera_and_foreground_clouds_drift_in_slow_motion()
+        {
+            GameKit.Reset();
+            InfClouds clouds = null;
+            FGObject fg = null;
+            Camera fgCam = null;
+            GameKit.LoadScene(() =>
+            {
+                SetPieceKit.UI();
+                Camera main = GameKit.Add<Camera>("Main Camera");
+                main.tag = "MainCamera";
+                main.transform.position = new Vector3(100f, 0f, -100f);
+                clouds = GameKit.Add<InfClouds>("Clouds");
+                clouds.Clouds = new[] { GameKit.Add<tk2dTiledSprite>("Cloud Layer", clouds.transform) };
+                jBGManager bg = GameKit.Add<jBGManager>("BG Manager");
+                fgCam = GameKit.Add<Camera>("FG Cam");
+                fgCam.transform.position = new Vector3(0f, 0f, -50f);
+                bg.FGCam = fgCam;
+                fg = GameKit.Add<MeshRenderer>("FG Cloud").gameObject.AddComponent<FGObject>();
+                fg.transform.position = new Vector3(0f, 0f, 30f);
+                fg.Dir = Vector3.left;
+                fg.Speed = new FGObject.floatRange(10f, 10f);
+                fg.bLoop = false;
+            });
+            Assert.Equal(4096f + 200f, clouds.Clouds[0].dimensions.x);
+
+            Time.timeScale = 0.1f;
+            float x = fg.transform.position.x;
+            HostLoop.RunSeconds(1f);
+            Assert.Equal(x - 10f, fg.transform.position.x, 1);
+            Assert.Equal(fgCam.transform.position.z + 30f, fg.transform.position.z);
+
+            // Off screen and not looping, it switches itself off.
+            fg.GetComponent<Renderer>().enabled = false;
+            HostLoop.Run(1);
+            Assert.False(fg.gameObject.activeSelf);
+        }
     }
 }

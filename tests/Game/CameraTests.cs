@@ -42,6 +42,7 @@ namespace Tests.Game
                 GameKit.Set(player, field, GameKit.Add<SpriteRenderer>(field, go.transform));
             }
             player.runPuffsControl = GameKit.Add<RunPuffsPlayer>("Run Puffs", go.transform);
+            GameKit.Set(player.runPuffsControl, "runPuffs", new ParticleSystem[0]);
             jSydneyMovement movement = go.AddComponent<jSydneyMovement>();
             GameKit.Set(movement, "Trail", GameKit.Add<TrailRenderer>("Trail", go.transform).gameObject.AddComponent<PlayerTrail>());
             GameKit.Set(movement, "downSmashCollider", GameKit.Add<BoxCollider>("Smash", go.transform));

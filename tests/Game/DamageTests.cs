@@ -5,9 +5,8 @@ namespace Tests.Game
 {
     public class DamageTests
     {
-        // Stan in a world 1 run, his hitbox a trigger under him, with the power-ups the scene's
-        // manager lists.
-        static jCharHitbox StartRun(params PowerUpType[] unlocked)
+        // Stan in a world 1 run, with the power-ups the scene's manager lists.
+        static void StartRun(params PowerUpType[] unlocked)
         {
             GameKit.LoadScene(() =>
             {
@@ -22,10 +21,6 @@ namespace Tests.Game
             FightKit.Ready();
             // Standing on the ground, as the (here idle) movement would hold him.
             jCharInterface.instance._rigidbody.isKinematic = true;
-            jCharHitbox hitbox = jCharInterface.instance.charHitBox;
-            hitbox.tag = "PLDamageCollider";
-            hitbox.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-            return hitbox;
         }
 
         // An enemy as its stage spawns it, moved onto the hero.
@@ -75,7 +70,6 @@ namespace Tests.Game
                 jCharInterface.OnDeathScreen -= onDeathScreen;
             }
         }
-    
 
         [Fact]
         public void A_shield_takes_the_hit_and_is_used_up()
@@ -103,18 +97,21 @@ namespace Tests.Game
             Assert.Equal(7, jCharInterface.instance.myHP);
 
             // Leaving and coming back after the hurt time hurts again, unless on a platform.
-            spikes.transform.position = Vector3.right * 100f;
-            HostLoop.RunSeconds(jCharInterface.instance.invulnTime + 0.1f);
-            jCharInterface.instance.movement.m_bOnPlatform = true;
-            spikes.transform.position = Vector3.zero;
-            HostLoop.Run(2);
-            Assert.Equal(7, jCharInterface.instance.myHP);
+            for (int i = 0; i < 2; i++)
+            {
+                spikes.transform.position = Vector3.right * 100f;
+                HostLoop.RunSeconds(jCharInterface.instance.invulnTime + 0.1f);
+                jCharInterface.instance.movement.m_bOnPlatform = i == 1;
+                spikes.transform.position = Vector3.zero;
+                HostLoop.Run(2);
+                Assert.Equal(4, jCharInterface.instance.myHP);
+            }
 
             GameObject hurt = new GameObject("Hurt");
             hurt.AddComponent<BoxCollider>().isTrigger = true;
             GameKit.Set(hurt.AddComponent<HurtCollider>(), "damage", 2);
             HostLoop.Run(2);
-            Assert.Equal(5, jCharInterface.instance.myHP);
+            Assert.Equal(2, jCharInterface.instance.myHP);
         }
 
         [Fact]

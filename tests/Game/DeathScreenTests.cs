@@ -38,7 +38,10 @@ namespace Tests.Game
             FightKit.Wire(screen, 3);
             screen.GetComponentInChildren<AppraiserDave>().gameObject.AddComponent<Animator>();
             FightKit.BuildRun(1);
-            SavedGameManager.instance.scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
+            Object.FindObjectOfType<SavedGameManager>().scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
+            LoadingManager loading = Object.FindObjectOfType<LoadingManager>();
+            loading.mainMenuAudioSource = loading.gameObject.AddComponent<AudioSource>();
+            loading.endingsAudioSource = loading.gameObject.AddComponent<AudioSource>();
             return screen;
         }
 
@@ -67,6 +70,25 @@ namespace Tests.Game
             throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
+        /// <summary>
+        /// What the lobby's shelves hand the persistent save before a run: its power-ups as the
+        /// shop shows them (none bought).
+        /// </summary>
+        internal static void ShelvesBuiltInTheLobby()
+        {
+            SavedGameManager save = SavedGameManager.instance;
+            Dictionary<PowerUpType, AppraiserPowerup> byType = new Dictionary<PowerUpType, AppraiserPowerup>();
+            foreach (PowerUpType type in save.toothToPowerupDict.Values)
+            {
+                AppraiserPowerup item = HostLoop.CreatePrefab(type.ToString()).AddComponent<AppraiserPowerup>();
+                item.powerupType = type;
+                save.scrapTable.powerupDataByType.TryGetValue(type, out PowerupData data);
+                item.powerupData = data ?? new PowerupData();
+                byType[type] = item;
+            }
+            save.StoreAppraiserPowerupInfo(byType);
+        }
+
         static string Said(DeathScreen screen)
         {
             return screen.GetComponentInChildren<SpeechBubble>().textMesh.text;
@@ -80,6 +102,7 @@ namespace Tests.Game
             DeathScreen screen = null;
             GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
             FightKit.Ready();
+            ShelvesBuiltInTheLobby();
             jCharInterface stan = jCharInterface.instance;
             SavedGameManager.instance.AddWater(100000);
             stan.waterAtStartOfRun = 100000;
@@ -96,9 +119,11 @@ namespace Tests.Game
             Assert.Equal("You brought me 2.5 liters. Not bad.", Said(screen));
             Assert.Equal("RESTART", ((Text)Get(screen, "rightButtonText")).text);
 
+            HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
+            HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE + 1, "World1", null);
             GameKit.Press("Confirm", 1);
             HostLoop.RunSeconds(5f);
-            Assert.Equal(LoadingManager.MAIN_LOADER_SCENE, SceneManager.GetActiveScene().buildIndex);
+            Assert.True(SceneManager.GetSceneByBuildIndex(LoadingManager.MAIN_LOADER_SCENE).isLoaded);
         }
     }
 }

@@ -56,7 +56,6 @@ namespace Tests.Game
             Assert.Equal(CameraState.SKYDIVE, CameraManager.instance.cameraState);
             Assert.Null(jCharInterface.instance.transform.parent);
         }
-    
 
         [Fact]
         public void The_kill_slows_time_for_the_data_s_slow_down_time()
@@ -64,7 +63,7 @@ namespace Tests.Game
             GameKit.Reset();
             World1DragonHeadSequence seq = StartFight(100f);
 
-            Player().HostPress("Jump");
+            GameKit.Player.HostPress("Jump");
             while (seq.DragonHealth > 0f)
             {
                 HostLoop.Step();
@@ -99,11 +98,6 @@ namespace Tests.Game
             Assert.Equal(0, jCharInterface.instance.dragsKilled);
             Assert.False(LanteRia.Singleton<jPowerUpManager>.instance.DragonTeeth.ContainsKey(jPowerUpManager.DragonToothType.WORLD_1_1));
             Assert.Equal(jBaseMovement.eMovementMode.DIVE, jCharInterface.instance.movement.movementMode);
-        }
-
-        static Rewired.Player Player()
-        {
-            return GameKit.Player;
         }
     }
 }

@@ -6,6 +6,8 @@ namespace Tests.Game
 {
     public class LevelSegmentTests
     {
+        internal const int DRAGON_LAYER = 8;
+
         /// <summary>
         /// A dragon prefab as the level holds it: one segment per stage file, each segment's first
         /// chunk holding the stage data and a body with one builder segment.
@@ -24,14 +26,18 @@ namespace Tests.Game
                 seg.Left = seg.transform.GetChild(0);
                 seg.Right = new GameObject("Right").transform;
                 seg.Right.SetParent(seg.transform, false);
-                seg.Right.localPosition = new Vector3(2000f, 0f, 0f);
+                seg.Right.localPosition = new Vector3(1000f, 0f, 0f);
                 seg.TexUVs = new float[] { 0f };
                 GameKit.Set(seg, "body", seg.Left.gameObject);
                 seg.Left.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-                BoxCollider ground = seg.gameObject.AddComponent<BoxCollider>();
-                ground.center = new Vector3(1000f, -10f, 0f);
-                ground.size = new Vector3(2000f, 20f, 100f);
-                seg.gameObject.tag = "GroundItem";
+                // The Collision child is the ground the player runs on.
+                seg.Collision = new GameObject("Collision").transform;
+                seg.Collision.SetParent(seg.transform, false);
+                BoxCollider ground = seg.Collision.gameObject.AddComponent<BoxCollider>();
+                ground.center = new Vector3(500f, -10f, 0f);
+                ground.size = new Vector3(1000f, 20f, 100f);
+                ground.gameObject.tag = "GroundItem";
+                ground.gameObject.layer = DRAGON_LAYER;
                 jDragComplete.Segment segment = new jDragComplete.Segment();
                 segment.ChunkList.Add(new jDragComplete.Chunk { ChunkObj = chunk });
                 drag.SegmentList.Add(segment);
@@ -39,11 +45,13 @@ namespace Tests.Game
             return dragon;
         }
 
-        /// <summary>The run scene of world 1 with its level data object and level pool.</summary>
-        internal static void BuildWorld1()
+        /// <summary>The main loader scene: the run's managers and Stan, as FightKit builds them, with what the run itself reaches.</summary>
+        internal static void BuildRunScene()
         {
             FightKit.BuildRun(1);
-            GameKit.Set(Object.FindObjectOfType<jBaseMovement>(), "bootEquips", new jBaseMovement.BootEquip[3]);
+            jBaseMovement movement = Object.FindObjectOfType<jBaseMovement>();
+            GameKit.Set(movement, "bootEquips", new jBaseMovement.BootEquip[3]);
+            GameKit.Set(movement, "RayCastMask", (LayerMask)(1 << DRAGON_LAYER));
             foreach (string chute in new[] { "ChuteOverlay", "ChuteRainbowOverlay" })
             {
                 GameObject art = Resources.Load<GameObject>("CharOverlays/" + chute);
@@ -63,11 +71,16 @@ namespace Tests.Game
                     }
                 }
             }
-            GameKit.Set(Object.FindObjectOfType<jSpawnMangager>(), "m_pMainCam", Object.FindObjectOfType<CameraManager>().GetComponent<Camera>());
+            CameraManager cam = Object.FindObjectOfType<CameraManager>();
+            cam.speedLinesSprite.gameObject.AddComponent<AudioSource>();
+            jSpawnMangager spawner = Object.FindObjectOfType<jSpawnMangager>();
+            GameKit.Set(spawner, "m_pMainCam", cam.GetComponent<Camera>());
+            GameKit.Set(spawner, "CamHaxMask", (LayerMask)(1 << DRAGON_LAYER));
             FightKit.Wire(GameKit.Add<jBGManager>("jBGManager"));
             GameObject skyCam = new GameObject("SkyCam");
             skyCam.tag = "SkyCam";
             skyCam.AddComponent<BoxCollider>().isTrigger = true;
+            skyCam.transform.SetParent(movement.transform, false);
             jLevelManager levels = FightKit.Wire(GameKit.Add<jLevelManager>("jLevelManager"));
             levels.Heights = new float[6];
             SkyManager sky = FightKit.Wire(GameKit.Add<SkyManager>("SkyManager"));
@@ -81,13 +94,6 @@ namespace Tests.Game
                 GameObject ground = Resources.Load<GameObject>("SkyGrounds/Ground" + (i + 1));
                 GameKit.Add<tk2dSprite>("Sprite", ground.transform);
             }
-            SpawnPool pool = GameKit.Add<SpawnPool>("World-1");
-            GameObject scraps = HostLoop.CreatePrefab("ScrapGroup");
-            scraps.AddComponent<tk2dSprite>();
-            pool.prefabList.Add(scraps.transform);
-            GameObject next = HostLoop.CreatePrefab("StartNextSegement");
-            next.AddComponent<StartNextSegment>();
-            pool.prefabList.Add(next.transform);
         }
 
         /// <summary>
@@ -96,12 +102,24 @@ namespace Tests.Game
         /// </summary>
         internal static void LoadRun(params GameObject[][] worlds)
         {
+            LoadRun(null, worlds);
+        }
+
+        internal static void LoadRun(System.Action more, params GameObject[][] worlds)
+        {
             for (int w = 0; w < worlds.Length; w++)
             {
                 GameObject[] dragons = worlds[w];
                 string levelName = "World-" + (w + 1);
                 HostLoop.RegisterScene(w + 2, levelName, () =>
                 {
+                    SpawnPool pool = GameKit.Add<SpawnPool>(levelName);
+                    GameObject scraps = HostLoop.CreatePrefab("ScrapGroup");
+                    scraps.AddComponent<tk2dSprite>();
+                    pool.prefabList.Add(scraps.transform);
+                    GameObject next = HostLoop.CreatePrefab("StartNextSegement");
+                    next.AddComponent<StartNextSegment>();
+                    pool.prefabList.Add(next.transform);
                     GameObject bg = new GameObject("BG Objects");
                     bg.tag = "BGObjRoot";
                     new GameObject("Layout 0").transform.SetParent(bg.transform, false);
@@ -111,30 +129,48 @@ namespace Tests.Game
                     GameKit.Set(level, "DragonsInLevel", dragons);
                 });
             }
-            HostLoop.RegisterScene(1, "MainLoader", BuildWorld1);
+            // The project's physics settings.
+            Physics.gravity = new Vector3(0f, -120f, 0f);
+            HostLoop.RegisterScene(1, "MainLoader", () =>
+            {
+                BuildRunScene();
+                more?.Invoke();
+            });
             UnityEngine.SceneManagement.SceneManager.LoadScene(1);
             jCharInterface.instance.movement.enabled = true;
             HostLoop.Run(1);
         }
 
+        static Vector3[] Spawned(string prefab)
+        {
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(
+                Object.FindObjectsOfType<Transform>(), t => t.name == prefab), t => t.position));
+        }
+
         // G9
         [Fact]
-        public void The_level_loads_the_dragons_stage_xml_and_spawns_its_items_as_Syd_runs_the_segments()
+        public void Stan_lands_on_the_dragon_and_its_stage_xml_spawns_each_segments_items_as_he_runs()
         {
             GameKit.Reset();
-            var err = new System.IO.StringWriter(); System.Console.SetError(err);
             LoadRun(new[] { Dragon("Dragon1-1", "Dragon1-1 A", "Dragon1-1 B") });
             jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
             HostLoop.Run(5);
             jSpawnMangager sm = jSpawnMangager.m_instance;
-            Assert.Equal("Dragon1-1", sm.ActiveStage[0].szActiveDragon);
-            err.WriteLine("=== landing");
+            Assert.Equal(new[] { "Dragon1-1", "Dragon1-1" }, System.Array.ConvertAll(sm.ActiveStage, st => st.szActiveDragon));
+
+            // The ship opens and Stan jumps off onto the dragon's first segment.
             jCharInterface.instance.StartFirstLanding();
-            for (int i = 0; i < 10; i++) { HostLoop.RunSeconds(0.5f); err.WriteLine("P " + jCharInterface.instance.transform.position + " v " + jCharInterface.instance._rigidbody.velocity + " body " + (sm.ActiveStage[0].Body != null ? sm.ActiveStage[0].Body.transform.position.ToString() + sm.ActiveStage[0].Body.scene.buildIndex : "none") + " dive " + jCharInterface.instance.movement.DiveBox.bounds + jCharInterface.instance.movement.DiveBox.enabled+ " g " + Physics.gravity); }
-            System.IO.File.WriteAllText("/tmp/g789.log", err.ToString());
-            Transform player = jCharInterface.instance.transform;
+            HostLoop.RunSeconds(8f);
             Assert.Equal(jBaseMovement.eMovementMode.RUN, jCharInterface.instance.movement.movementMode);
-            Vector3 body = sm.ActiveStage[0].Body.transform.position;
+            Assert.Equal("1-1", sm.currentDragonName);
+
+            HostLoop.RunSeconds(12f);
+            Assert.Equal(1, sm.nCurSegment);
+            Vector3 first = sm.ActiveStage[0].Body.transform.position;
+            Vector3 second = sm.ActiveStage[1].Body.transform.position;
+            Assert.Equal(first + Vector3.right * 1000f, second);
+            Vector3 lift = new Vector3(0f, 150f, 0f);
+            Assert.Equal(new[] { first + Vector3.right * 300f + lift, first + Vector3.right * 600f + lift, second + Vector3.right * 200f + lift }, Spawned("ScrapGroup"));
         }
     }
 }

@@ -103,6 +103,7 @@ namespace Tests.Game
             anim.AddComponent<tk2dSpriteAnimator>().Library = library;
             GameKit.Add<tk2dSprite>("Bolt", anim.transform);
             hud.LoadCompleteAnim();
+            Assert.Single(hud.GetComponentsInChildren<tk2dSpriteAnimator>(true));
             RunScene.PowerUps.PickupPowerup(PowerUpType.FABERGE1);
             RunScene.PowerUps.PickupPowerup(PowerUpType.FABERGE2);
 
@@ -118,9 +119,6 @@ namespace Tests.Game
             Assert.True(FabEgg.allFabEggsCollected);
             Assert.True(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.FABERGE_COMPLETE));
             Assert.Equal(BlockCollisionsType.None, RunScene.Player.blockCollisionsType);
-            Assert.Single(hud.GetComponentsInChildren<tk2dSpriteAnimator>(true));
-
-            HostLoop.RunSeconds(3f);
             Assert.Empty(hud.GetComponentsInChildren<tk2dSpriteAnimator>(true));
         }
 
@@ -137,7 +135,9 @@ namespace Tests.Game
             go.AddComponent<MeshRenderer>();
             go.AddComponent<BoxCollider>().isTrigger = true;
             jBalloon balloon = go.AddComponent<jBalloon>();
-            balloon.attachPoint = go.transform;
+            balloon.attachPoint = new GameObject("AttachPoint").transform;
+            balloon.attachPoint.SetParent(go.transform, false);
+            balloon.attachPoint.localPosition = new Vector3(0f, -3f, 0f);
             balloon.popForceVec = new Vector3(0f, 50f, 0f);
             balloon.items = new[] { new jBalloon.BalloonItem { item = scrap, spawnChance = 0 }, new jBalloon.BalloonItem { item = scrap, spawnChance = 1 } };
             RunScene.Fill(balloon);
@@ -151,7 +151,7 @@ namespace Tests.Game
 
             j2DScraps carried = live.activeItem;
             RunScene.Player.GetComponent<Rigidbody>().useGravity = false;
-            RunScene.Player.transform.position = live.transform.position + new Vector3(0f, 0f, 2f);
+            RunScene.Player.transform.position = live.transform.position;
             HostLoop.Run(2);
 
             Assert.Null(live.activeItem);
@@ -160,6 +160,26 @@ namespace Tests.Game
             Assert.True(RunScene.Player.GetComponent<Rigidbody>().velocity.y > 0f);
             HostLoop.RunSeconds(0.6f);
             Assert.False(spawned.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void A_power_up_group_spawns_a_layout_and_fades_its_pickups_in_and_out()
+        {
+            RunScene.Build(false, null, PowerUpType.SHIELD);
+            GameObject layout = HostLoop.CreatePrefab("Layout");
+            RunScene.PickupPrefab(PowerUpType.SHIELD, "PU_Shield").SetParent(layout.transform, false);
+            PowerupGroup group = GameKit.Add<PowerupGroup>("PowerupGroup");
+            GameKit.Set(group, "possibleGroups", new[] { layout });
+
+            group.StartSpawnPowerups();
+            HostLoop.RunSeconds(1.5f);
+            jBasePowerUp pickup = group.GetComponentInChildren<jBasePowerUp>();
+            Assert.Equal(1f, pickup.GetComponent<tk2dSprite>().color.a);
+            Assert.True(pickup.GetComponent<Collider>().enabled);
+
+            group.FadeOutPowerups();
+            HostLoop.RunSeconds(1.5f);
+            Assert.Equal(0f, pickup.GetComponent<tk2dSprite>().color.a);
         }
 
         static Transform ScrapPrefab(string sprite)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using PathologicalGames;
@@ -42,6 +41,35 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void A_hit_takes_the_whole_shield_instead_of_HP_and_its_slot_drains_before_it_goes()
+        {
+            jCharHitbox hitbox = null;
+            RunScene.Build(false, player =>
+            {
+                RunScene.AddShield(player);
+                hitbox = GameKit.Add<jCharHitbox>("Hitbox", player.transform);
+                RunScene.Fill(hitbox);
+            }, PowerUpType.SHIELD);
+            RunScene.PowerUps.PickupPowerup(PowerUpType.SHIELD);
+            RunScene.PowerUps.PickupPowerup(PowerUpType.SHIELD);
+            HostLoop.Run(1);
+            int hp = RunScene.Player.myHP;
+
+            hitbox.GotHurt(1);
+            HostLoop.RunSeconds(0.2f);
+
+            Assert.Equal(hp, RunScene.Player.myHP);
+            Assert.False(RunScene.PowerUps.CheckActivePowerUp(PowerUpType.SHIELD));
+            Assert.Equal(0, RunScene.PowerUps.CheckPowerUps(PowerUpType.SHIELD));
+            jUIPowerUpSlot slot = RunScene.Slots.PowerUpSlots[PowerUpType.SHIELD];
+            Assert.InRange(slot.mySprite.ClipRect.height, 0.01f, 0.99f);
+
+            HostLoop.RunSeconds(1f);
+            Assert.True(slot == null);
+            Assert.False(RunScene.Player.shieldEffectControl.shieldEnabled);
+        }
+
+        [Fact]
         public void A_second_boot_merges_into_the_combined_boots_with_the_time_left_carried_over()
         {
             RunScene.Build(false, null, PowerUpType.DOUBLE_JUMP, PowerUpType.SPIKE_BOOTS);
@@ -65,8 +93,7 @@ namespace Tests.Game
         public void A_pickup_the_save_has_not_unlocked_is_grey_and_cannot_be_taken_and_an_upgraded_one_shows_its_upgrade()
         {
             RunScene.Build(false, null, PowerUpType.HOVER);
-            SavedGameManager.instance.GetPowerUps()[PowerUpType.HOVER].ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.UPGRADED;
-            RunScene.PowerUps.SendMessage("Start");
+            RunScene.PowerUps.UpgradePowerup(PowerUpType.HOVER);
 
             jBasePowerUp locked = RunScene.AddPickup(PowerUpType.SHIELD, Vector3.zero);
             jBasePowerUp upgraded = RunScene.AddPickup(PowerUpType.HOVER, new Vector3(100f, 0f, 0f));
@@ -116,7 +143,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void A_HUD_slot_hidden_and_shown_again_leaves_no_pause_listener_once_it_is_gone()
+        public void A_HUD_slot_hidden_and_shown_again_fades_out_with_the_rest_and_leaves_no_pause_listener_once_gone()
         {
             RunScene.Build(false, null, PowerUpType.SHIELD);
             int listeners = RunScene.PauseListeners();
@@ -129,7 +156,12 @@ namespace Tests.Game
             RunScene.Slots.gameObject.SetActive(true);
             Assert.Equal(listeners + 1, RunScene.PauseListeners());
 
-            HostLoop.RunSeconds(10.5f);
+            // The ending fades every slot out, counting down or not.
+            jUIPowerUpManager.m_instance.FadeOutAllPowerups();
+            HostLoop.RunSeconds(1f);
+            Assert.Equal(0f, slot.mySprite.color.a);
+
+            HostLoop.RunSeconds(9.5f);
             Assert.True(slot == null);
             Assert.Equal(listeners, RunScene.PauseListeners());
         }
@@ -183,7 +215,7 @@ namespace Tests.Game
 
         /// <summary>
         /// Builds the run scene for Stan (or Syd) in world 1 with the given power-ups unlocked
-        /// (BASE in the manager's list), then runs the first frame.
+        /// (BASE in the save, every other one LOCKED), then runs the first frame.
         /// </summary>
         public static void Build(bool syd = false, Action<GameObject> extra = null, params PowerUpType[] unlocked)
         {
@@ -212,6 +244,8 @@ namespace Tests.Game
                 Fill(music);
                 music.sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { length = 1f }) };
                 music.sound.sfxPowerupCountdown = new SoundSettings.SFX(new AudioClip { length = 3f });
+                music.sound.worldSoundData = new[] { new WorldSound { comboNotes = new[] { new AudioClip { length = 0.5f } } } };
+                music.sound.shadowComboSounds = new[] { new AudioClip { length = 0.5f } };
                 Fill(GameKit.Add<jLevelManager>("LevelManager"));
 
                 GameObject player = new GameObject("Player");
@@ -287,6 +321,7 @@ namespace Tests.Game
             LoadingManager.instance.currentWorld = 1;
             LoadingManager.CurrentGameState = GameState.Running;
             Inventory.instance.InitInventory();
+            jMusic.m_instance.PlayLevel(true);
             HostLoop.Run(1);
         }
 

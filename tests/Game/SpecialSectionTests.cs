@@ -55,7 +55,9 @@ namespace Tests.Game
             SetPieceKit.Loading(1);
             SetPieceKit.UI();
             SetPieceKit.Camera(new Vector3(0f, 0f, -100f));
-            SetPieceKit.Music(mixer, ScriptableObject.CreateInstance<SoundSettings>());
+            SoundSettings sound = ScriptableObject.CreateInstance<SoundSettings>();
+            sound.sfxBreakBlocks = new SoundSettings.SFX(new AudioClip { name = "Break Blocks", length = 1f });
+            SetPieceKit.Music(mixer, sound);
             GameKit.Add<jBGManager>("BG Manager");
             return SetPieceKit.Player(Vector3.zero);
         }
@@ -180,6 +182,108 @@ namespace Tests.Game
             player.transform.position = new Vector3(300f, 0f, 0f);
             HostLoop.Run(2);
             Assert.False(inside.enabled);
+            Assert.Null(HostLoop.LastException);
+        }
+
+        [Fact]
+        public void A_cookie_big_player_breaks_a_cave_block_and_the_platform_fractures()
+        {
+            GameKit.Reset();
+            AudioMixer mixer = new AudioMixer();
+            jCharInterface player = null;
+            BoxCollider inside = null;
+            tk2dSprite shadow = null;
+            BlockPlatformBlock block = null;
+            GameKit.LoadScene(() =>
+            {
+                player = RunScene(mixer);
+                GameKit.Add<jUIPowerUpManager>("PowerUp HUD");
+                BlockCavePlatform platform = GameKit.Add<BlockCavePlatform>("Block Cave");
+                GameKit.Set(platform, "defractured", true);
+                inside = GameKit.Add<BoxCollider>("Inside Floor", platform.transform);
+                GameKit.Set(platform, "colliders", new[] { inside });
+                foreach (string field in new[] { "deepBGs", "BGs", "insidePlats", "FGs", "topPlats", "FG2F", "topPlats2F" })
+                {
+                    GameKit.Set(platform, field, new Transform[0]);
+                }
+                shadow = GameKit.Add<tk2dSprite>("Shadow", platform.transform);
+                GameKit.Set(platform, "shadowBoxes", new[] { shadow.GetComponent<MeshRenderer>() });
+                GameKit.Set(platform, "shadowBoxes2F", new MeshRenderer[0]);
+                BoxCollider blockBox = GameKit.Add<BoxCollider>("Block", platform.transform);
+                blockBox.transform.position = new Vector3(200f, 0f, 0f);
+                blockBox.isTrigger = true;
+                block = blockBox.gameObject.AddComponent<BlockPlatformBlock>();
+                GameKit.Set(block, "killScrapPrefabs", new Transform[0]);
+            });
+            // The player is inside the cave: its entrance switched the inside colliders on.
+            inside.GetComponentInParent<BlockCavePlatform>().PlayerEnterColliderSwitch();
+            GameKit.Add<BoxCollider>("Smash Box", player.transform);
+
+            // Too small to break it: the block stays.
+            player.transform.position = new Vector3(200f, 0f, 0f);
+            HostLoop.Run(2);
+            Assert.True(block.gameObject.activeSelf);
+
+            player.transform.position = Vector3.zero;
+            HostLoop.Run(2);
+            player.movement.canBreakBlocks = true;
+            player.transform.position = new Vector3(200f, 0f, 0f);
+            HostLoop.RunSeconds(0.5f);
+            Assert.False(block.gameObject.activeSelf);
+            Assert.False(inside.enabled);
+            Assert.Equal(0f, shadow.color.a, 2);
+            Assert.True(jMusic.m_instance.transform.Find("miscOneShotsSource").GetComponent<AudioSource>().isPlaying);
+            Assert.Null(HostLoop.LastException);
+        }
+
+        [Fact]
+        public void Without_the_city_key_the_earthnight_gate_stays_shut_and_its_camera_zone_is_off()
+        {
+            GameKit.Reset();
+            SpawnPool pool = null;
+            jCharInterface player = null;
+            GameObject gatePrefab = HostLoop.CreatePrefab("EarthNight Gate");
+            gatePrefab.AddComponent<AudioSource>();
+            BoxCollider gateZone = gatePrefab.AddComponent<BoxCollider>();
+            gateZone.size = Vector3.one * 20f;
+            gateZone.isTrigger = true;
+            EarthnightGate prefabGate = gatePrefab.AddComponent<EarthnightGate>();
+            foreach (string field in new[] { "underTransform", "doorMoveTransform", "doorShakeTransform", "ballTransform" })
+            {
+                GameKit.Set(prefabGate, field, GameKit.Add<Transform>(field, gatePrefab.transform));
+            }
+            foreach (string field in new[] { "particlesTop", "particlesBottom", "particlesInitialOpen" })
+            {
+                GameKit.Set(prefabGate, field, GameKit.Add<ParticleSystem>(field, gatePrefab.transform));
+            }
+            GameKit.Set(prefabGate, "blockCaveEntrance", GameKit.Add<BoxCollider>("Block Cave Entrance", gatePrefab.transform));
+            BoxCollider camZone = GameKit.Add<BoxCollider>("Cam Zone", gatePrefab.transform);
+            camZone.isTrigger = true;
+            GameKit.Set(prefabGate, "camEventTrig", camZone.gameObject.AddComponent<CameraEventTrigger>());
+            GameKit.Set(prefabGate, "distToZoom", camZone.gameObject.AddComponent<DistanceToZoom>());
+            GameKit.LoadScene(() =>
+            {
+                Program.BuildBootScene();
+                SetPieceKit.UI();
+                SetPieceKit.Camera(new Vector3(0f, 0f, -100f));
+                player = SetPieceKit.Player(new Vector3(-1000f, 0f, 0f));
+                GameKit.Add<jUIPowerUpManager>("PowerUp HUD");
+                GameKit.Set(GameKit.Add<jPowerUpManager>("PowerUp Manager"), "pickupSFX", new System.Collections.Generic.List<jPowerUpManager.PowerupSFX>());
+                pool = GameKit.Add<SpawnPool>("World-5");
+            });
+            LoadingManager.instance.currentWorld = 5;
+
+            EarthnightGate gate = pool.Spawn(prefabGate, new Vector3(200f, 0f, 0f), Quaternion.identity);
+            CameraEventTrigger trigger = gate.GetComponentInChildren<CameraEventTrigger>();
+            Assert.False(trigger.enabled);
+            Assert.False(trigger.GetComponent<BoxCollider>().enabled);
+            Assert.True(trigger.GetComponent<DistanceToZoom>().turnedOff);
+
+            player.transform.position = new Vector3(200f, 0f, 0f);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(gate.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
+            Assert.False(gate.GetComponent<AudioSource>().isPlaying);
             Assert.Null(HostLoop.LastException);
         }
 

@@ -1,0 +1,193 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>
+    /// The main menu scene as it holds the title and lobby: the persistent managers, the camera
+    /// with its animator, the two lobby figures, the appraiser room with its shelves, the options
+    /// screen and the lobby's pause menu, blank art in every other slot.
+    /// </summary>
+    internal static class Lobby
+    {
+        public static MainMenu Build()
+        {
+            ScrapTable table = Program.LoadAsset<ScrapTable>("ScrapTable");
+            FightKit.Wire(GameKit.Add<LoadingManager>("LoadingManager"));
+            SavedGameManager save = GameKit.Add<SavedGameManager>("SavedGameManager");
+            save.scrapTable = table;
+            GameKit.Set(save, "persistent", true);
+            FightKit.Wire(save);
+            GameKit.Set(GameKit.Add<ScrapStockMarket>("ScrapStockMarket"), "scrapTable", table);
+
+            GameObject cam = new GameObject("Main Camera");
+            cam.tag = "MainCamera";
+            cam.AddComponent<Camera>();
+            RuntimeAnimatorController camera = new RuntimeAnimatorController();
+            camera.HostAddState("MenuTitle");
+            foreach (string trigger in new[] { "Intro", "Intro Returning", "Exit Lobby", "Zoom", "Appraiser" })
+            {
+                string state = "Menu" + trigger.Replace(" ", "");
+                camera.HostAddState(state, 2f);
+                camera.HostAddTransition(null, trigger, state);
+            }
+            cam.AddComponent<Animator>().runtimeAnimatorController = camera;
+
+            MainMenuPause pause = GameKit.Add<MainMenuPause>("MainMenuPause");
+            AppraiserRoom room = GameKit.Add<AppraiserRoom>("AppraiserRoom");
+            room.gameObject.AddComponent<AudioSource>();
+            room.gameObject.AddComponent<UnityEngine.Rendering.SortingGroup>();
+            GameKit.Set(room, "inkJSON", Resources.Load<TextAsset>("Ink/AppraiserRoom"));
+            AppraiserShelves shelves = GameKit.Add<AppraiserShelves>("Shelves", room.transform);
+            shelves.gameObject.AddComponent<AudioSource>();
+            GameObject cabinet = HostLoop.CreatePrefab("Cabinet");
+            cabinet.AddComponent<tk2dSprite>();
+            GameKit.Set(shelves, "cabinetPrefab", cabinet);
+            GameKit.Set(shelves, "shelfPrefab", cabinet);
+            GameKit.Set(shelves, "scrapTable", table);
+            AppraiserShelves.SimpleCabinetData scraps = new AppraiserShelves.SimpleCabinetData();
+            scraps.numPages = 3;
+            GameKit.Set(shelves, "scrapsCabinetData", scraps);
+            AppraiserShelves.PowerupCabinetData powerups = new AppraiserShelves.PowerupCabinetData();
+            powerups.powerupsPg1 = table.powerupList.ConvertAll(data => Art<AppraiserPowerup>(data.displayName, p => p.powerupType = data.powerupType)).ToArray();
+            powerups.powerupsPg2 = powerups.powerupsPg3 = new AppraiserPowerup[0];
+            GameKit.Set(shelves, "powerupCabinatData", powerups);
+            AppraiserShelves.TeethCabinetData teeth = new AppraiserShelves.TeethCabinetData();
+            teeth.teeth = table.toothList.ConvertAll(data => Art<AppraiserTooth>(data.displayName, t => t.toothType = data.toothType)).ToArray();
+            GameKit.Set(shelves, "teethCabinetData", teeth);
+            AppraiserShelves.EggCabinetData eggs = new AppraiserShelves.EggCabinetData();
+            eggs.eggs = table.eggList.ConvertAll(data => Art<AppraiserEgg>(data.displayName, e => e.dragon = data.eggType)).ToArray();
+            GameKit.Set(shelves, "eggsCabinetData", eggs);
+            AppraiserScreen screen = GameKit.Add<AppraiserScreen>("Screen", room.transform);
+            GameKit.Set(screen, "scrapTable", table);
+            GameKit.Set(screen, "topItemsTransform", Items(screen.transform, "TopItems", 5));
+            GameKit.Set(screen, "bottomItemsTransform", Items(screen.transform, "BottomItems", 5));
+            AppraiserWaterTank tank = GameKit.Add<AppraiserWaterTank>("WaterTank", room.transform);
+            GameKit.Set(tank, "scrapTable", table);
+            AppraiserWaterTank.TankUpgradeData[] levels = new AppraiserWaterTank.TankUpgradeData[table.waterTankUpgrades.Count];
+            for (int i = 0; i < levels.Length; i++)
+            {
+                levels[i] = new AppraiserWaterTank.TankUpgradeData();
+            }
+            GameKit.Set(tank, "upgradeData", levels);
+
+            MainMenu menu = GameKit.Add<MainMenu>("MainMenu");
+            menu.gameObject.AddComponent<AudioSource>();
+            GameKit.Set(menu, "scrapTable", table);
+            GameKit.Set(menu, "sound", Sounds());
+            GameKit.Set(menu, "cameraAnimator", cam.GetComponent<Animator>());
+            GameKit.Set(menu, "appraiserRoom", room);
+            GameKit.Set(menu, "mainMenuPause", pause);
+            GameObject scrap = HostLoop.CreatePrefab("PhysicsScrap");
+            scrap.AddComponent<tk2dSprite>();
+            scrap.AddComponent<Rigidbody>();
+            GameKit.Set(menu, "physicsScrapPrefab", scrap);
+            LobbyCharacter syd = GameKit.Add<LobbyCharacter>("Syd");
+            LobbyCharacter stan = GameKit.Add<LobbyCharacter>("Stan");
+            GameKit.Set(syd, "isSyd", true);
+            GameKit.Set(syd, "scrapTable", table);
+            GameKit.Set(stan, "scrapTable", table);
+            GameKit.Set(menu, "lobbyCharacters", new[] { FightKit.Wire(syd), FightKit.Wire(stan) });
+            GameKit.Add<Animator>("Logo").gameObject.AddComponent<LogoAnim>();
+            GameKit.Set(pause, "mainMenu", menu);
+            FightKit.Wire(menu, 2);
+            FightKit.Wire(pause);
+            FightKit.Wire(room, 2);
+            FightKit.Wire(shelves, 2);
+            FightKit.Wire(screen, 2);
+            FightKit.Wire(tank, 2);
+            return menu;
+        }
+
+        /// <summary>
+        /// The sound settings asset with a blank clip in every sound.
+        /// </summary>
+        static SoundSettings Sounds()
+        {
+            SoundSettings sound = ScriptableObject.CreateInstance<SoundSettings>();
+            foreach (System.Reflection.FieldInfo field in typeof(SoundSettings).GetFields())
+            {
+                if (field.FieldType == typeof(SoundSettings.SFX))
+                {
+                    field.SetValue(sound, new SoundSettings.SFX(new AudioClip()));
+                }
+            }
+            return sound;
+        }
+
+        static T Art<T>(string name, System.Action<T> set) where T : Component
+        {
+            GameObject prefab = HostLoop.CreatePrefab(name);
+            prefab.AddComponent<tk2dSprite>();
+            T component = prefab.AddComponent<T>();
+            set(component);
+            return component;
+        }
+
+        static Transform Items(Transform parent, string group, int count)
+        {
+            Transform holder = new GameObject(group).transform;
+            holder.SetParent(parent, false);
+            for (int i = 0; i < count; i++)
+            {
+                GameKit.Add<tk2dSprite>(group + " " + i, holder);
+            }
+            return holder;
+        }
+
+        static object Get(object target, string field)
+        {
+            return DeathScreenTests.Get(target, field);
+        }
+
+        /// <summary>
+        /// Loads the main menu and plays the title through to the lobby (Confirm at the title).
+        /// </summary>
+        public static MainMenu ToLobby()
+        {
+            GameKit.Reset();
+            MainMenu menu = null;
+            GameKit.LoadScene(() => menu = Build());
+            HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
+            HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE + 1, "World1", null);
+            HostLoop.RunSeconds(20f);
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(10f);
+            return menu;
+        }
+
+        public static void Push(string axis, float value)
+        {
+            GameKit.Player.HostSetAxis(axis, value);
+            HostLoop.Run(1);
+            GameKit.Player.HostSetAxis(axis, 0f);
+            HostLoop.Run(1);
+        }
+
+        public static MainMenu.MainMenuState State(MainMenu menu)
+        {
+            return (MainMenu.MainMenuState)Get(menu, "currentState");
+        }
+    }
+
+    public class MainMenuTests
+    {
+        // G2
+        [Fact]
+        public void The_title_plays_its_splashes_and_comic_then_Confirm_enters_the_lobby_and_choosing_Syd_starts_a_run()
+        {
+            MainMenu menu = Lobby.ToLobby();
+            Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
+
+            Lobby.Push("Move Horizontal", -1f);
+            Assert.Equal(Character.Syd, menu.lastSelectedCharacter);
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(15f);
+
+            Assert.Equal(0, SavedGameManager.instance.GetActiveCharacter());
+            Assert.True(SceneManager.GetSceneByBuildIndex(LoadingManager.MAIN_LOADER_SCENE).isLoaded);
+            Assert.Null(Object.FindObjectOfType<MainMenu>());
+        }
+    }
+}

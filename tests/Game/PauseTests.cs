@@ -1,0 +1,88 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Game
+{
+    public class PauseTests
+    {
+        static DeathScreen StartRun()
+        {
+            GameKit.Reset();
+            DeathScreen screen = null;
+            GameKit.LoadScene(() => screen = DeathScreenTests.BuildRunWithDeathScreen());
+            FightKit.Ready();
+            DeathScreenTests.ShelvesBuiltInTheLobby();
+            return screen;
+        }
+
+        static void Push(string axis, float value)
+        {
+            Lobby.Push(axis, value);
+        }
+
+        // G6
+        [Fact]
+        public void Pause_freezes_the_run_Resume_gives_back_its_time_and_a_confirmed_Quit_ends_it_on_the_death_screen()
+        {
+            DeathScreen screen = StartRun();
+            jUIControl ui = jUIControl.m_Instance;
+            jCharInterface.instance.runStopwatch = 83.5f;
+            Time.timeScale = 0.5f;
+
+            GameKit.Press("Pause", 2);
+            Assert.True(ui.bPause);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(ui.Pause.myPanel.activeSelf);
+            Assert.Equal("TIME: 1:23", ui.Pause.timeText.text);
+
+            GameKit.Press("Confirm", 2);
+            Assert.False(ui.bPause);
+            Assert.Equal(0.5f, Time.timeScale);
+            Assert.False(ui.Pause.myPanel.activeSelf);
+
+            GameKit.Press("Pause", 2);
+            Push("Move Vertical", 1f);
+            Assert.Equal(jUIControl.PauseSelection.Quit, ui.Pause.curretSelection);
+            GameKit.Press("Confirm", 2);
+            Assert.True(ui.Pause.confirmPanel.activeSelf);
+            Push("Move Vertical", -1f);
+            GameKit.Press("Confirm", 2);
+
+            Assert.False(ui.bPause);
+            Assert.True(screen.deathScreenOn);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(jCharInterface.instance.deadCuzQuit);
+        }
+    
+        // G6, in the lobby
+        [Fact]
+        public void Pause_in_the_lobby_holds_its_input_Cancel_resumes_and_a_confirmed_Quit_quits_the_game()
+        {
+            MainMenu menu = Lobby.ToLobby();
+            MainMenuPause pause = Object.FindObjectOfType<MainMenuPause>();
+
+            GameKit.Press("Pause", 2);
+            Assert.True(pause.pauseScreenOpen);
+            Push("Move Horizontal", 1f);
+            Assert.Equal(Character.Syd, menu.lastSelectedCharacter);
+            GameKit.Press("Cancel", 2);
+            Assert.False(pause.pauseScreenOpen);
+            Push("Move Horizontal", 1f);
+            Assert.Equal(Character.Stan, menu.lastSelectedCharacter);
+
+            GameKit.Press("Pause", 2);
+            Push("Move Vertical", 1f);
+            GameKit.Press("Confirm", 2);
+            GameObject confirmPanel = (GameObject)DeathScreenTests.Get(pause, "confirmPanel");
+            Assert.True(confirmPanel.activeSelf);
+            GameKit.Press("Confirm", 2);
+            Assert.False(confirmPanel.activeSelf);
+            Assert.False(Application.HostQuitRequested);
+            GameKit.Press("Confirm", 2);
+            Push("Move Vertical", -1f);
+            GameKit.Press("Confirm", 2);
+            Assert.True(Application.HostQuitRequested);
+        }
+    }
+}
