@@ -1418,11 +1418,11 @@ public class CameraManager : MonoBehaviour
 
     /// <summary>
     /// The effect fades in, holds while bloomOn is true, then fades out, and time does not advance
-    /// while the UI is paused. bloomOn is never set to true here, so the hold phase is skipped and
-    /// the fade-out follows at once.
+    /// while the UI is paused.
     /// </summary>
     IEnumerator DoBloomEffect(float maxIntensity = 2f, float autoOffTime = 1f, float fadeInTime = .2f, float fadeOutTime = 1f, bool timeScaleIndependent = false)
     {
+        bloomOn = true;
         bloomEffect.enabled = true;
         bloomEffect.bloomIntensity = 0f;
         float t = 0f;

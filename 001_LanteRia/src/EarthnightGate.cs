@@ -324,7 +324,7 @@ public class EarthnightGate : MonoBehaviour
         particlesTopEmission.rateOverTimeMultiplier = 0f;
         particlesBottomEmission.rateOverTimeMultiplier = 0f;
 
-        CameraManager.instance.RemoveCameraEvent(CAM_EVENT);
+        CameraManager.instance.RemoveCameraEvent(camEventTrig.camEventName);
 
         t = 0f;
 

@@ -1200,11 +1200,11 @@ public abstract class jBaseMovement : MonoBehaviour
         {
             // Leaving a platform resets the bone to identity before it is read.
             ResetBones();
-            num = rotationBoneTrans.transform.rotation.z;
+            num = rotationBoneTrans.transform.eulerAngles.z;
         }
         else
         {
-            num = rotationBoneTrans.transform.rotation.z;
+            num = rotationBoneTrans.transform.eulerAngles.z;
         }
         rotationBoneTrans.rotation = Quaternion.Euler(new Vector3(0f, 0f, BoneCollider.DefaultBoneAngle));
         if (num < 360f && num > 270f)

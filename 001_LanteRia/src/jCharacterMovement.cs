@@ -1441,11 +1441,11 @@ public class jCharacterMovement : jBaseMovement
         if (wasOnPlatform)
         {
             ResetBones();
-            angleOffset = rotationBoneTrans.transform.rotation.z;
+            angleOffset = rotationBoneTrans.transform.eulerAngles.z;
         }
         else
         {
-            angleOffset = rotationBoneTrans.transform.rotation.z;
+            angleOffset = rotationBoneTrans.transform.eulerAngles.z;
         }
 
         // Between 5 and 90 degrees the launch frame is tilted back by half of the gap to 90. For

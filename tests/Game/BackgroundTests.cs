@@ -48,7 +48,7 @@ namespace Tests.Game
                 spawner.enabled = false;
                 root = new GameObject("BG Objects");
                 root.tag = "BGObjRoot";
-                GameKit.Add<Transform>("Layout A", root.transform);
+                new GameObject("Layout A").transform.SetParent(root.transform, false);
                 run = RunBackground();
                 bg = GameKit.Add<jBGManager>("BG Manager");
                 bg.runBG = run;
@@ -189,7 +189,6 @@ namespace Tests.Game
             {
                 SetPieceKit.Loading(5);
                 earthNight = GameKit.Add<EarthNightBG>("EarthNight BG");
-                GameKit.Set(earthNight, "layers", new EarthNightBG.ParallaxLayer[0]);
                 GameKit.Set(earthNight, "groundSprites", new[] { new Sprite { name = "Ground 0" }, new Sprite { name = "Ground 1" }, new Sprite { name = "Ground 2" } });
                 GameKit.Set(earthNight, "transGroundSprites", new[] { new Sprite { name = "Trans 0" }, new Sprite { name = "Trans 1" } });
                 earthNight.magmaCooldowns = new[] { 0f, 2f, 2f };

@@ -35,14 +35,15 @@ namespace Tests.Game
             body.isKinematic = true;
             body.useGravity = false;
             go.AddComponent<SortingGroup>();
+            go.AddComponent<tk2dAnimatedSprite>();
             jCharInterface player = go.AddComponent<jCharInterface>();
             player.editorTrailRenderer = GameKit.Add<TrailRenderer>("Trail", go.transform);
             foreach (string field in new[] { "whiteOverlayWorld", "deathBubbleSpriteRend", "deathRingFront", "deathRingBack" })
             {
                 GameKit.Set(player, field, GameKit.Add<SpriteRenderer>(field, go.transform));
             }
+            GameKit.Set(player, "ScrapAudio", GameKit.Add<AudioSource>("Scrape Audio", go.transform));
             player.runPuffsControl = GameKit.Add<RunPuffsPlayer>("Run Puffs", go.transform);
-            GameKit.Set(player.runPuffsControl, "runPuffs", new ParticleSystem[0]);
             jSydneyMovement movement = go.AddComponent<jSydneyMovement>();
             GameKit.Set(movement, "Trail", GameKit.Add<TrailRenderer>("Trail", go.transform).gameObject.AddComponent<PlayerTrail>());
             GameKit.Set(movement, "downSmashCollider", GameKit.Add<BoxCollider>("Smash", go.transform));
@@ -97,7 +98,6 @@ namespace Tests.Game
             }
             GameKit.Set(music, "skydiveSources", new[] { GameKit.Add<AudioSource>("Skydive", go.transform) });
             GameKit.Set(music, "dragonGrowlSources", new[] { GameKit.Add<AudioSource>("Growl", go.transform) });
-            GameKit.Set(music, "fabEggData", new jMusic.FabEggData());
             foreach (string field in new[] { "neutralSnapshot", "pocketSectionSnapshot", "blackAndWhiteSnapshot", "chomboSnapshot" })
             {
                 GameKit.Set(music, field, new AudioMixerSnapshot { name = field, audioMixer = mixer });
@@ -161,6 +161,30 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void Landing_swings_the_camera_up_level_with_the_player_and_zooms_in_behind_it()
+        {
+            GameKit.Reset();
+            jCharInterface player = null;
+            CameraManager cam = null;
+            GameKit.LoadScene(() =>
+            {
+                SetPieceKit.Loading(1);
+                player = SetPieceKit.Player(new Vector3(100f, 50f, 0f));
+                cam = SetPieceKit.Camera(new Vector3(0f, 0f, -300f));
+            });
+
+            cam.ChangeCamState(CameraState.LANDING);
+            HostLoop.RunSeconds(0.5f);
+            Assert.True(cam.transform.position.y < 50f, "starts from below: " + cam.transform.position);
+
+            HostLoop.RunSeconds(8f);
+            Assert.Equal(CameraState.LANDING, cam.cameraState);
+            Assert.Equal(130f, cam.transform.position.x, 0);
+            Assert.Equal(50f, cam.transform.position.y, 0);
+            Assert.InRange(cam.transform.position.z, -32f, -29f);
+        }
+
+        [Fact]
         public void Stacked_camera_events_apply_the_newest_and_a_bull_waits_for_the_ensign()
         {
             GameKit.Reset();
@@ -186,6 +210,37 @@ namespace Tests.Game
             cam.ClearAllCameraEvents();
             Assert.Equal(0f, cam.zoomOut);
             Assert.False(cam.CameraEventExists("ENSIGN INSULTING"));
+        }
+
+        [Fact]
+        public void A_bloom_flash_fades_in_holds_for_its_time_or_until_ended_and_fades_out()
+        {
+            GameKit.Reset();
+            CameraManager cam = null;
+            GameKit.LoadScene(() =>
+            {
+                SetPieceKit.UI();
+                SetPieceKit.Player(Vector3.zero);
+                cam = SetPieceKit.Camera(Vector3.zero);
+            });
+            Bloom bloom = cam.GetComponent<Bloom>();
+            Assert.False(bloom.enabled);
+
+            cam.BloomEffect(2f, 0.5f, 0.2f, 1f);
+            HostLoop.RunSeconds(0.6f);
+            Assert.True(bloom.enabled);
+            Assert.Equal(2f, bloom.bloomIntensity);
+            HostLoop.RunSeconds(1.5f);
+            Assert.Equal(0f, bloom.bloomIntensity);
+            Assert.False(bloom.enabled);
+
+            // With no auto-off time the bloom holds until the flash ends it.
+            cam.BloomEffect(2f, 0f, 0.2f, 1f);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(2f, bloom.bloomIntensity);
+            cam.EndBloomEffect();
+            HostLoop.RunSeconds(1.5f);
+            Assert.False(bloom.enabled);
         }
 
         [Fact]

@@ -5,19 +5,10 @@ namespace Tests.Game
 {
     public class DamageTests
     {
-        // Stan in a world 1 run, with the power-ups the scene's manager lists.
+        // Stan in a world 1 run.
         static void StartRun(params PowerUpType[] unlocked)
         {
-            GameKit.LoadScene(() =>
-            {
-                FightKit.BuildRun(1);
-                jPowerUpManager.PowerUpItem[] items = new jPowerUpManager.PowerUpItem[unlocked.Length];
-                for (int i = 0; i < items.Length; i++)
-                {
-                    items[i] = new jPowerUpManager.PowerUpItem { PowerUpType = unlocked[i], ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.DEFAULT_ON };
-                }
-                GameKit.Set(Object.FindObjectOfType<jPowerUpManager>(), "PowerUpList", items);
-            });
+            GameKit.LoadScene(() => FightKit.BuildRun(1, unlocked));
             FightKit.Ready();
             // Standing on the ground, as the (here idle) movement would hold him.
             jCharInterface.instance._rigidbody.isKinematic = true;

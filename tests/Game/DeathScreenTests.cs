@@ -116,6 +116,9 @@ namespace Tests.Game
             Assert.True(screen.deathScreenOn);
             Assert.Equal(350000, SavedGameManager.instance.GetWater());
             Assert.Equal("1:23", ((DeathScreen.DeathScreenStat)Get(screen, "timeStat")).amountText.text);
+            Assert.Equal("7", ((DeathScreen.DeathScreenStat)Get(screen, "maxComboStat")).amountText.text);
+            Assert.Same(((Sprite[])Get(screen, "stanPortraits"))[0], ((Image)Get(screen, "portraitImage")).sprite);
+            Assert.True(SavedGameManager.instance.GetFirstRunComplete());
             Assert.Equal("You brought me 2.5 liters. Not bad.", Said(screen));
             Assert.Equal("RESTART", ((Text)Get(screen, "rightButtonText")).text);
 
@@ -124,6 +127,36 @@ namespace Tests.Game
             GameKit.Press("Confirm", 1);
             HostLoop.RunSeconds(5f);
             Assert.True(SceneManager.GetSceneByBuildIndex(LoadingManager.MAIN_LOADER_SCENE).isLoaded);
+        }
+
+        // A new tooth forces the lobby: only its button shows, Confirm (restart) is ignored and
+        // Cancel goes to the lobby. Eaten by Ijeoma, no ship comes and Dave has his own line.
+        [Fact]
+        public void Eaten_by_Ijeoma_with_a_new_tooth_the_screen_forces_the_lobby()
+        {
+            GameKit.Reset();
+            DeathScreen screen = null;
+            GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
+            FightKit.Ready();
+            ShelvesBuiltInTheLobby();
+            jPowerUpManager.instance.DragonTeeth[jPowerUpManager.DragonToothType.WORLD_1_1] = 1;
+            jPowerUpManager.instance.PowerUpDict[PowerUpType.SWORD_LIGHT] = new jPowerUpManager.PowerUpItem { PowerUpType = PowerUpType.SWORD_LIGHT };
+
+            jUIControl.m_Instance.StartDeathScreen(false, true);
+            HostLoop.RunSeconds(30f);
+
+            Assert.False(((Transform)Get(screen, "ship")).gameObject.activeSelf);
+            Assert.Equal("Eaten whole, and not a drop lost.", Said(screen));
+            Assert.Equal("LOBBY", ((Text)Get(screen, "leftButtonText")).text);
+            HostLoop.RegisterScene(LoadingManager.MAIN_MENU_SCENE, "MainMenu", null);
+            HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(3f);
+            Assert.False(LoadingManager.instance.isLoading);
+            GameKit.Press("Cancel", 1);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(LoadingManager.MAIN_MENU_SCENE, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal("1:02:03", DeathScreen.ConvertToTime(3723));
         }
     }
 }

@@ -8,12 +8,12 @@ namespace Tests.Game
     {
         const string LEVEL = "World-1";
 
-        // Stan in a world 1 run with the level's pool and the persistent pool of kill scraps.
+        // Stan in a world 1 run, a shield among his power-ups, with the level's pool and the persistent pool of kill scraps.
         static void StartRun(Transform killScrap, params Transform[] levelPrefabs)
         {
             GameKit.LoadScene(() =>
             {
-                FightKit.BuildRun(1);
+                FightKit.BuildRun(1, PowerUpType.SHIELD);
                 Object.FindObjectOfType<jSpawnMangager>().LevelName = LEVEL;
                 SpawnPool level = GameKit.Add<SpawnPool>(LEVEL);
                 level.prefabList.AddRange(levelPrefabs);
@@ -206,7 +206,7 @@ namespace Tests.Game
             Assert.Equal(9, jCharInterface.instance.myHP);
 
             jPowerUpManager.instance.SetPowerUp(PowerUpType.SHIELD, true, 100f);
-            for (int i = 0; i < 300; i++) { HostLoop.Step(); if (i % 10 == 0) foreach (BrantBullet bb in Object.FindObjectsOfType<BrantBullet>()) System.Console.WriteLine("DBG " + i + " " + bb.transform.position + " v=" + bb.GetComponent<Rigidbody>().velocity + " hit=" + FightKit.Get(bb, "hitEnemies") + " brant=" + spawned.position + " kill=" + FightKit.Get(spawned.GetComponent<jEnemy>(), "KillEnemy") + " sh=" + jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.SHIELD)); }
+            HostLoop.RunSeconds(6f);
             Assert.False(spawned.gameObject.activeSelf);
             Assert.Equal(9, jCharInterface.instance.myHP);
             Assert.True(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.SHIELD));

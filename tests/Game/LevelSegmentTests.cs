@@ -8,6 +8,9 @@ namespace Tests.Game
     {
         internal const int DRAGON_LAYER = 8;
 
+        /// <summary>Whether the run scenes built next hold Syd instead of Stan.</summary>
+        internal static bool PlaySyd;
+
         /// <summary>
         /// A dragon prefab as the level holds it: one segment per stage file, each segment's first
         /// chunk holding the stage data and a body with one builder segment.
@@ -20,6 +23,7 @@ namespace Tests.Game
             {
                 ChunkObject chunk = GameKit.Add<ChunkObject>(stage, dragon.transform);
                 chunk.StageData = Resources.Load<TextAsset>("Stages/" + stage);
+                drag.DragonTexture = new Material((Shader)null);
                 chunk.Body = HostLoop.CreatePrefab(stage + " Body");
                 jBuilderSegement seg = GameKit.Add<jBuilderSegement>("Segment", chunk.Body.transform);
                 new GameObject("Spine").transform.SetParent(seg.transform, false);
@@ -49,9 +53,21 @@ namespace Tests.Game
         internal static void BuildRunScene()
         {
             FightKit.BuildRun(1);
+            if (PlaySyd)
+            {
+                // The player object as Syd's run scene holds it: her movement in place of Stan's.
+                GameObject player = Object.FindObjectOfType<jCharacterMovement>().gameObject;
+                Object.DestroyImmediate(player.GetComponent<jCharacterMovement>());
+                jSydneyMovement syd = player.AddComponent<jSydneyMovement>();
+                syd.KillAura = Aura("Kill Aura", player.transform);
+                syd.HeadAura = Aura("Head Aura", player.transform);
+                FightKit.Wire(syd).enabled = false;
+            }
             jBaseMovement movement = Object.FindObjectOfType<jBaseMovement>();
             GameKit.Set(movement, "bootEquips", new jBaseMovement.BootEquip[3]);
             GameKit.Set(movement, "RayCastMask", (LayerMask)(1 << DRAGON_LAYER));
+            // The scene's tuning of the held-jump lift (the script's default is far stronger).
+            GameKit.Set(movement, "DefaultJumpForceOverTimeVector", new Vector3(5f, 100f, 0f));
             foreach (string chute in new[] { "ChuteOverlay", "ChuteRainbowOverlay" })
             {
                 GameObject art = Resources.Load<GameObject>("CharOverlays/" + chute);
@@ -71,6 +87,21 @@ namespace Tests.Game
                     }
                 }
             }
+            jUIControl ui = Object.FindObjectOfType<jUIControl>();
+            ui.HUD.altSegments = new Transform[6];
+            for (int i = 0; i < ui.HUD.altSegments.Length; i++)
+            {
+                ui.HUD.altSegments[i] = new GameObject("Alt Segment").transform;
+                new GameObject("Top").transform.SetParent(ui.HUD.altSegments[i], false);
+                new GameObject("Bottom").transform.SetParent(ui.HUD.altSegments[i], false);
+            }
+            ui.HUD.altDotAnimator.transform.SetParent(ui.transform, false);
+            var checklists = new System.Collections.Generic.List<SkydiveChecklist.ChecklistDragonList>();
+            for (int i = 0; i < 6; i++)
+            {
+                checklists.Add(new SkydiveChecklist.ChecklistDragonList { list = new System.Collections.Generic.List<SkydiveChecklist.ChecklistDragon>() });
+            }
+            GameKit.Set(ui.HUD.skydiveChecklist, "checklistDragonsPerWorld", checklists);
             CameraManager cam = Object.FindObjectOfType<CameraManager>();
             cam.speedLinesSprite.gameObject.AddComponent<AudioSource>();
             jSpawnMangager spawner = Object.FindObjectOfType<jSpawnMangager>();
@@ -91,9 +122,25 @@ namespace Tests.Game
                 sky.skyArray[i].SkyTexturesStrings = new[] { "Sky" + (i + 1) + " A", "Sky" + (i + 1) + " B" };
                 sky.skyArray[i].GroundPrefabName = "Ground" + (i + 1);
                 sky.skyArray[i].cylinderTF.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-                GameObject ground = Resources.Load<GameObject>("SkyGrounds/Ground" + (i + 1));
-                GameKit.Add<tk2dSprite>("Sprite", ground.transform);
+                // Each ground holds its sprites: the ground and the fake near one.
+                Transform ground = Resources.Load<GameObject>("SkyGrounds/Ground" + (i + 1)).transform;
+                GameKit.Add<tk2dSprite>("Ground", ground);
+                GameKit.Add<tk2dSprite>("Fake Ground", ground);
             }
+        }
+
+        static AuraScript Aura(string name, Transform player)
+        {
+            GameObject aura = new GameObject(name);
+            aura.transform.SetParent(player, false);
+            aura.AddComponent<BoxCollider>().isTrigger = true;
+            aura.AddComponent<MeshRenderer>();
+            aura.AddComponent<tk2dAnimatedSprite>();
+            FightKit.Wire(aura.AddComponent<jFadeMe>());
+            AuraScript script = FightKit.Wire(aura.AddComponent<AuraScript>());
+            script.flameMeshRenderer.gameObject.AddComponent<LarryFireMatScript>();
+            script.flameMeshRenderer.sharedMaterial = new Material((Shader)null);
+            return script;
         }
 
         /// <summary>
@@ -113,7 +160,10 @@ namespace Tests.Game
                 string levelName = "World-" + (w + 1);
                 HostLoop.RegisterScene(w + 2, levelName, () =>
                 {
+                    // The level pool is kept through scene loads (UnloadWorld destroys it), so what
+                    // it spawns, and the player on a dragon's head, stay with it.
                     SpawnPool pool = GameKit.Add<SpawnPool>(levelName);
+                    Object.DontDestroyOnLoad(pool.gameObject);
                     GameObject scraps = HostLoop.CreatePrefab("ScrapGroup");
                     scraps.AddComponent<tk2dSprite>();
                     pool.prefabList.Add(scraps.transform);
@@ -127,6 +177,13 @@ namespace Tests.Game
                     GameKit.Set(level, "LevelName", levelName);
                     GameKit.Set(level, "WorldNum", w + 1);
                     GameKit.Set(level, "DragonsInLevel", dragons);
+                    GameObject topDowns = HostLoop.CreatePrefab("TopDowns");
+                    jTopDown3D layer = topDowns.AddComponent<jTopDown3D>();
+                    layer.DragonsInPool = new[] { new jTopDown3D.Drag3D { myRenderer = GameKit.Add<MeshRenderer>("Dragon", topDowns.transform) } };
+                    jTopDown3DColTrigger touch = layer.DragonsInPool[0].myRenderer.gameObject.AddComponent<jTopDown3DColTrigger>();
+                    touch.TopDownControl = layer;
+                    touch.DragIndex = 0;
+                    GameKit.Set(level, "TopDowns", topDowns.transform);
                 });
             }
             // The project's physics settings.
@@ -139,6 +196,34 @@ namespace Tests.Game
             UnityEngine.SceneManagement.SceneManager.LoadScene(1);
             jCharInterface.instance.movement.enabled = true;
             HostLoop.Run(1);
+        }
+
+        /// <summary>World 1 loaded and the hero landed on its first dragon, running.</summary>
+        internal static void LandOnDragon1_1(bool syd = false)
+        {
+            PlaySyd = syd;
+            LoadRun(new[] { Dragon("Dragon1-1", "Dragon1-1 A", "Dragon1-1 B") });
+            PlaySyd = false;
+            jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
+            HostLoop.Run(5);
+            // The ship opens and the hero jumps off onto the dragon's first segment.
+            jCharInterface.instance.StartFirstLanding();
+            HostLoop.RunSeconds(8f);
+        }
+
+        /// <summary>The end of a head fight: locked on the head, then the jump-off into the dive.</summary>
+        internal static void JumpOffTheHead()
+        {
+            GameObject head = new GameObject("Dragon Head");
+            head.transform.SetParent(PathologicalGames.PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform, false);
+            head.transform.position = jCharInterface.instance.transform.position;
+            jCharInterface.instance.movement.SetHeadTarget(head);
+            jCharInterface.instance.movement.LockMeToHead();
+            HostLoop.Run(2);
+            // DragonHeadSequence.DoJumpOff
+            jCharInterface.instance._rigidbody.isKinematic = false;
+            jCharInterface.instance._transform.parent = null;
+            jSpawnMangager.m_instance.StartSkyDive();
         }
 
         static Vector3[] Spawned(string prefab)
@@ -171,6 +256,36 @@ namespace Tests.Game
             Assert.Equal(first + Vector3.right * 1000f, second);
             Vector3 lift = new Vector3(0f, 150f, 0f);
             Assert.Equal(new[] { first + Vector3.right * 300f + lift, first + Vector3.right * 600f + lift, second + Vector3.right * 200f + lift }, Spawned("ScrapGroup"));
+        }
+
+        // G9: the landings after the first, from the skydive.
+        [Fact]
+        public void Touching_a_dragon_seen_below_in_the_skydive_lands_on_that_dragon()
+        {
+            GameKit.Reset();
+            SkydiveTests.StartWorld1(-8000f, Dragon("Dragon1-1", "Dragon1-1 A"), Dragon("Dragon1-2", "Dragon1-1 B"));
+            LevelSegmentTests.JumpOffTheHead();
+            GameKit.Player.HostHold("Jump", true);
+            jBaseMovement hero = jCharInterface.instance.movement;
+            // The first top-down layer of the world's other dragons shows straight below.
+            HostLoop.Run(1);
+            jTopDown3D layer = Object.FindObjectOfType<jTopDown3D>();
+            Assert.Equal("Dragon1-2", layer.DragonsInPool[0].myInfo.name);
+            for (int i = 0; i < 1500 && hero.transform.position.y > layer.transform.position.y; i++)
+            {
+                HostLoop.Run(1);
+            }
+            // The hero's skydive box reaches the dragon's back (the engine's trigger message).
+            Collider skydiveBox = (Collider)typeof(jBaseMovement).GetField("SkydiveBox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hero);
+            layer.GetComponentInChildren<jTopDown3DColTrigger>().SendMessage("OnTriggerEnter", skydiveBox);
+            HostLoop.RunSeconds(8f);
+
+            jSpawnMangager sm = jSpawnMangager.m_instance;
+            Assert.Equal(jBaseMovement.eMovementMode.RUN, hero.movementMode);
+            Assert.Equal("Dragon1-2", sm.ActiveStage[0].szActiveDragon);
+            Assert.Equal("1-2", sm.currentDragonName);
+            Assert.Null(sm.DragonsInLevel[1]);
+            Assert.Contains(sm.ActiveStage[0].Body.transform.position + new Vector3(200f, 150f, 0f), Spawned("ScrapGroup"));
         }
     }
 }

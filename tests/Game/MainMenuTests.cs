@@ -46,6 +46,7 @@ namespace Tests.Game
             GameKit.Set(shelves, "cabinetPrefab", cabinet);
             GameKit.Set(shelves, "shelfPrefab", cabinet);
             GameKit.Set(shelves, "scrapTable", table);
+            GameKit.Set(shelves, "scrapPrefab", Art<AppraiserScrap>("Scrap", s => { }).gameObject);
             AppraiserShelves.SimpleCabinetData scraps = new AppraiserShelves.SimpleCabinetData();
             scraps.numPages = 3;
             GameKit.Set(shelves, "scrapsCabinetData", scraps);
@@ -53,18 +54,15 @@ namespace Tests.Game
             powerups.powerupsPg1 = table.powerupList.ConvertAll(data => Art<AppraiserPowerup>(data.displayName, p => p.powerupType = data.powerupType)).ToArray();
             powerups.powerupsPg2 = powerups.powerupsPg3 = new AppraiserPowerup[0];
             GameKit.Set(shelves, "powerupCabinatData", powerups);
-            AppraiserShelves.TeethCabinetData teeth = new AppraiserShelves.TeethCabinetData();
-            teeth.teeth = table.toothList.ConvertAll(data => Art<AppraiserTooth>(data.displayName, t => t.toothType = data.toothType)).ToArray();
-            GameKit.Set(shelves, "teethCabinetData", teeth);
-            AppraiserShelves.EggCabinetData eggs = new AppraiserShelves.EggCabinetData();
-            eggs.eggs = table.eggList.ConvertAll(data => Art<AppraiserEgg>(data.displayName, e => e.dragon = data.eggType)).ToArray();
-            GameKit.Set(shelves, "eggsCabinetData", eggs);
             AppraiserScreen screen = GameKit.Add<AppraiserScreen>("Screen", room.transform);
             GameKit.Set(screen, "scrapTable", table);
+            GameKit.Set(screen, "shelves", shelves);
+            GameKit.Set(screen, "appraiserRoom", room);
             GameKit.Set(screen, "topItemsTransform", Items(screen.transform, "TopItems", 5));
             GameKit.Set(screen, "bottomItemsTransform", Items(screen.transform, "BottomItems", 5));
             AppraiserWaterTank tank = GameKit.Add<AppraiserWaterTank>("WaterTank", room.transform);
             GameKit.Set(tank, "scrapTable", table);
+            GameKit.Set(tank, "screen", screen);
             AppraiserWaterTank.TankUpgradeData[] levels = new AppraiserWaterTank.TankUpgradeData[table.waterTankUpgrades.Count];
             for (int i = 0; i < levels.Length; i++)
             {
@@ -79,6 +77,7 @@ namespace Tests.Game
             GameKit.Set(menu, "cameraAnimator", cam.GetComponent<Animator>());
             GameKit.Set(menu, "appraiserRoom", room);
             GameKit.Set(menu, "mainMenuPause", pause);
+            GameKit.Set(menu, "optionsScreen", Options());
             GameObject scrap = HostLoop.CreatePrefab("PhysicsScrap");
             scrap.AddComponent<tk2dSprite>();
             scrap.AddComponent<Rigidbody>();
@@ -89,7 +88,6 @@ namespace Tests.Game
             GameKit.Set(syd, "scrapTable", table);
             GameKit.Set(stan, "scrapTable", table);
             GameKit.Set(menu, "lobbyCharacters", new[] { FightKit.Wire(syd), FightKit.Wire(stan) });
-            GameKit.Add<Animator>("Logo").gameObject.AddComponent<LogoAnim>();
             GameKit.Set(pause, "mainMenu", menu);
             FightKit.Wire(menu, 2);
             FightKit.Wire(pause);
@@ -116,6 +114,24 @@ namespace Tests.Game
             return sound;
         }
 
+        /// <summary>
+        /// The lobby's options screen: its option groups with their options, the rest blank.
+        /// </summary>
+        static OptionsScreen Options()
+        {
+            OptionsScreen screen = GameKit.Add<CanvasGroup>("Options").gameObject.AddComponent<OptionsScreen>();
+            foreach ((string field, int count) in new[] { ("musicStyle", 3), ("hudStyle", 3), ("gameModeFull", 4), ("gameModeNoob", 2) })
+            {
+                OptionsScreen.OptionsGroup group = new OptionsScreen.OptionsGroup { options = new OptionsScreen.Option[count] };
+                for (int i = 0; i < count; i++)
+                {
+                    group.options[i] = FightKit.Wire(new OptionsScreen.Option());
+                }
+                GameKit.Set(screen, field, FightKit.Wire(group));
+            }
+            return FightKit.Wire(screen, 3);
+        }
+
         static T Art<T>(string name, System.Action<T> set) where T : Component
         {
             GameObject prefab = HostLoop.CreatePrefab(name);
@@ -131,7 +147,7 @@ namespace Tests.Game
             holder.SetParent(parent, false);
             for (int i = 0; i < count; i++)
             {
-                GameKit.Add<tk2dSprite>(group + " " + i, holder);
+                GameKit.Add<SuperTextMesh>("Text", GameKit.Add<tk2dSprite>(group + " " + i, holder).transform);
             }
             return holder;
         }
@@ -144,11 +160,12 @@ namespace Tests.Game
         /// <summary>
         /// Loads the main menu and plays the title through to the lobby (Confirm at the title).
         /// </summary>
-        public static MainMenu ToLobby()
+        public static MainMenu ToLobby(System.Action<SavedGameManager> saved = null)
         {
             GameKit.Reset();
             MainMenu menu = null;
             GameKit.LoadScene(() => menu = Build());
+            saved?.Invoke(SavedGameManager.instance);
             HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
             HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE + 1, "World1", null);
             HostLoop.RunSeconds(20f);
@@ -186,8 +203,41 @@ namespace Tests.Game
             HostLoop.RunSeconds(15f);
 
             Assert.Equal(0, SavedGameManager.instance.GetActiveCharacter());
+            Assert.False(SavedGameManager.instance.GetSydQueueAnimatedLobby());
             Assert.True(SceneManager.GetSceneByBuildIndex(LoadingManager.MAIN_LOADER_SCENE).isLoaded);
             Assert.Null(Object.FindObjectOfType<MainMenu>());
+        }
+
+        // Lobby scraps: one physics scrap per saved type counted at least numForLobby times, none
+        // for chunks or ignored scraps. Poses: a queued animation shows Syd animated; any scraps
+        // give Stan one of his random poses instead of the default.
+        [Fact]
+        public void The_lobby_shows_the_saves_scraps_and_poses_and_Cancel_goes_back_to_the_title()
+        {
+            MainMenu menu = Lobby.ToLobby(save =>
+            {
+                save.StoreScraps(new System.Collections.Generic.Dictionary<string, int>
+                {
+                    { "SCR_Lamp", 2 }, { "KA-GEL-EH", 0 }, { "SCR_BlackChunks", 5 }, { "SCR_Debug", 3 },
+                });
+                save.StoreSydQueueAnimatedLobby(true);
+            });
+
+            Transform scraps = (Transform)DeathScreenTests.Get(menu, "scrapContainer");
+            Assert.Equal(1, scraps.childCount);
+            Assert.Equal("SCR_Lamp", scraps.GetChild(0).name);
+            LobbyCharacter[] figures = (LobbyCharacter[])DeathScreenTests.Get(menu, "lobbyCharacters");
+            Assert.True(((GameObject)DeathScreenTests.Get(figures[0], "animated")).activeSelf);
+            SpriteRenderer stan = (SpriteRenderer)DeathScreenTests.Get(figures[1], "spriteRenderer");
+            Assert.True(stan.gameObject.activeSelf);
+            Assert.Contains(stan.sprite, (Sprite[])DeathScreenTests.Get(figures[1], "randomSprites"));
+
+            GameKit.Press("Cancel", 1);
+            HostLoop.RunSeconds(10f);
+            Assert.Equal(MainMenu.MainMenuState.Transition, Lobby.State(menu));
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(10f);
+            Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
         }
     }
 }

@@ -82,6 +82,8 @@ namespace Tests.Game
             Assert.Equal(jMusic.FADER_MIN, Fader(mixer, "Level Full Band"));
             Assert.Equal(-2f, Fader(mixer, "Combo Notes"));
             Assert.Null(HostLoop.LastException);
+            OptionsSettings.musicStyle = MusicStyle.Random;
+            OptionsSettings.musicVol = OptionsSettings.sfxVol = 1f;
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Game
@@ -54,10 +53,10 @@ namespace Tests.Game
             Assert.Equal(0f, Time.timeScale);
             Assert.True(jCharInterface.instance.deadCuzQuit);
         }
-    
+
         // G6, in the lobby
         [Fact]
-        public void Pause_in_the_lobby_holds_its_input_Cancel_resumes_and_a_confirmed_Quit_quits_the_game()
+        public void Pause_in_the_lobby_holds_its_input_Cancel_resumes_Options_opens_them_and_a_confirmed_Quit_quits()
         {
             MainMenu menu = Lobby.ToLobby();
             MainMenuPause pause = Object.FindObjectOfType<MainMenuPause>();
@@ -65,11 +64,19 @@ namespace Tests.Game
             GameKit.Press("Pause", 2);
             Assert.True(pause.pauseScreenOpen);
             Push("Move Horizontal", 1f);
-            Assert.Equal(Character.Syd, menu.lastSelectedCharacter);
+            Assert.Equal(MainMenu.LobbySelection.None, DeathScreenTests.Get(menu, "currentSelection"));
             GameKit.Press("Cancel", 2);
             Assert.False(pause.pauseScreenOpen);
             Push("Move Horizontal", 1f);
             Assert.Equal(Character.Stan, menu.lastSelectedCharacter);
+
+            GameKit.Press("Pause", 2);
+            Push("Move Vertical", -1f);
+            GameKit.Press("Confirm", 2);
+            Assert.False(pause.pauseScreenOpen);
+            Assert.Equal(MainMenu.MainMenuState.Options, Lobby.State(menu));
+            GameKit.Press("Cancel", 2);
+            Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
 
             GameKit.Press("Pause", 2);
             Push("Move Vertical", 1f);
@@ -83,6 +90,34 @@ namespace Tests.Game
             Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
             Assert.True(Application.HostQuitRequested);
+        }
+
+        // The reset bubble (opened from the options as ConfirmResetData): confirmed, the save is
+        // deleted and the lobby goes back to the title, rebuilding from the empty save.
+        [Fact]
+        public void A_confirmed_reset_deletes_the_save_and_takes_the_lobby_back_to_the_title()
+        {
+            MainMenu menu = Lobby.ToLobby(save => save.StoreScraps(new System.Collections.Generic.Dictionary<string, int> { { "SCR_Lamp", 2 } }));
+            MainMenuPause pause = Object.FindObjectOfType<MainMenuPause>();
+            SavedGameManager.instance.SaveGameData();
+            Assert.True(System.IO.File.Exists("Saves/Local/EarthNight.sav"));
+
+            pause.ConfirmResetData(0);
+            HostLoop.Run(2);
+            Assert.Equal("RESET", ((UILabel)DeathScreenTests.Get(pause, "confirmQuitLabel")).text);
+            Push("Move Vertical", 1f);
+            GameKit.Press("Confirm", 2);
+            HostLoop.RunSeconds(10f);
+
+            Assert.False(System.IO.File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.Empty(SavedGameManager.instance.GetScraps());
+            Assert.False(pause.pauseScreenOpen);
+            Assert.True(MainMenu.doingDataReset);
+            GameKit.Press("Confirm", 1);
+            HostLoop.RunSeconds(10f);
+            Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
+            Assert.False(MainMenu.doingDataReset);
+            Assert.Equal(0, ((Transform)DeathScreenTests.Get(menu, "scrapContainer")).childCount);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Tests.Game
         /// <summary>
         /// The run in world 1, with the marker of the way into world 2 below the dragons.
         /// </summary>
-        static LoadNextWorld StartWorld1(float markerY)
+        internal static LoadNextWorld StartWorld1(float markerY, params GameObject[] world1)
         {
             LoadNextWorld marker = null;
             LevelSegmentTests.LoadRun(() =>
@@ -26,24 +26,10 @@ namespace Tests.Game
                 jLevelManager levels = Object.FindObjectOfType<jLevelManager>();
                 levels.NextWorldObjs = new[] { marker.transform };
                 GameKit.Set(Object.FindObjectOfType<jBaseMovement>(), "loadNextWorldLayer", (LayerMask)(1 << NEXT_WORLD_LAYER));
-            }, new[] { LevelSegmentTests.Dragon("Dragon1-1", "Dragon1-1 A") }, new[] { LevelSegmentTests.Dragon("Dragon2-1", "Dragon1-1 B") });
+            }, world1, new[] { LevelSegmentTests.Dragon("Dragon2-1", "Dragon1-1 B") });
             jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
             HostLoop.Run(5);
             return marker;
-        }
-
-        /// <summary>The end of a head fight: locked on the head, then the jump-off into the dive.</summary>
-        static void JumpOffTheHead()
-        {
-            GameObject head = new GameObject("Dragon Head");
-            head.transform.position = jCharInterface.instance.transform.position;
-            jCharInterface.instance.movement.SetHeadTarget(head);
-            jCharInterface.instance.movement.LockMeToHead();
-            HostLoop.Run(2);
-            // DragonHeadSequence.DoJumpOff
-            jCharInterface.instance._rigidbody.isKinematic = false;
-            jCharInterface.instance._transform.parent = null;
-            jSpawnMangager.m_instance.StartSkyDive();
         }
 
         // G7
@@ -51,13 +37,53 @@ namespace Tests.Game
         public void The_skydive_from_a_dead_dragon_falls_into_the_next_world_which_loads_its_dragons()
         {
             GameKit.Reset();
-            var err = new System.IO.StringWriter(); System.Console.SetError(err);
-            StartWorld1(-2500f);
-            JumpOffTheHead();
+            LoadNextWorld marker = StartWorld1(-1500f, LevelSegmentTests.Dragon("Dragon1-1", "Dragon1-1 A"));
+            LevelSegmentTests.JumpOffTheHead();
             GameKit.Player.HostHold("Jump", true);
-            for (int i = 0; i < 15; i++) { HostLoop.RunSeconds(2f); System.IO.File.WriteAllText("/tmp/g7.log", err.ToString()); err.WriteLine("S " + jCharInterface.instance.transform.position + " v " + jCharInterface.instance._rigidbody.velocity + " " + jCharInterface.instance.movement.movementMode + " " + jCharInterface.instance.movement.diveState + " hold " + jCharInterface.instance.movement.skydiveHoldingJump + " dist " + jCharInterface.instance.movement.distanceToNextWorld + " world " + LanteRia.Singleton<LoadingManager>.instance.currentWorld + " " + LoadingManager.LOADING); }
-            System.IO.File.WriteAllText("/tmp/g7.log", err.ToString());
+            HostLoop.RunSeconds(4f);
+            jBaseMovement diver = jCharInterface.instance.movement;
+            Assert.Equal(jBaseMovement.eDiveState.DIVING, diver.diveState);
+            Assert.True(diver.skydiveHoldingJump);
+
+            HostLoop.RunSeconds(20f);
+            Assert.False(marker.gameObject.activeSelf);
             Assert.Equal(2, LanteRia.Singleton<LoadingManager>.instance.currentWorld);
+            Assert.Equal(2, jLevelManager.m_Instance.nWorld);
+            Assert.False(SceneManager.GetSceneByBuildIndex(2).isLoaded);
+            Assert.True(SceneManager.GetSceneByBuildIndex(3).isLoaded);
+            Assert.Equal("World-2", jSpawnMangager.m_instance.LevelName);
+            Assert.Equal("Dragon2-1", jSpawnMangager.m_instance.DragonsInLevel[0].name);
+            Assert.Equal(jBaseMovement.eMovementMode.DIVE, diver.movementMode);
+            Assert.False(diver.preventSkydiveInput);
+            Assert.False(LoadingManager.LOADING);
+        }
+
+        [Fact]
+        public void The_skydive_camera_opens_from_179_to_90_degrees_then_hands_over_to_the_run_camera_and_turns_off()
+        {
+            GameKit.Reset();
+            LevelSegmentTests.LoadRun();
+            Camera sd = new GameObject("SD Cam").AddComponent<Camera>();
+            TempSDCam sdCam = sd.gameObject.AddComponent<TempSDCam>();
+            sdCam.SetRunCam(CameraManager.instance);
+            HostLoop.Run(1);
+
+            sdCam.CamIntro();
+            HostLoop.Run(1);
+            Assert.True(sd.fieldOfView > 170f);
+            HostLoop.RunSeconds(4f);
+            Assert.Equal(90f, sd.fieldOfView, 2);
+
+            Camera run = CameraManager.instance.GetComponent<Camera>();
+            run.fieldOfView = 60f;
+            sdCam.StartCoroutine(sdCam.EndSD());
+            HostLoop.RunSeconds(6.5f);
+            // Matched to the run camera; its own follow then moved it one step (2%) toward the hero.
+            Vector3 hero = jCharInterface.instance.transform.position;
+            Assert.True(Vector3.Distance(sd.transform.position, run.transform.position) <= Vector3.Distance(hero, run.transform.position) * 0.021f);
+            Assert.Equal(60f, sd.fieldOfView);
+            Assert.False(sd.enabled);
+            Assert.False(sdCam.enabled);
         }
     }
 }

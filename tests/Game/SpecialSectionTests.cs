@@ -1,6 +1,8 @@
+using System.Linq;
 using PathologicalGames;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Rendering;
 using Xunit;
 
 namespace Tests.Game
@@ -18,10 +20,11 @@ namespace Tests.Game
 
         // A pocket section as its prefab holds it: the doorway trigger, the room (sprites, floor,
         // entry point, the warp at its far end).
-        static Room PocketRoom(Vector3 doorway, bool startsLocked = false)
+        static Room PocketRoom(Vector3 doorway, bool startsLocked = false, Transform owner = null)
         {
             Room room = new Room();
             GameObject go = new GameObject("Pocket Section");
+            go.transform.SetParent(owner, false);
             go.transform.position = doorway;
             BoxCollider door = go.AddComponent<BoxCollider>();
             door.size = Vector3.one * 20f;
@@ -98,7 +101,7 @@ namespace Tests.Game
             Assert.Equal(jUIControl.PauseMode.PauseDisabled, jUIControl.m_Instance.pauseMode);
             Assert.False(player._rigidbody.isKinematic);
 
-            // The warp at the room's end, touched once, brings back normal time and the camera.
+            // The warp at the room's end brings back normal time, the camera and the run.
             player.transform.position = room.warp.transform.position;
             HostLoop.RunSeconds(2f);
             Assert.Equal(1f, Time.timeScale);
@@ -157,12 +160,6 @@ namespace Tests.Game
                 inside = GameKit.Add<BoxCollider>("Inside Floor", platform.transform);
                 inside.transform.position = new Vector3(0f, -500f, 0f);
                 GameKit.Set(platform, "colliders", new[] { inside });
-                foreach (string field in new[] { "deepBGs", "BGs", "insidePlats", "FGs", "topPlats", "FG2F", "topPlats2F" })
-                {
-                    GameKit.Set(platform, field, new Transform[0]);
-                }
-                GameKit.Set(platform, "shadowBoxes", new MeshRenderer[0]);
-                GameKit.Set(platform, "shadowBoxes2F", new MeshRenderer[0]);
                 BoxCollider entrance = GameKit.Add<BoxCollider>("Entrance", platform.transform);
                 entrance.transform.position = new Vector3(100f, 0f, 0f);
                 entrance.isTrigger = true;
@@ -202,18 +199,12 @@ namespace Tests.Game
                 GameKit.Set(platform, "defractured", true);
                 inside = GameKit.Add<BoxCollider>("Inside Floor", platform.transform);
                 GameKit.Set(platform, "colliders", new[] { inside });
-                foreach (string field in new[] { "deepBGs", "BGs", "insidePlats", "FGs", "topPlats", "FG2F", "topPlats2F" })
-                {
-                    GameKit.Set(platform, field, new Transform[0]);
-                }
                 shadow = GameKit.Add<tk2dSprite>("Shadow", platform.transform);
                 GameKit.Set(platform, "shadowBoxes", new[] { shadow.GetComponent<MeshRenderer>() });
-                GameKit.Set(platform, "shadowBoxes2F", new MeshRenderer[0]);
                 BoxCollider blockBox = GameKit.Add<BoxCollider>("Block", platform.transform);
                 blockBox.transform.position = new Vector3(200f, 0f, 0f);
                 blockBox.isTrigger = true;
                 block = blockBox.gameObject.AddComponent<BlockPlatformBlock>();
-                GameKit.Set(block, "killScrapPrefabs", new Transform[0]);
             });
             // The player is inside the cave: its entrance switched the inside colliders on.
             inside.GetComponentInParent<BlockCavePlatform>().PlayerEnterColliderSwitch();
@@ -236,55 +227,176 @@ namespace Tests.Game
             Assert.Null(HostLoop.LastException);
         }
 
-        [Fact]
-        public void Without_the_city_key_the_earthnight_gate_stays_shut_and_its_camera_zone_is_off()
+        // An EarthNight gate as its stage prefab holds it: shaking door parts, particles, the cave
+        // entrance it opens, its camera zone and the pocket section behind it.
+        static EarthnightGate GatePrefab()
         {
-            GameKit.Reset();
-            SpawnPool pool = null;
-            jCharInterface player = null;
             GameObject gatePrefab = HostLoop.CreatePrefab("EarthNight Gate");
-            gatePrefab.AddComponent<AudioSource>();
+            gatePrefab.AddComponent<AudioSource>().clip = new AudioClip { name = "Gate Rumble", length = 20f };
             BoxCollider gateZone = gatePrefab.AddComponent<BoxCollider>();
             gateZone.size = Vector3.one * 20f;
             gateZone.isTrigger = true;
-            EarthnightGate prefabGate = gatePrefab.AddComponent<EarthnightGate>();
+            EarthnightGate gate = gatePrefab.AddComponent<EarthnightGate>();
             foreach (string field in new[] { "underTransform", "doorMoveTransform", "doorShakeTransform", "ballTransform" })
             {
-                GameKit.Set(prefabGate, field, GameKit.Add<Transform>(field, gatePrefab.transform));
+                GameKit.Set(gate, field, new GameObject(field) { transform = { parent = gatePrefab.transform } }.transform);
             }
             foreach (string field in new[] { "particlesTop", "particlesBottom", "particlesInitialOpen" })
             {
-                GameKit.Set(prefabGate, field, GameKit.Add<ParticleSystem>(field, gatePrefab.transform));
+                GameKit.Set(gate, field, GameKit.Add<ParticleSystem>(field, gatePrefab.transform));
             }
-            GameKit.Set(prefabGate, "blockCaveEntrance", GameKit.Add<BoxCollider>("Block Cave Entrance", gatePrefab.transform));
+            GameKit.Set(gate, "blockCaveEntrance", GameKit.Add<BoxCollider>("Block Cave Entrance", gatePrefab.transform));
             BoxCollider camZone = GameKit.Add<BoxCollider>("Cam Zone", gatePrefab.transform);
             camZone.isTrigger = true;
-            GameKit.Set(prefabGate, "camEventTrig", camZone.gameObject.AddComponent<CameraEventTrigger>());
-            GameKit.Set(prefabGate, "distToZoom", camZone.gameObject.AddComponent<DistanceToZoom>());
+            CameraEventTrigger camTrigger = camZone.gameObject.AddComponent<CameraEventTrigger>();
+            camTrigger.camEventName = "GATE ZONE";
+            GameKit.Set(gate, "camEventTrig", camTrigger);
+            GameKit.Set(gate, "distToZoom", camZone.gameObject.AddComponent<DistanceToZoom>());
+            GameKit.Set(gate, "pocketSection", PocketRoom(new Vector3(600f, 0f, 0f), true, gatePrefab.transform).pocket);
+            return gate;
+        }
+
+        // The run with the power-up manager and its HUD, holding the power-up given (picked up).
+        static SpawnPool PowerUpScene(PowerUpType? held)
+        {
+            SpawnPool pool = null;
+            GameObject slotPrefab = HostLoop.CreatePrefab("PowerUp Slot");
+            slotPrefab.AddComponent<SortingGroup>();
+            slotPrefab.AddComponent<AudioSource>();
+            jUIPowerUpSlot slot = slotPrefab.AddComponent<jUIPowerUpSlot>();
+            slot.mySprite = GameKit.Add<tk2dClippedSprite>("Icon", slotPrefab.transform);
+            slot.myOutline = GameKit.Add<tk2dSprite>("Outline", slotPrefab.transform);
             GameKit.LoadScene(() =>
             {
                 Program.BuildBootScene();
                 SetPieceKit.UI();
                 SetPieceKit.Camera(new Vector3(0f, 0f, -100f));
-                player = SetPieceKit.Player(new Vector3(-1000f, 0f, 0f));
-                GameKit.Add<jUIPowerUpManager>("PowerUp HUD");
-                GameKit.Set(GameKit.Add<jPowerUpManager>("PowerUp Manager"), "pickupSFX", new System.Collections.Generic.List<jPowerUpManager.PowerupSFX>());
+                SoundSettings sound = ScriptableObject.CreateInstance<SoundSettings>();
+                sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { name = "Pickup", length = 1f }) };
+                SetPieceKit.Music(new AudioMixer(), sound);
+                SetPieceKit.Player(new Vector3(-1000f, 0f, 0f));
+                GameKit.Add<jUIPowerUpManager>("PowerUp HUD").PowerUpSlotPrefab = slotPrefab;
+                jPowerUpManager powerups = GameKit.Add<jPowerUpManager>("PowerUp Manager");
+                powerups.PowerUpList = new[] { PowerUpType.CITY_KEY, PowerUpType.FABERGE_COMPLETE }.Select(type => new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.UPGRADED, PowerupTime = 30f }).ToArray();
                 pool = GameKit.Add<SpawnPool>("World-5");
             });
             LoadingManager.instance.currentWorld = 5;
+            if (held.HasValue)
+            {
+                jPowerUpManager.instance.SetPowerUp(held.Value, true);
+            }
+            return pool;
+        }
 
-            EarthnightGate gate = pool.Spawn(prefabGate, new Vector3(200f, 0f, 0f), Quaternion.identity);
+        [Fact]
+        public void The_city_key_opens_the_earthnight_gate_in_stopped_time_and_unlocks_its_pocket_section()
+        {
+            GameKit.Reset();
+            SpawnPool pool = PowerUpScene(PowerUpType.CITY_KEY);
+            EarthnightGate gate = pool.Spawn(GatePrefab(), new Vector3(200f, 0f, 0f), Quaternion.identity);
+            PocketSection pocket = gate.GetComponentInChildren<PocketSection>();
+            Assert.True(pocket.locked);
+            Assert.True(gate.GetComponentInChildren<CameraEventTrigger>().enabled);
+
+            jCharInterface.instance.transform.position = new Vector3(200f, 0f, 0f);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(CameraManager.instance.CameraEventExists("GATE ZONE"));
+            Assert.Equal(BlockCollisionsType.BlockAll, jCharInterface.instance.blockCollisionsType);
+            Assert.True(gate.GetComponent<AudioSource>().isPlaying);
+
+            HostLoop.RunSeconds(9f);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(pocket.locked);
+            Assert.False(CameraManager.instance.CameraEventExists("GATE ZONE"));
+            Assert.True(gate.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
+            Assert.Equal(Vector3.zero, gate.transform.Find("doorMoveTransform").localPosition);
+            Assert.Equal(BlockCollisionsType.None, jCharInterface.instance.blockCollisionsType);
+            Assert.Equal(jUIControl.PauseMode.PauseEnabled, jUIControl.m_Instance.pauseMode);
+            Assert.False(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.CITY_KEY));
+            Assert.Null(HostLoop.LastException);
+        }
+
+        [Fact]
+        public void Without_the_city_key_the_earthnight_gate_stays_shut_and_its_camera_zone_is_off()
+        {
+            GameKit.Reset();
+            SpawnPool pool = PowerUpScene(null);
+            EarthnightGate gate = pool.Spawn(GatePrefab(), new Vector3(200f, 0f, 0f), Quaternion.identity);
             CameraEventTrigger trigger = gate.GetComponentInChildren<CameraEventTrigger>();
             Assert.False(trigger.enabled);
             Assert.False(trigger.GetComponent<BoxCollider>().enabled);
             Assert.True(trigger.GetComponent<DistanceToZoom>().turnedOff);
 
-            player.transform.position = new Vector3(200f, 0f, 0f);
+            jCharInterface.instance.transform.position = new Vector3(200f, 0f, 0f);
             HostLoop.RunSeconds(3f);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(gate.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
             Assert.False(gate.GetComponent<AudioSource>().isPlaying);
             Assert.Null(HostLoop.LastException);
+        }
+
+        [Fact]
+        public void With_the_complete_faberge_egg_bernice_sings_open_the_portal_to_the_pocket_section()
+        {
+            GameKit.Reset();
+            GameObject berniePrefab = HostLoop.CreatePrefab("Bernice");
+            berniePrefab.AddComponent<AudioSource>().clip = new AudioClip { name = "Bernice Song", length = 20f };
+            BoxCollider zone = berniePrefab.AddComponent<BoxCollider>();
+            zone.size = Vector3.one * 20f;
+            zone.isTrigger = true;
+            Bernice prefab = berniePrefab.AddComponent<Bernice>();
+            foreach (string field in new[] { "fabDudeA", "fabDudeB", "fabDudeC" })
+            {
+                tk2dSpriteAnimator dude = GameKit.Add<tk2dSpriteAnimator>(field, berniePrefab.transform);
+                dude.gameObject.AddComponent<tk2dSprite>();
+                GameKit.Set(prefab, field, dude.gameObject);
+            }
+            foreach (string field in new[] { "berniceAnimator", "topArmAnimator" })
+            {
+                tk2dSpriteAnimator animator = GameKit.Add<tk2dSpriteAnimator>(field, berniePrefab.transform);
+                animator.gameObject.AddComponent<tk2dSprite>();
+                GameKit.Set(prefab, field, animator);
+            }
+            GameKit.Set(prefab, "pocketSection", PocketRoom(new Vector3(600f, 0f, 0f), true, berniePrefab.transform).pocket);
+            GameKit.Set(prefab, "blockCaveEntrance", GameKit.Add<BoxCollider>("Block Cave Entrance", berniePrefab.transform));
+            BoxCollider camZone = GameKit.Add<BoxCollider>("Cam Zone", berniePrefab.transform);
+            GameKit.Set(prefab, "camEventTrig", camZone.gameObject.AddComponent<CameraEventTrigger>());
+            GameKit.Set(prefab, "distToZoom", camZone.gameObject.AddComponent<DistanceToZoom>());
+            SpawnPool pool = PowerUpScene(PowerUpType.FABERGE_COMPLETE);
+            AudioMixer mixer = (AudioMixer)typeof(jMusic).GetField("mixer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(jMusic.m_instance);
+
+            Bernice bernice = pool.Spawn(prefab, new Vector3(200f, 0f, 0f), Quaternion.identity);
+            PocketSection pocket = bernice.GetComponentInChildren<PocketSection>();
+            Assert.True(pocket.locked);
+            Assert.Equal(300f, TempKill.additionalKillDist);
+            // The player runs up on the ground, as its ground ray last saw it.
+            BoxCollider ground = GameKit.Add<BoxCollider>("Ground");
+            ground.transform.position = new Vector3(200f, -30f, 0f);
+            ground.size = new Vector3(1000f, 10f, 10f);
+            jCharInterface.instance.transform.position = new Vector3(200f, 0f, 0f);
+            Assert.True(Physics.Raycast(jCharInterface.instance.transform.position, Vector3.down, out RaycastHit hit, 600f, ~0));
+            GameKit.Set(jCharInterface.instance.movement, "HitPosition", hit);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(bernice.GetComponent<AudioSource>().isPlaying);
+            Assert.True(mixer.GetFloat("LEVEL MUSIC", out float level));
+            Assert.Equal(jMusic.FADER_MIN, level);
+            Assert.True(SavedGameManager.instance.GetHasSeenBernice());
+
+            HostLoop.RunSeconds(8f);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(pocket.locked);
+            Assert.True(bernice.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
+
+            HostLoop.RunSeconds(6f);
+            Assert.True(bernice.transform.Find("berniceAnimator").GetComponent<tk2dSpriteAnimator>().IsPlaying("PortalLadyIdle"));
+            Assert.True(mixer.GetFloat("LEVEL MUSIC", out level));
+            Assert.Equal(0f, level);
+            Assert.False(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.FABERGE_COMPLETE));
+            Assert.Null(HostLoop.LastException);
+            pool.Despawn(bernice.transform);
+            Assert.Equal(0f, TempKill.additionalKillDist);
         }
 
         [Fact]
@@ -332,6 +444,68 @@ namespace Tests.Game
             Assert.Null(HostLoop.LastException);
         }
 
+        // World 1's skydive: the player falling past the layers the spawn manager pools.
+        static void SkydiveLayerScene()
+        {
+            SetPieceKit.Loading(1);
+            SetPieceKit.Player(Vector3.zero);
+            jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
+            spawner.LevelName = "World-1";
+            spawner.enabled = false;
+        }
+
+        [Fact]
+        public void A_skydive_dragon_layer_dresses_its_slots_as_random_dragons_with_the_special_one_fourth()
+        {
+            GameKit.Reset();
+            Shader diff = Shader.Find("Diffuse"), trans = Shader.Find("Transparent");
+            GameObject layerPrefab = HostLoop.CreatePrefab("TopDown Layer");
+            jTopDown3D prefabLayer = layerPrefab.AddComponent<jTopDown3D>();
+            prefabLayer.Diff = diff;
+            prefabLayer.Trans = trans;
+            prefabLayer.DragonsInPool = Enumerable.Range(0, 4).Select(i =>
+            {
+                MeshRenderer body = GameKit.Add<MeshRenderer>("Dragon " + i, layerPrefab.transform);
+                MeshRenderer head = GameKit.Add<MeshFilter>("Head " + i, body.transform).gameObject.AddComponent<MeshRenderer>();
+                body.enabled = head.enabled = false;
+                return new jTopDown3D.Drag3D { myRenderer = body, myHead = head };
+            }).ToArray();
+            SpawnPool pool = null;
+            System.Collections.Generic.List<GameObject> dragons = null;
+            GameKit.LoadScene(() =>
+            {
+                SkydiveLayerScene();
+                pool = GameKit.Add<SpawnPool>("World-1");
+                dragons = new[] { "Dragon1-1", "Dragon1-2", "Dragon1-3", "Faberge" }.Select(name =>
+                {
+                    jDragComplete dragon = GameKit.Add<jDragComplete>(name);
+                    dragon.DragonTexture = new Material(diff) { name = name };
+                    dragon.headMesh = new Mesh { name = name + " Head" };
+                    dragon.headMaterial = new Material(diff) { name = name + " Head" };
+                    dragon.headOffset = new Vector3(0f, 0f, 5f);
+                    return dragon.gameObject;
+                }).ToList();
+            });
+
+            jTopDown3D layer = pool.Spawn(prefabLayer, Vector3.zero, Quaternion.identity);
+            layer.SetupPoolSC(dragons, true, true);
+            HostLoop.Run(2);
+            for (int i = 0; i < 4; i++)
+            {
+                jTopDown3D.Drag3D slot = layer.DragonsInPool[i];
+                Assert.True(slot.myRenderer.enabled && slot.myHead.enabled);
+                Assert.Equal(trans, slot.myRenderer.material.shader);
+                Assert.Equal(slot.myInfo.name, slot.myRenderer.material.name);
+                Assert.Equal(i == 3, slot.myInfo.name == "Faberge");
+                Assert.Equal(slot.myInfo.headMesh, slot.myHead.GetComponent<MeshFilter>().mesh);
+                Assert.Equal(new Vector3(0f, 0f, 5f), slot.myHead.transform.localPosition);
+            }
+
+            HostLoop.RunSeconds(2.1f);
+            Assert.All(layer.DragonsInPool, slot => Assert.Equal(diff, slot.myRenderer.material.shader));
+            Assert.Null(HostLoop.LastException);
+        }
+
         [Fact]
         public void A_skydive_dragon_layer_despawns_when_left_above_the_player_or_faded_out()
         {
@@ -342,11 +516,7 @@ namespace Tests.Game
             prefabLayer.DragonsInPool = new[] { new jTopDown3D.Drag3D { myRenderer = GameKit.Add<MeshRenderer>("Dragon", layerPrefab.transform) } };
             GameKit.LoadScene(() =>
             {
-                SetPieceKit.Loading(1);
-                SetPieceKit.Player(Vector3.zero);
-                jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
-                spawner.LevelName = "World-1";
-                spawner.enabled = false;
+                SkydiveLayerScene();
                 pool = GameKit.Add<SpawnPool>("World-1");
             });
 
