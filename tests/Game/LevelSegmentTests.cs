@@ -1,3 +1,4 @@
+using System.Linq;
 using PathologicalGames;
 using UnityEngine;
 using Xunit;
@@ -17,13 +18,17 @@ namespace Tests.Game
         /// </summary>
         internal static GameObject Dragon(string name, params string[] stages)
         {
-            GameObject dragon = HostLoop.CreatePrefab(name);
+            return Dragon(HostLoop.CreatePrefab(name), stages);
+        }
+
+        static GameObject Dragon(GameObject dragon, params string[] stages)
+        {
             jDragComplete drag = dragon.AddComponent<jDragComplete>();
+            drag.DragonTexture = new Material((Shader)null);
             foreach (string stage in stages)
             {
                 ChunkObject chunk = GameKit.Add<ChunkObject>(stage, dragon.transform);
                 chunk.StageData = Resources.Load<TextAsset>("Stages/" + stage);
-                drag.DragonTexture = new Material((Shader)null);
                 chunk.Body = HostLoop.CreatePrefab(stage + " Body");
                 jBuilderSegement seg = GameKit.Add<jBuilderSegement>("Segment", chunk.Body.transform);
                 new GameObject("Spine").transform.SetParent(seg.transform, false);
@@ -63,6 +68,9 @@ namespace Tests.Game
                 syd.HeadAura = Aura("Head Aura", player.transform);
                 FightKit.Wire(syd).enabled = false;
             }
+            // The inspector list holds every power-up, locked until the save or a pickup unlocks it.
+            Object.FindObjectOfType<jPowerUpManager>().PowerUpList = System.Array.ConvertAll((PowerUpType[])System.Enum.GetValues(typeof(PowerUpType)),
+                type => new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.LOCKED });
             jBaseMovement movement = Object.FindObjectOfType<jBaseMovement>();
             GameKit.Set(movement, "bootEquips", new jBaseMovement.BootEquip[3]);
             GameKit.Set(movement, "RayCastMask", (LayerMask)(1 << DRAGON_LAYER));
@@ -186,6 +194,8 @@ namespace Tests.Game
                     GameKit.Set(level, "TopDowns", topDowns.transform);
                 });
             }
+            // The full moon's dragon, which world 1 adds on full-moon days.
+            Dragon(Resources.Load<GameObject>("SpecialCaseDragons/Moon"), "Dragon1-1 B");
             // The project's physics settings.
             Physics.gravity = new Vector3(0f, -120f, 0f);
             HostLoop.RegisterScene(1, "MainLoader", () =>
@@ -215,7 +225,7 @@ namespace Tests.Game
         internal static void JumpOffTheHead()
         {
             GameObject head = new GameObject("Dragon Head");
-            head.transform.SetParent(PathologicalGames.PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform, false);
+            head.transform.SetParent(PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform, false);
             head.transform.position = jCharInterface.instance.transform.position;
             jCharInterface.instance.movement.SetHeadTarget(head);
             jCharInterface.instance.movement.LockMeToHead();
@@ -228,8 +238,7 @@ namespace Tests.Game
 
         static Vector3[] Spawned(string prefab)
         {
-            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(
-                Object.FindObjectsOfType<Transform>(), t => t.name == prefab), t => t.position));
+            return Object.FindObjectsOfType<Transform>().Where(t => t.name == prefab).Select(t => t.position).ToArray();
         }
 
         // G9
@@ -237,15 +246,9 @@ namespace Tests.Game
         public void Stan_lands_on_the_dragon_and_its_stage_xml_spawns_each_segments_items_as_he_runs()
         {
             GameKit.Reset();
-            LoadRun(new[] { Dragon("Dragon1-1", "Dragon1-1 A", "Dragon1-1 B") });
-            jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
-            HostLoop.Run(5);
+            LandOnDragon1_1();
             jSpawnMangager sm = jSpawnMangager.m_instance;
-            Assert.Equal(new[] { "Dragon1-1", "Dragon1-1" }, System.Array.ConvertAll(sm.ActiveStage, st => st.szActiveDragon));
-
-            // The ship opens and Stan jumps off onto the dragon's first segment.
-            jCharInterface.instance.StartFirstLanding();
-            HostLoop.RunSeconds(8f);
+            Assert.Equal(new[] { "Dragon1-1", "Dragon1-1" }, sm.ActiveStage.Select(st => st.szActiveDragon));
             Assert.Equal(jBaseMovement.eMovementMode.RUN, jCharInterface.instance.movement.movementMode);
             Assert.Equal("1-1", sm.currentDragonName);
 
@@ -264,7 +267,7 @@ namespace Tests.Game
         {
             GameKit.Reset();
             SkydiveTests.StartWorld1(-8000f, Dragon("Dragon1-1", "Dragon1-1 A"), Dragon("Dragon1-2", "Dragon1-1 B"));
-            LevelSegmentTests.JumpOffTheHead();
+            JumpOffTheHead();
             GameKit.Player.HostHold("Jump", true);
             jBaseMovement hero = jCharInterface.instance.movement;
             // The first top-down layer of the world's other dragons shows straight below.
@@ -286,6 +289,35 @@ namespace Tests.Game
             Assert.Equal("1-2", sm.currentDragonName);
             Assert.Null(sm.DragonsInLevel[1]);
             Assert.Contains(sm.ActiveStage[0].Body.transform.position + new Vector3(200f, 150f, 0f), Spawned("ScrapGroup"));
+        }
+
+        [Fact]
+        public void Entering_the_head_segment_switches_its_pieces_on_and_starts_the_head_fight()
+        {
+            GameKit.Reset();
+            LandOnDragon1_1();
+            GameObject segment = new GameObject("Head Segment");
+            segment.SetActive(false);
+            jBuilderSegement seg = segment.AddComponent<jBuilderSegement>();
+            GameKit.Set(seg, "m_TriggerType", jBuilderSegement.MyTriggerType.HEAD);
+            GameObject head = new GameObject("Dragon Head");
+            head.transform.SetParent(segment.transform, false);
+            DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>());
+            dragonHead.CrackedHead = null;
+            dragonHead.MyArm = null;
+            dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
+            dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();
+            FightKit.Wire(head.AddComponent<DeadHeadMatController>());
+            World1DragonHeadSequence fight = FightKit.Wire(head.AddComponent<World1DragonHeadSequence>());
+            fight.data = FightKit.Wire(ScriptableObject.CreateInstance<DragonHeadSequenceData>());
+            segment.SetActive(true);
+            HostLoop.Run(1);
+
+            segment.SendMessage("OnTriggerExit", jCharInterface.instance.movement.DiveBox);
+            Assert.False(head.activeSelf);
+            segment.SendMessage("OnTriggerEnter", jCharInterface.instance.movement.DiveBox);
+            Assert.True(head.activeSelf);
+            Assert.Equal(jBaseMovement.eMovementMode.PREBOSS, jCharInterface.instance.movement.movementMode);
         }
     }
 }

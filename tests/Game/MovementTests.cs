@@ -51,5 +51,52 @@ namespace Tests.Game
             Assert.Equal(45f, hero.rotationBoneTrans.eulerAngles.z, 2);
             Assert.True(hero.GetComponent<Rigidbody>().velocity.x > 0f);
         }
+
+        [Fact]
+        public void With_mind_control_Stan_rides_the_bull_he_lands_on_and_Jump_leaps_off_it()
+        {
+            GameKit.Reset();
+            LevelSegmentTests.LandOnDragon1_1();
+            jBaseMovement stan = jCharInterface.instance.movement;
+            // The riding poses, one per frame of the bull's clips.
+            GameKit.Set(stan, "bullRideFastOffsets", new[] { new Vector3(3f, 8.5f, 0f), new Vector3(3f, 9f, 0f) });
+            GameKit.Set(stan, "bullRideSlowOffsets", new[] { new Vector3(3f, 8.5f, 0f), new Vector3(3f, 9f, 0f) });
+            GameKit.Set(stan, "bullRideFastRotations", new[] { 0f, 2f });
+            GameKit.Set(stan, "bullRideSlowRotations", new[] { 0f, 2f });
+            GameObject bullObject = new GameObject("Bull");
+            bullObject.SetActive(false);
+            bullObject.transform.position = stan.transform.position + new Vector3(60f, -20f, 0f);
+            bullObject.AddComponent<tk2dAnimatedSprite>();
+            bullObject.AddComponent<MeshRenderer>();
+            bullObject.AddComponent<Rigidbody>();
+            FightKit.Wire(bullObject.AddComponent<jSpawnableItem>());
+            FightKit.Wire(bullObject.AddComponent<jEnemy>());
+            FightKit.Wire(bullObject.AddComponent<jEnemyWalker>());
+            FightKit.Wire(GameKit.Add<jEnemySmashBox>("SmashBox", bullObject.transform));
+            jBullShitter bull = FightKit.Wire(bullObject.AddComponent<jBullShitter>());
+            bullObject.SetActive(true);
+            HostLoop.Run(2);
+
+            // Without mind control a bull can't be ridden.
+            bullObject.SendMessage("OnTriggerEnter", stan.DiveBox);
+            Assert.Null(stan.bullRef);
+
+            LanteRia.Singleton<jPowerUpManager>.instance.PickupPowerup(PowerUpType.MIND_CONTROL);
+            HostLoop.Run(2);
+            // Stan comes down onto the bull's back (the engine's trigger message).
+            bullObject.SendMessage("OnTriggerEnter", stan.DiveBox);
+            HostLoop.Run(10);
+            Assert.Same(bull, stan.bullRef);
+            Assert.Same(bull.transform, stan.transform.parent);
+            Assert.True(bull.currentlyRiding);
+            Assert.Equal(jBaseMovement.eRunState.ONPLATFORM, stan.runState);
+
+            GameKit.Player.HostHold("Jump", true);
+            HostLoop.Run(2);
+            Assert.Null(stan.bullRef);
+            Assert.Null(stan.transform.parent);
+            Assert.False(bull.currentlyRiding);
+            Assert.True(stan.GetComponent<Rigidbody>().velocity.y > 100f);
+        }
     }
 }

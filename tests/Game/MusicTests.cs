@@ -113,7 +113,7 @@ namespace Tests.Game
             jMusic music = Music(mixer);
             music.PlayLevel(true);
             AudioSource notes = Source(music, "comboNotesSource");
-            music.PlayComboSFX(4);
+            music.PlayComboSFX(13);
             Assert.True(notes.isPlaying);
 
             // Trailer mode, set on the debug manager, mutes the music and plays world 6's two notes.

@@ -59,6 +59,33 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void A_warp_puts_the_diver_at_the_top_of_the_world_it_loads()
+        {
+            GameKit.Reset();
+            StartWorld1(-1500f, LevelSegmentTests.Dragon("Dragon1-1", "Dragon1-1 A"));
+            LevelSegmentTests.JumpOffTheHead();
+            HostLoop.RunSeconds(3f);
+
+            jLevelManager.m_Instance.WarpToWorld(2);
+            Assert.True(LoadingManager.LOADING);
+            for (int i = 0; i < 500 && jLevelManager.m_Instance.isLoading; i++)
+            {
+                HostLoop.Run(1);
+            }
+            // Heights[1], the top of world 2, lies 1200 below the marker of the way into it.
+            Transform hero = jCharInterface.instance.transform;
+            Assert.Equal(-2700f, hero.position.y, 0);
+            Assert.False(jCharInterface.instance._rigidbody.isKinematic);
+            Assert.Equal(2, LanteRia.Singleton<LoadingManager>.instance.currentWorld);
+            Assert.Equal(2, jLevelManager.m_Instance.nWorld);
+            Assert.True(SceneManager.GetSceneByBuildIndex(3).isLoaded);
+            Assert.False(SceneManager.GetSceneByBuildIndex(2).isLoaded);
+            Assert.Equal(jBaseMovement.eMovementMode.DIVE, jCharInterface.instance.movement.movementMode);
+            Assert.Equal(jBaseMovement.eDiveState.DIVING, jCharInterface.instance.movement.diveState);
+            Assert.False(LoadingManager.LOADING);
+        }
+
+        [Fact]
         public void The_skydive_camera_opens_from_179_to_90_degrees_then_hands_over_to_the_run_camera_and_turns_off()
         {
             GameKit.Reset();
