@@ -184,14 +184,14 @@ namespace Tests.Game
         public void World_5s_ground_darkens_phase_by_phase_turning_on_magma_and_then_lightning()
         {
             GameKit.Reset();
-            EarthNightBG earthNight = null;
+            EarthNightBG nightBG = null;
             GameKit.LoadScene(() =>
             {
                 SetPieceKit.Loading(5);
-                earthNight = GameKit.Add<EarthNightBG>("EarthNight BG");
-                GameKit.Set(earthNight, "groundSprites", new[] { new Sprite { name = "Ground 0" }, new Sprite { name = "Ground 1" }, new Sprite { name = "Ground 2" } });
-                GameKit.Set(earthNight, "transGroundSprites", new[] { new Sprite { name = "Trans 0" }, new Sprite { name = "Trans 1" } });
-                earthNight.magmaCooldowns = new[] { 0f, 2f, 2f };
+                nightBG = GameKit.Add<EarthNightBG>("EarthNight BG");
+                GameKit.Set(nightBG, "groundSprites", new[] { new Sprite { name = "Ground 0" }, new Sprite { name = "Ground 1" }, new Sprite { name = "Ground 2" } });
+                GameKit.Set(nightBG, "transGroundSprites", new[] { new Sprite { name = "Trans 0" }, new Sprite { name = "Trans 1" } });
+                nightBG.magmaCooldowns = new[] { 0f, 2f, 2f };
             });
             int n = 0;
             jBuilderSegement Segment()
@@ -200,7 +200,7 @@ namespace Tests.Game
                 segment.enabled = false;
                 segment.groundSprites = new[] { GameKit.Add<SpriteRenderer>("Ground", segment.transform) };
                 segment.magmaCollider = GameKit.Add<BoxCollider>("Magma", segment.transform);
-                earthNight.SetGroundSprite(segment);
+                nightBG.SetGroundSprite(segment);
                 return segment;
             }
 
@@ -208,26 +208,26 @@ namespace Tests.Game
             Assert.Equal("Ground 0", first.groundSprites[0].sprite.name);
             Assert.False(first.magmaCollider.enabled);
 
-            earthNight.NextPhase(false, true);
+            nightBG.NextPhase(false, true);
             jBuilderSegement trans = Segment();
             Assert.Equal("Trans 0", trans.groundSprites[0].sprite.name);
             Assert.True(trans.earthNightTransPiece);
             jBuilderSegement second = Segment();
             Assert.Equal("Ground 1", second.groundSprites[0].sprite.name);
             Assert.True(second.magmaCollider.enabled);
-            Assert.True(earthNight.magmaActive);
-            Assert.False(earthNight.doLightning);
+            Assert.True(nightBG.magmaActive);
+            Assert.False(nightBG.doLightning);
 
             // A magma hit cools the magma down for the phase's time.
-            earthNight.MagmaHit();
-            Assert.False(earthNight.magmaActive);
+            nightBG.MagmaHit();
+            Assert.False(nightBG.magmaActive);
             HostLoop.RunSeconds(1f);
-            Assert.False(earthNight.magmaActive);
+            Assert.False(nightBG.magmaActive);
 
-            earthNight.NextPhase(false, true);
+            nightBG.NextPhase(false, true);
             Segment();
             Assert.Equal("Ground 2", Segment().groundSprites[0].sprite.name);
-            Assert.True(earthNight.doLightning);
+            Assert.True(nightBG.doLightning);
             Assert.Equal(2, EarthNightBG.groundPhase);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Rewired;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -55,6 +56,19 @@ namespace Tests.Game
                 go.transform.SetParent(parent, false);
             }
             return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// The save file SavedGameManager writes without Steam, as its own constants name it.
+        /// </summary>
+        public static string SaveFile
+        {
+            get { return SaveConst("DIR") + SaveConst("NON_STEAM_DIR") + SaveConst("FILE_NAME"); }
+        }
+
+        static string SaveConst(string name)
+        {
+            return (string)typeof(SavedGameManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
         }
 
         public static Player Player

@@ -131,7 +131,7 @@ namespace Tests.Game
 
             screen.Close();
             Assert.False(screen.isOpen);
-            Assert.True(File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.True(File.Exists(GameKit.SaveFile));
             Assert.Equal(0.8f, SavedGameManager.instance.GetMusicVolOption(), 4);
             Assert.Equal(1, SavedGameManager.instance.GetMusicStyleOption());
         }
@@ -208,7 +208,7 @@ namespace Tests.Game
             screen.Close();
             Assert.Equal(1f, SavedGameManager.instance.GetMusicVolOption());
             Assert.Equal((int)HUDStyle.Regular, SavedGameManager.instance.GetHUDStyleOption());
-            Assert.False(File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.False(File.Exists(GameKit.SaveFile));
         }
     }
 }

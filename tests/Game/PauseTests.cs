@@ -100,7 +100,7 @@ namespace Tests.Game
             MainMenu menu = Lobby.ToLobby(save => save.StoreScraps(new System.Collections.Generic.Dictionary<string, int> { { "SCR_Lamp", 2 } }));
             MainMenuPause pause = Object.FindObjectOfType<MainMenuPause>();
             SavedGameManager.instance.SaveGameData();
-            Assert.True(System.IO.File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.True(System.IO.File.Exists(GameKit.SaveFile));
 
             pause.ConfirmResetData(0);
             HostLoop.Run(2);
@@ -109,7 +109,7 @@ namespace Tests.Game
             GameKit.Press("Confirm", 2);
             HostLoop.RunSeconds(10f);
 
-            Assert.False(System.IO.File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.False(System.IO.File.Exists(GameKit.SaveFile));
             Assert.Empty(SavedGameManager.instance.GetScraps());
             Assert.False(pause.pauseScreenOpen);
             Assert.True(MainMenu.doingDataReset);

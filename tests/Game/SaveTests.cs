@@ -11,7 +11,7 @@ namespace Tests.Game
 {
     public class SaveTests
     {
-        const string SAVE_FILE = "Saves/Local/EarthNight.sav";
+        static readonly string SAVE_FILE = GameKit.SaveFile;
 
         static Image saveIcon;
 

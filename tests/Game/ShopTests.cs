@@ -36,7 +36,7 @@ namespace Tests.Game
             Assert.Equal(1, save.GetDragonTeeth()[Tooth.WORLD_1_1]);
             Assert.Equal(0, save.GetDragonTeeth()[Tooth.FABERGE]);
             Assert.Equal(0, save.GetEggs()["space"]);
-            Assert.True(File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.True(File.Exists(GameKit.SaveFile));
         }
 
         // Buying: a locked power-up the water covers is bought for its price; one it doesn't is refused.
@@ -105,7 +105,7 @@ namespace Tests.Game
             shop.Next();
 
             Assert.Equal(Tier.BASE, SavedGameManager.instance.GetPowerUps()[PowerUpType.BREAD_LIGHT].ItemLevel);
-            Assert.True(File.Exists("Saves/Local/EarthNight.sav"));
+            Assert.True(File.Exists(GameKit.SaveFile));
         }
 
         // A save with nothing in it gets the kick-out line and leaves the room, the visit counted.

@@ -227,11 +227,11 @@ namespace Tests.Game
             Assert.Null(HostLoop.LastException);
         }
 
-        // An EarthNight gate as its stage prefab holds it: shaking door parts, particles, the cave
+        // A city gate (EarthnightGate) as its stage prefab holds it: shaking door parts, particles, the cave
         // entrance it opens, its camera zone and the pocket section behind it.
         static EarthnightGate GatePrefab()
         {
-            GameObject gatePrefab = HostLoop.CreatePrefab("EarthNight Gate");
+            GameObject gatePrefab = HostLoop.CreatePrefab("Gate");
             gatePrefab.AddComponent<AudioSource>().clip = new AudioClip { name = "Gate Rumble", length = 20f };
             BoxCollider gateZone = gatePrefab.AddComponent<BoxCollider>();
             gateZone.size = Vector3.one * 20f;
@@ -289,7 +289,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void The_city_key_opens_the_earthnight_gate_in_stopped_time_and_unlocks_its_pocket_section()
+        public void The_city_key_opens_the_gate_in_stopped_time_and_unlocks_its_pocket_section()
         {
             GameKit.Reset();
             SpawnPool pool = PowerUpScene(PowerUpType.CITY_KEY);
@@ -318,7 +318,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void Without_the_city_key_the_earthnight_gate_stays_shut_and_its_camera_zone_is_off()
+        public void Without_the_city_key_the_gate_stays_shut_and_its_camera_zone_is_off()
         {
             GameKit.Reset();
             SpawnPool pool = PowerUpScene(null);
