@@ -175,7 +175,7 @@ public class AuraScript : MonoBehaviour
 
     public bool IsPlayingBreadAura()
     {
-        return auraAnimation.IsPlaying("AuraCharge") || auraAnimation.IsPlaying("DarkCharge") || auraAnimation.IsPlaying("ComboAuraCharge");
+        return auraAnimation.IsPlaying("AuraCharge") || auraAnimation.IsPlaying("DarkAuraCharge") || auraAnimation.IsPlaying("ComboAuraCharge");
     }
 
     public void AuraColliderOn()

@@ -283,9 +283,8 @@ public class DragonHead : MonoBehaviour
 
             BottomHead.transform.localEulerAngles = v3;
 
-            // The growl limits are in degrees here, so this reuses the 0..1 MouthAngle thresholds
-            // against a degree value.
-            if (v3.z < MOUTH_ANGLE_GROWL)
+            // The reset below reuses the 0..1 MouthAngle threshold against a degree value.
+            if (v3.z < MOUTH_ANGLE_GROWL_YAGA)
             {
                 if (!growled && !blockGrowls)
                 {

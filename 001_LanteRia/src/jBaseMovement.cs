@@ -822,6 +822,8 @@ public abstract class jBaseMovement : MonoBehaviour
         sortingGroup.sortingOrder = secondFloor ? inCaveSortingOrder2F : inCaveSortingOrder;
     }
 
+    protected void ExitCaveSorting() { ExitCaveSorting(false); }
+
     protected void ExitCaveSorting(bool fromLandingOnPlatformDirectly = false) {
         // A direct platform landing overrides the cancel. Pocket sections always keep their own
         // layer.

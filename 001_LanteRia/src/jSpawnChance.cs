@@ -7,7 +7,7 @@ public class jSpawnChance : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        int val = Random.Range(0, 1);
+        int val = Random.Range(0, 2);
         gameObject.SetActive(val == 1);
 	}
 }

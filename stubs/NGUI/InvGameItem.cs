@@ -6,14 +6,12 @@ public class InvGameItem
 {
     public enum Quality { Ruined, Poor, Worn, Plain, Sturdy, Fine, Good, Superior, Excellent, Masterwork, Epic, Legendary }
 
-    public int id;
     public Quality quality = Quality.Plain;
     public int itemLevel = 1;
     public InvBaseItem baseItem;
 
     public InvGameItem(int id, InvBaseItem bi)
     {
-        this.id = id;
         baseItem = bi;
     }
 }

@@ -14,18 +14,15 @@ namespace Steamworks
 
     public struct SteamAPICall_t
     {
-        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t { m_SteamAPICall = 0UL };
-        public ulong m_SteamAPICall;
+        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t();
     }
 
     public struct SteamLeaderboard_t
     {
-        public ulong m_SteamLeaderboard;
     }
 
     public struct SteamLeaderboardEntries_t
     {
-        public ulong m_SteamLeaderboardEntries;
     }
 
     public struct LeaderboardEntry_t
@@ -38,24 +35,20 @@ namespace Steamworks
     public struct LeaderboardFindResult_t
     {
         public SteamLeaderboard_t m_hSteamLeaderboard;
-        public byte m_bLeaderboardFound;
     }
 
     public struct LeaderboardScoresDownloaded_t
     {
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
         public int m_cEntryCount;
     }
 
     public struct LeaderboardScoreUploaded_t
     {
-        public SteamLeaderboard_t m_hSteamLeaderboard;
     }
 
     public struct UserStatsReceived_t
     {
-        public CSteamID m_steamIDUser;
     }
 
     public struct UserStatsStored_t

@@ -1,12 +1,4 @@
-// Stand-in for Super Text Mesh's STMTextInfo: which character of the laid-out text an event fired at.
+// Stand-in for Super Text Mesh's STMTextInfo: the text info handed to an event's listeners (the game reads none of it).
 public class STMTextInfo
 {
-    public int index;
-    public char character;
-
-    public STMTextInfo(int index, char character)
-    {
-        this.index = index;
-        this.character = character;
-    }
 }

@@ -141,8 +141,7 @@ public class SuperTextMesh : MonoBehaviour
         while (firedEvents < events.Count && events[firedEvents].Key <= upTo)
         {
             KeyValuePair<int, string> e = events[firedEvents++];
-            char c = e.Key < plain.Length ? plain[e.Key] : '\0';
-            customEvent?.Invoke(e.Value, new STMTextInfo(e.Key, c));
+            customEvent?.Invoke(e.Value, new STMTextInfo());
         }
     }
 

@@ -19,12 +19,6 @@ namespace UnityEngine
             }
         }
 
-        // Host API (Unity's own): gives the component a clip under a name.
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            m_States[newName] = new AnimationState(clip);
-        }
-
         public bool Play(string animation)
         {
             AnimationState s = this[animation];

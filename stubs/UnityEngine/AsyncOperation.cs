@@ -10,21 +10,6 @@ namespace UnityEngine
         bool m_isDone;
 
         public bool isDone { get { return m_isDone; } }
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_isDone) value(this);
-                else m_completed += value;
-            }
-            remove { m_completed -= value; }
-        }
-
-        Action<AsyncOperation> m_completed;
 
         // Called once each frame by the host loop; returns true when done.
         internal bool Advance()
@@ -33,15 +18,10 @@ namespace UnityEngine
             if (m_framesLeft > 1)
             {
                 m_framesLeft--;
-                progress = 0.5f;
                 return false;
             }
-            progress = 0.9f;
-            if (!allowSceneActivation) return false;
             m_finish?.Invoke();
-            progress = 1f;
             m_isDone = true;
-            m_completed?.Invoke(this);
             return true;
         }
     }

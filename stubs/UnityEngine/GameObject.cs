@@ -12,14 +12,7 @@ namespace UnityEngine
         internal SceneData m_scene;
         internal bool m_activeSelf = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, SceneManager.ActiveData) { }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, SceneData scene)
         {
@@ -35,8 +28,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
-        public Scene scene { get { return new Scene(m_scene); } }
         public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy
@@ -74,10 +65,8 @@ namespace UnityEngine
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                {
-                    if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
-                }
+                Type req = rc.m_Type0;
+                if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
             }
             if (typeof(Transform).IsAssignableFrom(componentType) && !componentType.IsSubclassOf(transform.GetType())) return null;
             Component c = (Component)Activator.CreateInstance(componentType, true);
@@ -118,8 +107,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return ToArray<T>(Collect(typeof(T), false, false)); }
 
-        public Component[] GetComponents(Type type) { return Collect(type, false, false).ToArray(); }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -128,19 +115,9 @@ namespace UnityEngine
             return all.Count > 0 ? (T)(object)all[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> all = Collect(type, true, includeInactive);
-            return all.Count > 0 ? all[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return ToArray<T>(Collect(typeof(T), true, includeInactive)); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect(type, true, includeInactive).ToArray(); }
-
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
         public T GetComponentInParent<T>(bool includeInactive)
         {
@@ -151,16 +128,6 @@ namespace UnityEngine
                 if (c != null) return (T)(object)c;
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<Component> list = new List<Component>();
-            for (Transform t = transform; t != null; t = t.m_parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.Collect(typeof(T), false, false));
-            }
-            return ToArray<T>(list);
         }
 
         internal List<Component> Collect(Type type, bool children, bool includeInactive)
@@ -190,7 +157,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -199,10 +165,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
         }
-
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {

@@ -1,15 +1,13 @@
-// Stand-in for Unity's GradientColorKey: a colour at a time in 0..1.
+// Stand-in for Unity's GradientColorKey: a key's colour (its time is read by nobody here).
 namespace UnityEngine
 {
     public partial struct GradientColorKey
     {
         public Color color;
-        public float time;
 
         public GradientColorKey(Color col, float time)
         {
             color = col;
-            this.time = time;
         }
     }
 }

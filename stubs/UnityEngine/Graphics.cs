@@ -1,4 +1,4 @@
-// Stand-in for Unity's Graphics: DrawMeshNow draws nothing but records each draw (mesh, matrix and the material pass
+// Stand-in for Unity's Graphics: DrawMeshNow draws nothing but records each draw (its matrix and the material pass
 // set last) in MeshDraws, which a test can read and clear; HostLoop.Reset clears it.
 using System.Collections.Generic;
 
@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public struct MeshDraw
         {
-            public Mesh mesh;
             public Matrix4x4 matrix;
             public Material material;
             public int pass;
@@ -20,12 +19,7 @@ namespace UnityEngine
 
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix)
         {
-            MeshDraws.Add(new MeshDraw { mesh = mesh, matrix = matrix, material = s_currentMaterial, pass = s_currentPass });
-        }
-
-        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
-        {
-            DrawMeshNow(mesh, Matrix4x4.TRS(position, rotation, Vector3.one));
+            MeshDraws.Add(new MeshDraw { matrix = matrix, material = s_currentMaterial, pass = s_currentPass });
         }
 
         internal static void Reset()

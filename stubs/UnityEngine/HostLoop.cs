@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public static partial class HostLoop
     {
-        public static float FrameTime { get; set; } = 0.02f;
+        internal const float FrameTime = 0.02f;
         public static string ResourcesFolder { get; set; } = "Resources";
         public static Exception LastException { get; private set; }
         public static event Action FixedStepped;
@@ -97,10 +97,10 @@ namespace UnityEngine
             s_inStep = false;
             Coroutines.s_running.Clear();
             Invokes.Clear();
-            FrameTime = 0.02f;
             FixedStepCount = 0;
             s_fixedAccumulator = 0;
             Time.Reset();
+            Random.Reset();
             SceneManager.Reset();
             Resources.Reset();
             Graphics.Reset();

@@ -20,19 +20,6 @@ namespace UnityEngine
             s_entries.Add(new Entry { owner = owner, method = method, due = Time.time + time, rate = rate });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string method)
-        {
-            foreach (Entry e in s_entries)
-            {
-                if (ReferenceEquals(e.owner, owner) && (method == null || e.method == method)) e.cancelled = true;
-            }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_entries.Exists(e => !e.cancelled && ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        }
-
         internal static void Run()
         {
             foreach (Entry e in s_entries.ToArray())
@@ -46,7 +33,8 @@ namespace UnityEngine
                 if (Time.time + 1e-5f < e.due) continue;
                 if (e.rate > 0f) e.due += e.rate;
                 else e.cancelled = true;
-                if (Messages.Has(e.owner, e.method)) Messages.Invoke(e.owner, e.method, null);
+                // Only a method without parameters can be invoked by name.
+                if (Messages.HasParameterless(e.owner, e.method)) Messages.Invoke(e.owner, e.method, null);
                 else Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
             }
             s_entries.RemoveAll(e => e.cancelled);

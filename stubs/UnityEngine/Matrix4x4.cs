@@ -1,4 +1,4 @@
-// Stand-in for Unity's Matrix4x4: a 4x4 transform matrix (column vectors, m<row><column>) with TRS, product and inverse.
+// Stand-in for Unity's Matrix4x4: a 4x4 transform matrix (column vectors, m<row><column>) with TRS and product.
 using System;
 using System.Globalization;
 
@@ -90,67 +90,6 @@ namespace UnityEngine
         public Vector3 MultiplyVector(Vector3 v)
         {
             return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        // General inverse by Gauss-Jordan elimination with partial pivoting; a singular matrix gives the zero matrix.
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                double[,] a = new double[4, 8];
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        a[r, c] = this[r, c];
-                    }
-                    a[r, r + 4] = 1.0;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int pivot = c;
-                    for (int r = c + 1; r < 4; r++)
-                    {
-                        if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c]))
-                        {
-                            pivot = r;
-                        }
-                    }
-                    if (Math.Abs(a[pivot, c]) < 1e-12)
-                    {
-                        return new Matrix4x4();
-                    }
-                    for (int k = 0; k < 8; k++)
-                    {
-                        double t = a[c, k]; a[c, k] = a[pivot, k]; a[pivot, k] = t;
-                    }
-                    double d = a[c, c];
-                    for (int k = 0; k < 8; k++)
-                    {
-                        a[c, k] /= d;
-                    }
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r != c && a[r, c] != 0.0)
-                        {
-                            double f = a[r, c];
-                            for (int k = 0; k < 8; k++)
-                            {
-                                a[r, k] -= f * a[c, k];
-                            }
-                        }
-                    }
-                }
-                Matrix4x4 m = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        m[r, c] = (float)a[r, c + 4];
-                    }
-                }
-                return m;
-            }
         }
 
         public bool Equals(Matrix4x4 other)

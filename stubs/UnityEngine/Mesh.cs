@@ -17,7 +17,6 @@ namespace UnityEngine
         }
 
         public Bounds bounds { get; set; }
-        public int vertexCount { get { return m_vertices.Length; } }
 
         public Vector3[] vertices
         {
@@ -45,13 +44,6 @@ namespace UnityEngine
             Bounds b = new Bounds(m_vertices[0], Vector3.zero);
             foreach (Vector3 v in m_vertices) b.Encapsulate(v);
             bounds = b;
-        }
-
-        public void Clear()
-        {
-            m_vertices = new Vector3[0];
-            m_triangles = new int[0];
-            RecalculateBounds();
         }
     }
 }

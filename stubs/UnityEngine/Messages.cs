@@ -46,6 +46,12 @@ namespace UnityEngine
 
         internal static bool Has(object target, string name) { return Find(target.GetType(), name) != null; }
 
+        internal static bool HasParameterless(object target, string name)
+        {
+            MethodInfo[] ms = Find(target.GetType(), name);
+            return ms != null && System.Array.Exists(ms, m => m.GetParameters().Length == 0);
+        }
+
         // Calls the message; a returned IEnumerator is started as a coroutine unless asked for.
         internal static object Invoke(object target, string name, object arg, bool returnRoutine = false)
         {

@@ -57,7 +57,6 @@ namespace UnityEngine
             copy.m_activeSelf = source.m_activeSelf;
             copy.tag = source.tag;
             copy.layer = source.layer;
-            copy.isStatic = source.isStatic;
             copy.hideFlags = source.hideFlags;
             map[source] = copy;
             foreach (Component c in source.m_components)

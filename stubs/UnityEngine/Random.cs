@@ -1,4 +1,5 @@
-// Stand-in for Unity's Random: one seeded System.Random behind Unity's calls (int Range excludes max, float Range includes it).
+// Stand-in for Unity's Random: one System.Random behind Unity's calls (int Range excludes max, float Range includes it).
+// HostLoop.Reset starts it again from one fixed seed, so a host's runs repeat.
 using System;
 
 namespace UnityEngine
@@ -7,10 +8,7 @@ namespace UnityEngine
     {
         private static System.Random s_Random = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
+        internal static void Reset() { s_Random = new System.Random(0); }
 
         public static float value
         {

@@ -12,8 +12,29 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
-        // No camera draws here: a renderer counts as seen while it is enabled on an active object.
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+        // Seen while enabled on an active object with its bounds in front of an enabled camera and inside its view.
+        public bool isVisible
+        {
+            get
+            {
+                if (!enabled || !gameObject.activeInHierarchy) return false;
+                Bounds b = bounds;
+                foreach (Camera cam in FindObjectsOfType<Camera>())
+                {
+                    if (!cam.enabled) continue;
+                    float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
+                    for (int i = 0; i < 8; i++)
+                    {
+                        Vector3 v = cam.WorldToViewportPoint(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) != 0 ? 1f : -1f, (i & 2) != 0 ? 1f : -1f, (i & 4) != 0 ? 1f : -1f)));
+                        if (v.z <= 0f) continue;
+                        minX = Mathf.Min(minX, v.x); maxX = Mathf.Max(maxX, v.x);
+                        minY = Mathf.Min(minY, v.y); maxY = Mathf.Max(maxY, v.y);
+                    }
+                    if (maxX >= 0f && minX <= 1f && maxY >= 0f && minY <= 1f) return true;
+                }
+                return false;
+            }
+        }
 
         public Material sharedMaterial
         {

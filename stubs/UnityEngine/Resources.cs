@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (s_loaded.TryGetValue((path, systemTypeInstance), out Object found) && found != null) return found;
@@ -61,16 +59,6 @@ namespace UnityEngine
             foreach (Object o in Object.Snapshot())
             {
                 if (o is T t && !o.m_destroyed) list.Add(t);
-            }
-            return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            List<Object> list = new List<Object>();
-            foreach (Object o in Object.Snapshot())
-            {
-                if (type.IsInstanceOfType(o) && !o.m_destroyed) list.Add(o);
             }
             return list.ToArray();
         }

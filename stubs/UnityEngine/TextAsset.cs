@@ -1,4 +1,4 @@
-// Stand-in for Unity's TextAsset: the text (and bytes) of a shipped file.
+// Stand-in for Unity's TextAsset: the text of a shipped file.
 using System.Text;
 
 namespace UnityEngine
@@ -12,8 +12,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 
         public string text { get { return Encoding.UTF8.GetString(m_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return m_bytes; } }
-        public long dataSize { get { return m_bytes.Length; } }
 
         public override string ToString() { return text; }
     }

@@ -10,13 +10,9 @@ namespace UnityEngine
 
         public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
         public static float deltaTime { get { return s_inFixedStep ? fixedDeltaTime : s_deltaTime; } }
-        public static float unscaledTime { get { return (float)s_unscaledTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_unscaledTime; } }
-        public static float fixedTime { get { return (float)s_fixedTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_time - SceneManagement.SceneManager.s_levelLoadTime); } }
         public static int frameCount { get; internal set; }
 
         public static float timeScale

@@ -32,13 +32,9 @@ public class tk2dAnimatedSprite : tk2dSprite
 
     public bool IsPlaying(string name) => Animator.IsPlaying(name);
 
-    public void Play() => Animator.Play();
-
     public void Play(string name) => Animator.Play(name);
 
     public void PlayFromFrame(string name, int frame) => Animator.PlayFromFrame(name, frame);
-
-    public void Stop() => Animator.Stop();
 
     public void StopAndResetFrame() => Animator.StopAndResetFrame();
 

@@ -57,19 +57,6 @@ namespace Tests.Game
             return grid;
         }
 
-        internal static object Get(object target, string field)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                System.Reflection.FieldInfo info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info.GetValue(target);
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
-
         /// <summary>
         /// What the lobby's shelves hand the persistent save before a run: its power-ups as the
         /// shop shows them (none bought).
@@ -115,12 +102,12 @@ namespace Tests.Game
 
             Assert.True(screen.deathScreenOn);
             Assert.Equal(350000, SavedGameManager.instance.GetWater());
-            Assert.Equal("1:23", ((DeathScreen.DeathScreenStat)Get(screen, "timeStat")).amountText.text);
-            Assert.Equal("7", ((DeathScreen.DeathScreenStat)Get(screen, "maxComboStat")).amountText.text);
-            Assert.Same(((Sprite[])Get(screen, "stanPortraits"))[0], ((Image)Get(screen, "portraitImage")).sprite);
+            Assert.Equal("1:23", ((DeathScreen.DeathScreenStat)FightKit.Get(screen, "timeStat")).amountText.text);
+            Assert.Equal("7", ((DeathScreen.DeathScreenStat)FightKit.Get(screen, "maxComboStat")).amountText.text);
+            Assert.Same(((Sprite[])FightKit.Get(screen, "stanPortraits"))[0], ((Image)FightKit.Get(screen, "portraitImage")).sprite);
             Assert.True(SavedGameManager.instance.GetFirstRunComplete());
             Assert.Equal("You brought me 2.5 liters. Not bad.", Said(screen));
-            Assert.Equal("RESTART", ((Text)Get(screen, "rightButtonText")).text);
+            Assert.Equal("RESTART", ((Text)FightKit.Get(screen, "rightButtonText")).text);
 
             HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
             HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE + 1, "World1", null);
@@ -145,9 +132,9 @@ namespace Tests.Game
             jUIControl.m_Instance.StartDeathScreen(false, true);
             HostLoop.RunSeconds(30f);
 
-            Assert.False(((Transform)Get(screen, "ship")).gameObject.activeSelf);
+            Assert.False(((Transform)FightKit.Get(screen, "ship")).gameObject.activeSelf);
             Assert.Equal("Eaten whole, and not a drop lost.", Said(screen));
-            Assert.Equal("LOBBY", ((Text)Get(screen, "leftButtonText")).text);
+            Assert.Equal("LOBBY", ((Text)FightKit.Get(screen, "leftButtonText")).text);
             HostLoop.RegisterScene(LoadingManager.MAIN_MENU_SCENE, "MainMenu", null);
             HostLoop.RegisterScene(LoadingManager.MAIN_LOADER_SCENE, "MainLoader", null);
             GameKit.Press("Confirm", 1);

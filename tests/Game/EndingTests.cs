@@ -79,16 +79,16 @@ namespace Tests.Game
             // As Ending does at the end of the Earth's core run: the comic, then the credits.
             LoadingManager.instance.StartCoroutine(comic.DoComic());
             HostLoop.RunSeconds(20f);
-            Assert.Equal(1f, ((Image)DeathScreenTests.Get(comic, "page2")).color.a);
+            Assert.Equal(1f, ((Image)FightKit.Get(comic, "page2")).color.a);
             LoadingManager.instance.LoadToCredits(true);
             HostLoop.RunSeconds(3f);
 
             Assert.True(comic == null);
             Credits credits = Object.FindObjectOfType<Credits>();
             Assert.Equal(GameState.Credits, LoadingManager.CurrentGameState);
-            Assert.Contains("A. Person", ((Text)DeathScreenTests.Get(credits, "teamCreditsText")).text);
-            Assert.Equal("???", ((Text)DeathScreenTests.Get(credits, "fabEggNameA")).text);
-            Assert.NotEqual("???", ((Text)DeathScreenTests.Get(credits, "fabEggNameB")).text);
+            Assert.Contains("A. Person", ((Text)FightKit.Get(credits, "teamCreditsText")).text);
+            Assert.Equal("???", ((Text)FightKit.Get(credits, "fabEggNameA")).text);
+            Assert.NotEqual("???", ((Text)FightKit.Get(credits, "fabEggNameB")).text);
 
             HostLoop.RunSeconds(20f);
             Assert.Equal(LoadingManager.MAIN_MENU_SCENE, SceneManager.GetActiveScene().buildIndex);
@@ -120,10 +120,10 @@ namespace Tests.Game
             jCharInterface.instance.pacifist = false;
             drill.StartDrillLoad();
             HostLoop.RunSeconds(3f);
-            Transform hero = (Transform)DeathScreenTests.Get(drill, "drillCharTrans");
+            Transform hero = (Transform)FightKit.Get(drill, "drillCharTrans");
             Assert.Equal("DrillFakeCharacters/DrillFakeStan(Clone)", hero.name);
             Assert.True(hero.gameObject.activeInHierarchy);
-            Assert.True(((Transform)DeathScreenTests.Get(drill, "tileATrans")).gameObject.activeSelf);
+            Assert.True(((Transform)FightKit.Get(drill, "tileATrans")).gameObject.activeSelf);
             drill.EndDrillLoad();
             HostLoop.RunSeconds(6f);
             Assert.True(drill == null);
@@ -162,10 +162,10 @@ namespace Tests.Game
 
             GameKit.Player.HostHold("Cancel", true);
             HostLoop.RunSeconds(3f);
-            Assert.True(((Image)DeathScreenTests.Get(credits, "cancelButtonTimer")).fillAmount > 0.7f);
+            Assert.True(((Image)FightKit.Get(credits, "cancelButtonTimer")).fillAmount > 0.7f);
             GameKit.Player.HostHold("Cancel", false);
             HostLoop.Run(2);
-            Assert.Equal(0f, ((Image)DeathScreenTests.Get(credits, "cancelButtonTimer")).fillAmount);
+            Assert.Equal(0f, ((Image)FightKit.Get(credits, "cancelButtonTimer")).fillAmount);
             Assert.Equal(CREDITS_SCENE, SceneManager.GetActiveScene().buildIndex);
 
             GameKit.Player.HostHold("Cancel", true);

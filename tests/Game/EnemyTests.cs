@@ -45,7 +45,7 @@ namespace Tests.Game
             top.transform.SetParent(enemy.transform, false);
             top.transform.localPosition = new Vector3(0f, 4f, 0f);
             top.AddComponent<BoxCollider>().isTrigger = true;
-            FightKit.Wire(top.AddComponent<jEnemySmashBox>(), 1, "prefabParent", "spawnableItem", "followHitboxCollider", "explodeParticles", "explosionPrefab");
+            FightKit.Wire(top.AddComponent<jEnemySmashBox>(), 1, leaveEmpty: new[] { "prefabParent", "spawnableItem", "followHitboxCollider", "explodeParticles", "explosionPrefab" });
             GameKit.Set(top.GetComponent<jEnemySmashBox>(), "genericKillScrapPrefabs", new Transform[0]);
             GameKit.Set(top.GetComponent<jEnemySmashBox>(), "killScrapPrefabs", new[] { killScrap });
             return enemy.transform;

@@ -3,7 +3,9 @@ using System.IO;
 using System.Reflection;
 using Rewired;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Tests.Game
 {
@@ -50,12 +52,20 @@ namespace Tests.Game
 
         public static T Add<T>(string name, Transform parent = null) where T : Component
         {
+            return Child(name, parent).AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A new object under parent (at the scene's root without one).
+        /// </summary>
+        public static GameObject Child(string name, Transform parent = null)
+        {
             GameObject go = new GameObject(name);
             if (parent != null)
             {
                 go.transform.SetParent(parent, false);
             }
-            return go.AddComponent<T>();
+            return go;
         }
 
         /// <summary>
@@ -83,6 +93,26 @@ namespace Tests.Game
         {
             Player.HostPress(action);
             HostLoop.Run(frames);
+        }
+
+        /// <summary>
+        /// Pushes a Rewired axis of player 0 for one frame and lets it go for one.
+        /// </summary>
+        public static void Push(string axis, float value)
+        {
+            Player.HostSetAxis(axis, value);
+            HostLoop.Run(1);
+            Player.HostSetAxis(axis, 0f);
+            HostLoop.Run(1);
+        }
+
+        /// <summary>
+        /// A mixer fader's value, which must be set.
+        /// </summary>
+        public static float Fader(AudioMixer mixer, string name)
+        {
+            Assert.True(mixer.GetFloat(name, out float value), name);
+            return value;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Tests.Game
             {
                 FightKit.BuildRun(1);
                 GameObject head = new GameObject("Dragon Head");
-                DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), 2, "CrackedHead", "MyArm");
+                DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
                 dragonHead.Eye.AddComponent<MeshRenderer>();
                 dragonHead.EyeWhite.AddComponent<MeshRenderer>();
                 dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();

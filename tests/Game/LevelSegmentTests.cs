@@ -302,9 +302,7 @@ namespace Tests.Game
             GameKit.Set(seg, "m_TriggerType", jBuilderSegement.MyTriggerType.HEAD);
             GameObject head = new GameObject("Dragon Head");
             head.transform.SetParent(segment.transform, false);
-            DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>());
-            dragonHead.CrackedHead = null;
-            dragonHead.MyArm = null;
+            DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
             dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
             dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();
             FightKit.Wire(head.AddComponent<DeadHeadMatController>());

@@ -46,7 +46,7 @@ namespace Tests.Game
             GameKit.Set(shelves, "cabinetPrefab", cabinet);
             GameKit.Set(shelves, "shelfPrefab", cabinet);
             GameKit.Set(shelves, "scrapTable", table);
-            GameKit.Set(shelves, "scrapPrefab", Art<AppraiserScrap>("Scrap", s => { }).gameObject);
+            GameKit.Set(shelves, "scrapPrefab", Art<AppraiserScrap>("Scrap").gameObject);
             AppraiserShelves.SimpleCabinetData scraps = new AppraiserShelves.SimpleCabinetData();
             scraps.numPages = 3;
             GameKit.Set(shelves, "scrapsCabinetData", scraps);
@@ -58,22 +58,16 @@ namespace Tests.Game
             GameKit.Set(screen, "scrapTable", table);
             GameKit.Set(screen, "shelves", shelves);
             GameKit.Set(screen, "appraiserRoom", room);
-            GameKit.Set(screen, "topItemsTransform", Items(screen.transform, "TopItems", 5));
-            GameKit.Set(screen, "bottomItemsTransform", Items(screen.transform, "BottomItems", 5));
+            GameKit.Set(screen, "topItemsTransform", Labelled<tk2dSprite>(screen.transform, "TopItems", 5)[0].transform.parent);
+            GameKit.Set(screen, "bottomItemsTransform", Labelled<tk2dSprite>(screen.transform, "BottomItems", 5)[0].transform.parent);
             AppraiserWaterTank tank = GameKit.Add<AppraiserWaterTank>("WaterTank", room.transform);
             GameKit.Set(tank, "scrapTable", table);
             GameKit.Set(tank, "screen", screen);
-            AppraiserWaterTank.TankUpgradeData[] levels = new AppraiserWaterTank.TankUpgradeData[table.waterTankUpgrades.Count];
-            for (int i = 0; i < levels.Length; i++)
-            {
-                levels[i] = new AppraiserWaterTank.TankUpgradeData();
-            }
-            GameKit.Set(tank, "upgradeData", levels);
+            GameKit.Set(tank, "upgradeData", TankLevels(table));
 
             MainMenu menu = GameKit.Add<MainMenu>("MainMenu");
             menu.gameObject.AddComponent<AudioSource>();
             GameKit.Set(menu, "scrapTable", table);
-            GameKit.Set(menu, "sound", Sounds());
             GameKit.Set(menu, "cameraAnimator", cam.GetComponent<Animator>());
             GameKit.Set(menu, "appraiserRoom", room);
             GameKit.Set(menu, "mainMenuPause", pause);
@@ -99,22 +93,6 @@ namespace Tests.Game
         }
 
         /// <summary>
-        /// The sound settings asset with a blank clip in every sound.
-        /// </summary>
-        static SoundSettings Sounds()
-        {
-            SoundSettings sound = ScriptableObject.CreateInstance<SoundSettings>();
-            foreach (System.Reflection.FieldInfo field in typeof(SoundSettings).GetFields())
-            {
-                if (field.FieldType == typeof(SoundSettings.SFX))
-                {
-                    field.SetValue(sound, new SoundSettings.SFX(new AudioClip()));
-                }
-            }
-            return sound;
-        }
-
-        /// <summary>
         /// The lobby's options screen: its option groups with their options, the rest blank.
         /// </summary>
         static OptionsScreen Options()
@@ -132,29 +110,44 @@ namespace Tests.Game
             return FightKit.Wire(screen, 3);
         }
 
-        static T Art<T>(string name, System.Action<T> set) where T : Component
+        /// <summary>
+        /// A shelf or shelf-item prefab: a blank tk2d sprite (and its renderer) with the component.
+        /// </summary>
+        internal static T Art<T>(string name, System.Action<T> set = null) where T : Component
         {
             GameObject prefab = HostLoop.CreatePrefab(name);
             prefab.AddComponent<tk2dSprite>();
-            T component = prefab.AddComponent<T>();
-            set(component);
+            T component = prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
+            set?.Invoke(component);
             return component;
         }
 
-        static Transform Items(Transform parent, string group, int count)
+        /// <summary>
+        /// count children of a new group under parent, each a blank component with a text mesh under it.
+        /// </summary>
+        internal static T[] Labelled<T>(Transform parent, string group, int count) where T : Component
         {
-            Transform holder = new GameObject(group).transform;
-            holder.SetParent(parent, false);
+            Transform holder = GameKit.Child(group, parent).transform;
+            T[] items = new T[count];
             for (int i = 0; i < count; i++)
             {
-                GameKit.Add<SuperTextMesh>("Text", GameKit.Add<tk2dSprite>(group + " " + i, holder).transform);
+                items[i] = GameKit.Add<T>(group + " " + i, holder);
+                GameKit.Add<SuperTextMesh>("Text", items[i].transform);
             }
-            return holder;
+            return items;
         }
 
-        static object Get(object target, string field)
+        /// <summary>
+        /// The tank's upgrade data, one blank level per level of the table.
+        /// </summary>
+        internal static AppraiserWaterTank.TankUpgradeData[] TankLevels(ScrapTable table)
         {
-            return DeathScreenTests.Get(target, field);
+            AppraiserWaterTank.TankUpgradeData[] levels = new AppraiserWaterTank.TankUpgradeData[table.waterTankUpgrades.Count];
+            for (int i = 0; i < levels.Length; i++)
+            {
+                levels[i] = new AppraiserWaterTank.TankUpgradeData();
+            }
+            return levels;
         }
 
         /// <summary>
@@ -174,17 +167,9 @@ namespace Tests.Game
             return menu;
         }
 
-        public static void Push(string axis, float value)
-        {
-            GameKit.Player.HostSetAxis(axis, value);
-            HostLoop.Run(1);
-            GameKit.Player.HostSetAxis(axis, 0f);
-            HostLoop.Run(1);
-        }
-
         public static MainMenu.MainMenuState State(MainMenu menu)
         {
-            return (MainMenu.MainMenuState)Get(menu, "currentState");
+            return (MainMenu.MainMenuState)FightKit.Get(menu, "currentState");
         }
     }
 
@@ -197,7 +182,7 @@ namespace Tests.Game
             MainMenu menu = Lobby.ToLobby();
             Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
 
-            Lobby.Push("Move Horizontal", -1f);
+            GameKit.Push("Move Horizontal", -1f);
             Assert.Equal(Character.Syd, menu.lastSelectedCharacter);
             GameKit.Press("Confirm", 1);
             HostLoop.RunSeconds(15f);
@@ -223,14 +208,14 @@ namespace Tests.Game
                 save.StoreSydQueueAnimatedLobby(true);
             });
 
-            Transform scraps = (Transform)DeathScreenTests.Get(menu, "scrapContainer");
+            Transform scraps = (Transform)FightKit.Get(menu, "scrapContainer");
             Assert.Equal(1, scraps.childCount);
             Assert.Equal("SCR_Lamp", scraps.GetChild(0).name);
-            LobbyCharacter[] figures = (LobbyCharacter[])DeathScreenTests.Get(menu, "lobbyCharacters");
-            Assert.True(((GameObject)DeathScreenTests.Get(figures[0], "animated")).activeSelf);
-            SpriteRenderer stan = (SpriteRenderer)DeathScreenTests.Get(figures[1], "spriteRenderer");
+            LobbyCharacter[] figures = (LobbyCharacter[])FightKit.Get(menu, "lobbyCharacters");
+            Assert.True(((GameObject)FightKit.Get(figures[0], "animated")).activeSelf);
+            SpriteRenderer stan = (SpriteRenderer)FightKit.Get(figures[1], "spriteRenderer");
             Assert.True(stan.gameObject.activeSelf);
-            Assert.Contains(stan.sprite, (Sprite[])DeathScreenTests.Get(figures[1], "randomSprites"));
+            Assert.Contains(stan.sprite, (Sprite[])FightKit.Get(figures[1], "randomSprites"));
 
             GameKit.Press("Cancel", 1);
             HostLoop.RunSeconds(10f);

@@ -98,5 +98,45 @@ namespace Tests.Game
             Assert.False(bull.currentlyRiding);
             Assert.True(stan.GetComponent<Rigidbody>().velocity.y > 100f);
         }
+
+        [Fact]
+        public void Holding_Anchor_through_a_long_fall_charges_a_down_smash_that_strikes_on_landing()
+        {
+            GameKit.Reset();
+            LevelSegmentTests.LandOnDragon1_1();
+            jBaseMovement stan = jCharInterface.instance.movement;
+            // The scene's hit pause: down to a tenth of the speed in 0.1 s, held 0.2 s, back in 0.1 s.
+            GameKit.Set(stan, "downSmashHitPauseSmash", new jBaseMovement.HitPauseVals { slowTime = 0.1f, timeScale = 0.1f, pauseTime = 0.2f, speedTime = 0.1f });
+            Collider smash = (Collider)FightKit.Get(stan, "downSmashCollider");
+
+            GameKit.Player.HostHold("Jump", true);
+            HostLoop.Run(5);
+            GameKit.Player.HostHold("Jump", false);
+            // The dragon dives 500 below him as he leaps: a fall long enough to charge the smash.
+            foreach (var stage in jSpawnMangager.m_instance.ActiveStage)
+            {
+                stage.Body.transform.position += Vector3.down * 500f;
+            }
+            GameKit.Player.HostHold("Anchor", true);
+            HostLoop.RunSeconds(2.5f);
+            // After 2 s of falling with the anchor held the smash fires; input waits for the landing.
+            Assert.Equal(jBaseMovement.eRunState.INAIR, stan.runState);
+            Assert.True(stan.doingDownSmash);
+            Assert.False(smash.enabled);
+
+            HostLoop.RunSeconds(0.8f);
+            Assert.Equal(jBaseMovement.eRunState.ONDRAGON, stan.runState);
+            Assert.True(smash.enabled);
+            Assert.Equal(0.1f, Time.timeScale, 3);
+            Assert.Equal(0.002f, Time.fixedDeltaTime, 4);
+
+            HostLoop.RunSeconds(1f);
+            Assert.False(smash.enabled);
+            Assert.False(stan.doingDownSmash);
+            Assert.False(stan.doingDownSmashHitPause);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(jUIControl.PauseMode.PauseEnabled, jUIControl.m_Instance.pauseMode);
+            Assert.Equal(jBaseMovement.eMovementMode.RUN, stan.movementMode);
+        }
     }
 }

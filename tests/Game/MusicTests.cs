@@ -51,12 +51,6 @@ namespace Tests.Game
             return music.transform.Find(name).GetComponent<AudioSource>();
         }
 
-        static float Fader(AudioMixer mixer, string name)
-        {
-            Assert.True(mixer.GetFloat(name, out float value), name);
-            return value;
-        }
-
         // G21
         [Fact]
         public void Landing_on_a_dragon_plays_the_worlds_song_in_the_chosen_style()
@@ -67,8 +61,8 @@ namespace Tests.Game
             OptionsSettings.sfxVol = 0f;
             AudioMixer mixer = new AudioMixer();
             jMusic music = Music(mixer);
-            Assert.Equal(-12f, Fader(mixer, "MUSIC"));
-            Assert.Equal(jMusic.FADER_MIN, Fader(mixer, "SFX"));
+            Assert.Equal(-12f, GameKit.Fader(mixer, "MUSIC"));
+            Assert.Equal(jMusic.FADER_MIN, GameKit.Fader(mixer, "SFX"));
 
             music.PlayLevel();
             HostLoop.RunSeconds(5f);
@@ -78,9 +72,9 @@ namespace Tests.Game
             Assert.True(chip.isPlaying);
             Assert.Equal("W2 Full Band", music.GetComponent<AudioSource>().clip.name);
             Assert.True(music.GetComponent<AudioSource>().isPlaying);
-            Assert.Equal(0f, Fader(mixer, "Level Chiptune"));
-            Assert.Equal(jMusic.FADER_MIN, Fader(mixer, "Level Full Band"));
-            Assert.Equal(-2f, Fader(mixer, "Combo Notes"));
+            Assert.Equal(0f, GameKit.Fader(mixer, "Level Chiptune"));
+            Assert.Equal(jMusic.FADER_MIN, GameKit.Fader(mixer, "Level Full Band"));
+            Assert.Equal(-2f, GameKit.Fader(mixer, "Combo Notes"));
             Assert.Null(HostLoop.LastException);
             OptionsSettings.musicStyle = MusicStyle.Random;
             OptionsSettings.musicVol = OptionsSettings.sfxVol = 1f;
@@ -121,8 +115,8 @@ namespace Tests.Game
             debug.trailerModeOn = true;
             debug.trailerModeSFXWorld = 6;
             HostLoop.Run(1);
-            Assert.Equal(jMusic.FADER_MIN, Fader(mixer, "MUSIC"));
-            Assert.Equal(-6f, Fader(mixer, "Combo Notes"));
+            Assert.Equal(jMusic.FADER_MIN, GameKit.Fader(mixer, "MUSIC"));
+            Assert.Equal(-6f, GameKit.Fader(mixer, "Combo Notes"));
             for (int combo = 1; combo <= 6; combo++)
             {
                 music.PlayComboSFX(combo);

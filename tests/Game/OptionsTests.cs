@@ -89,21 +89,6 @@ namespace Tests.Game
             });
         }
 
-        static float Fader(AudioMixer mixer, string name)
-        {
-            float value;
-            Assert.True(mixer.GetFloat(name, out value));
-            return value;
-        }
-
-        static void Push(string axis, float value)
-        {
-            GameKit.Player.HostSetAxis(axis, value);
-            HostLoop.Run(1);
-            GameKit.Player.HostSetAxis(axis, 0f);
-            HostLoop.Run(1);
-        }
-
         // G5
         [Fact]
         public void Lobby_options_set_the_mixer_from_the_stick_and_are_saved_on_close()
@@ -115,19 +100,19 @@ namespace Tests.Game
             screen.Open();
             HostLoop.RunSeconds(0.4f);
             Assert.True(screen.isOpen);
-            Assert.Equal(0f, Fader(menuMixer, "MENU MUSIC"));
+            Assert.Equal(0f, GameKit.Fader(menuMixer, "MENU MUSIC"));
 
             // The second music style, then down past the third to the music volume: two steps left.
-            Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
             Assert.Equal((MusicStyle)1, OptionsSettings.musicStyle);
-            Push("Move Vertical", -1f);
-            Push("Move Vertical", -1f);
-            Push("Move Horizontal", -1f);
-            Push("Move Horizontal", -1f);
+            GameKit.Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
+            GameKit.Push("Move Horizontal", -1f);
+            GameKit.Push("Move Horizontal", -1f);
             Assert.Equal(0.8f, OptionsSettings.musicVol, 4);
-            Assert.Equal(Mathf.Lerp(-24f, 0f, 0.8f), Fader(menuMixer, "MENU MUSIC"), 4);
-            Assert.Equal(0f, Fader(menuMixer, "MENU SFX"));
+            Assert.Equal(Mathf.Lerp(-24f, 0f, 0.8f), GameKit.Fader(menuMixer, "MENU MUSIC"), 4);
+            Assert.Equal(0f, GameKit.Fader(menuMixer, "MENU SFX"));
 
             screen.Close();
             Assert.False(screen.isOpen);
@@ -157,9 +142,9 @@ namespace Tests.Game
             HostLoop.RunSeconds(0.4f);
 
             // Left to the game modes; without hard mode Controls is below their second row.
-            Push("Move Horizontal", -1f);
-            Push("Move Vertical", -1f);
-            Push("Move Vertical", -1f);
+            GameKit.Push("Move Horizontal", -1f);
+            GameKit.Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
             Assert.True(screen.isSubMenuOpen);
             Assert.True(gallery.activeSelf && pages[0].activeSelf && !pages[1].activeSelf);
@@ -194,16 +179,16 @@ namespace Tests.Game
 
             screen.Open();
             HostLoop.RunSeconds(0.4f);
-            Assert.Equal(-12f, Fader(menuMixer, "MENU MUSIC"), 4);
-            Assert.Equal(-12f, Fader(runMixer, "MUSIC"), 4);
+            Assert.Equal(-12f, GameKit.Fader(menuMixer, "MENU MUSIC"), 4);
+            Assert.Equal(-12f, GameKit.Fader(runMixer, "MUSIC"), 4);
 
             // Up from the music volume wraps to Defaults; the press lands on release.
-            Push("Move Vertical", 1f);
+            GameKit.Push("Move Vertical", 1f);
             GameKit.Press("Confirm", 2);
             Assert.Equal(1f, OptionsSettings.musicVol);
             Assert.Equal(HUDStyle.Regular, OptionsSettings.hudStyle);
-            Assert.Equal(0f, Fader(menuMixer, "MENU MUSIC"));
-            Assert.Equal(0f, Fader(runMixer, "MUSIC"));
+            Assert.Equal(0f, GameKit.Fader(menuMixer, "MENU MUSIC"));
+            Assert.Equal(0f, GameKit.Fader(runMixer, "MUSIC"));
 
             screen.Close();
             Assert.Equal(1f, SavedGameManager.instance.GetMusicVolOption());

@@ -15,11 +15,6 @@ namespace Tests.Game
             return screen;
         }
 
-        static void Push(string axis, float value)
-        {
-            Lobby.Push(axis, value);
-        }
-
         // G6
         [Fact]
         public void Pause_freezes_the_run_Resume_gives_back_its_time_and_a_confirmed_Quit_ends_it_on_the_death_screen()
@@ -41,11 +36,11 @@ namespace Tests.Game
             Assert.False(ui.Pause.myPanel.activeSelf);
 
             GameKit.Press("Pause", 2);
-            Push("Move Vertical", 1f);
+            GameKit.Push("Move Vertical", 1f);
             Assert.Equal(jUIControl.PauseSelection.Quit, ui.Pause.curretSelection);
             GameKit.Press("Confirm", 2);
             Assert.True(ui.Pause.confirmPanel.activeSelf);
-            Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
 
             Assert.False(ui.bPause);
@@ -63,15 +58,15 @@ namespace Tests.Game
 
             GameKit.Press("Pause", 2);
             Assert.True(pause.pauseScreenOpen);
-            Push("Move Horizontal", 1f);
-            Assert.Equal(MainMenu.LobbySelection.None, DeathScreenTests.Get(menu, "currentSelection"));
+            GameKit.Push("Move Horizontal", 1f);
+            Assert.Equal(MainMenu.LobbySelection.None, FightKit.Get(menu, "currentSelection"));
             GameKit.Press("Cancel", 2);
             Assert.False(pause.pauseScreenOpen);
-            Push("Move Horizontal", 1f);
+            GameKit.Push("Move Horizontal", 1f);
             Assert.Equal(Character.Stan, menu.lastSelectedCharacter);
 
             GameKit.Press("Pause", 2);
-            Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
             Assert.False(pause.pauseScreenOpen);
             Assert.Equal(MainMenu.MainMenuState.Options, Lobby.State(menu));
@@ -79,15 +74,15 @@ namespace Tests.Game
             Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
 
             GameKit.Press("Pause", 2);
-            Push("Move Vertical", 1f);
+            GameKit.Push("Move Vertical", 1f);
             GameKit.Press("Confirm", 2);
-            GameObject confirmPanel = (GameObject)DeathScreenTests.Get(pause, "confirmPanel");
+            GameObject confirmPanel = (GameObject)FightKit.Get(pause, "confirmPanel");
             Assert.True(confirmPanel.activeSelf);
             GameKit.Press("Confirm", 2);
             Assert.False(confirmPanel.activeSelf);
             Assert.False(Application.HostQuitRequested);
             GameKit.Press("Confirm", 2);
-            Push("Move Vertical", -1f);
+            GameKit.Push("Move Vertical", -1f);
             GameKit.Press("Confirm", 2);
             Assert.True(Application.HostQuitRequested);
         }
@@ -104,8 +99,8 @@ namespace Tests.Game
 
             pause.ConfirmResetData(0);
             HostLoop.Run(2);
-            Assert.Equal("RESET", ((UILabel)DeathScreenTests.Get(pause, "confirmQuitLabel")).text);
-            Push("Move Vertical", 1f);
+            Assert.Equal("RESET", ((UILabel)FightKit.Get(pause, "confirmQuitLabel")).text);
+            GameKit.Push("Move Vertical", 1f);
             GameKit.Press("Confirm", 2);
             HostLoop.RunSeconds(10f);
 
@@ -117,7 +112,7 @@ namespace Tests.Game
             HostLoop.RunSeconds(10f);
             Assert.Equal(MainMenu.MainMenuState.Lobby, Lobby.State(menu));
             Assert.False(MainMenu.doingDataReset);
-            Assert.Equal(0, ((Transform)DeathScreenTests.Get(menu, "scrapContainer")).childCount);
+            Assert.Equal(0, ((Transform)FightKit.Get(menu, "scrapContainer")).childCount);
         }
     }
 }

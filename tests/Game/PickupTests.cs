@@ -91,7 +91,7 @@ namespace Tests.Game
             {
                 hud = GameKit.Add<UIFabEggManager>("FabEggHUD");
                 GameKit.Set(hud, "frameToFlash", 2);
-                RunScene.Fill(hud);
+                FightKit.Wire(hud, slots: 0, live: false);
             });
             // The complete animation the level loader loads from Resources: the egg with its
             // animator and bolt child, and its background.
@@ -140,7 +140,7 @@ namespace Tests.Game
             balloon.attachPoint.localPosition = new Vector3(0f, -3f, 0f);
             balloon.popForceVec = new Vector3(0f, 50f, 0f);
             balloon.items = new[] { new jBalloon.BalloonItem { item = scrap, spawnChance = 0 }, new jBalloon.BalloonItem { item = scrap, spawnChance = 1 } };
-            RunScene.Fill(balloon);
+            FightKit.Wire(balloon, slots: 0, live: false);
             SpawnPool level = RunScene.AddPool("World-1", root.transform);
 
             Transform spawned = level.Spawn("BalloonRoot", new Vector3(60f, 5f, 0f), Quaternion.identity);
@@ -199,7 +199,7 @@ namespace Tests.Game
                 child.AddComponent<ParticleSystem>();
             }
             GameKit.Set(scrap, "collectEffect", fx.GetComponent<ParticleSystem>());
-            RunScene.Fill(scrap);
+            FightKit.Wire(scrap, slots: 0, live: false);
             return go.transform;
         }
 

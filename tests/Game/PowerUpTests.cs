@@ -48,7 +48,7 @@ namespace Tests.Game
             {
                 RunScene.AddShield(player);
                 hitbox = GameKit.Add<jCharHitbox>("Hitbox", player.transform);
-                RunScene.Fill(hitbox);
+                FightKit.Wire(hitbox, slots: 0, live: false);
             }, PowerUpType.SHIELD);
             RunScene.PowerUps.PickupPowerup(PowerUpType.SHIELD);
             RunScene.PowerUps.PickupPowerup(PowerUpType.SHIELD);
@@ -173,7 +173,7 @@ namespace Tests.Game
             RunScene.Build(false, player =>
             {
                 fx = GameKit.Add<PUCameraEffectManager>("Camera");
-                RunScene.Fill(fx);
+                FightKit.Wire(fx, slots: 0, live: false);
                 GameKit.Set(fx, "RampUpTime", 1f);
                 GameKit.Set(fx, "RampDownTime", 2f);
                 GameKit.Set(fx, "MaxPixelization", 8);
@@ -204,7 +204,7 @@ namespace Tests.Game
     /// The run scene the power-up, pickup, combo and HUD jobs live in: the persistent managers, the
     /// player (jCharInterface with its movement), the HUD (jUIControl, BillOfSale, the power-up
     /// slots), the music and the power-up manager. Art and sound the scene would hold are blank
-    /// placeholders (see Fill).
+    /// placeholders (see FightKit.Wire).
     /// </summary>
     internal static class RunScene
     {
@@ -241,12 +241,12 @@ namespace Tests.Game
 
                 jMusic music = GameKit.Add<jMusic>("Music");
                 music.gameObject.AddComponent<AudioSource>();
-                Fill(music);
+                FightKit.Wire(music, slots: 0, live: false);
                 music.sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { length = 1f }) };
                 music.sound.sfxPowerupCountdown = new SoundSettings.SFX(new AudioClip { length = 3f });
                 music.sound.worldSoundData = new[] { new WorldSound { comboNotes = new[] { new AudioClip { length = 0.5f } } } };
                 music.sound.shadowComboSounds = new[] { new AudioClip { length = 0.5f } };
-                Fill(GameKit.Add<jLevelManager>("LevelManager"));
+                FightKit.Wire(GameKit.Add<jLevelManager>("LevelManager"), slots: 0, live: false);
 
                 GameObject player = new GameObject("Player");
                 player.tag = "Player";
@@ -258,8 +258,8 @@ namespace Tests.Game
                 player.AddComponent<tk2dAnimatedSprite>();
                 MonoBehaviour movement = syd ? player.AddComponent<jSydneyMovement>() : (MonoBehaviour)player.AddComponent<jCharacterMovement>();
                 movement.enabled = false;
-                Fill(movement);
-                Fill(Player = player.AddComponent<jCharInterface>());
+                FightKit.Wire(movement, slots: 0, live: false);
+                FightKit.Wire(Player = player.AddComponent<jCharInterface>(), slots: 0, live: false);
                 // The movement's dive, loop and invincibility boxes sit on layers pickups don't
                 // touch; only the player's own collider picks things up.
                 foreach (Collider box in player.GetComponentsInChildren<Collider>())
@@ -280,14 +280,14 @@ namespace Tests.Game
                     ui.HUD.eggAnims[i].gameObject.AddComponent<UIAnimEvents>();
                     ui.HUD.eggFilledSprites[i] = GameKit.Add<tk2dSprite>("Egg Filled " + (i + 1), ui.transform);
                 }
-                Fill(ui);
-                Fill(GameKit.Add<BillOfSale>("BillOfSale"));
+                FightKit.Wire(ui, slots: 0, live: false);
+                FightKit.Wire(GameKit.Add<BillOfSale>("BillOfSale"), slots: 0, live: false);
 
                 Slots = GameKit.Add<jUIPowerUpManager>("PowerUpSlots");
                 GameObject slot = HostLoop.CreatePrefab("PowerUpSlot");
                 slot.AddComponent<UnityEngine.Rendering.SortingGroup>();
                 slot.AddComponent<AudioSource>();
-                Fill(slot.AddComponent<jUIPowerUpSlot>());
+                FightKit.Wire(slot.AddComponent<jUIPowerUpSlot>(), slots: 0, live: false);
                 Slots.PowerUpSlotPrefab = slot;
 
                 // The inspector list holds every power-up; the save decides which are unlocked.
@@ -298,14 +298,14 @@ namespace Tests.Game
                     items.Add(new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.BASE });
                 }
                 PowerUps.PowerUpList = items.ToArray();
-                Fill(PowerUps);
+                FightKit.Wire(PowerUps, slots: 0, live: false);
 
                 // The camera (its own states are not run here: scraps only measure from it).
                 Camera camera = GameKit.Add<Camera>("Main Camera");
                 camera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Bloom>();
                 CameraManager cam = camera.gameObject.AddComponent<CameraManager>();
                 cam.enabled = false;
-                Fill(cam);
+                FightKit.Wire(cam, slots: 0, live: false);
 
                 AddPool("Persistent");
                 jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
@@ -343,7 +343,7 @@ namespace Tests.Game
             SpriteRenderer rainbow = GameKit.Add<SpriteRenderer>("RainbowShield", go.transform);
             rainbow.gameObject.AddComponent<_2dxFX_Fire>();
             GameKit.Set(shield, "rainbowShield", rainbow);
-            Fill(shield);
+            FightKit.Wire(shield, slots: 0, live: false);
             return shield;
         }
 
@@ -360,8 +360,8 @@ namespace Tests.Game
             jCloudPickup clouds = go.AddComponent<jCloudPickup>();
             clouds.FadeCloud1 = GameKit.Add<tk2dSprite>("Cloud1", go.transform).gameObject.AddComponent<jFadeMe>();
             clouds.FadeCloud2 = GameKit.Add<tk2dSprite>("Cloud2", go.transform).gameObject.AddComponent<jFadeMe>();
-            Fill(clouds.FadeCloud1);
-            Fill(clouds.FadeCloud2);
+            FightKit.Wire(clouds.FadeCloud1, slots: 0, live: false);
+            FightKit.Wire(clouds.FadeCloud2, slots: 0, live: false);
             jBasePowerUp pickup = go.AddComponent<jBasePowerUp>();
             pickup.MyType = type;
             go.SendMessage("OnSpawned");
@@ -411,129 +411,6 @@ namespace Tests.Game
         {
             Delegate pause = (Delegate)typeof(jUIControl).GetField("OnPause", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             return pause == null ? 0 : pause.GetInvocationList().Length;
-        }
-
-        /// <summary>
-        /// What a scene holds for a component: every serialized reference the scene would have
-        /// filled gets a blank placeholder (a child object with the component, an empty asset, an
-        /// empty list), and serializable classes are created, as Unity does on load. Only fields
-        /// still null are set.
-        /// </summary>
-        public static void Fill(object target, int depth = 0, Component owner = null)
-        {
-            owner = target as Component ?? owner;
-            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(ScriptableObject) && type != typeof(object); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-                        && !field.IsDefined(typeof(NonSerializedAttribute), false) && !field.IsDefined(typeof(HideInInspector), false) && !field.IsInitOnly;
-                    if (!serialized)
-                    {
-                        continue;
-                    }
-                    object value = field.GetValue(target);
-                    if (value == null || (value is UnityEngine.Object o && o == null))
-                    {
-                        value = Placeholder(field.FieldType, field.Name, owner, depth);
-                        if (value != null)
-                        {
-                            field.SetValue(target, value);
-                        }
-                    }
-                    else if (depth < 3 && IsSerializableClass(field.FieldType))
-                    {
-                        Fill(value, depth + 1, owner);
-                    }
-                }
-            }
-        }
-
-        static bool IsSerializableClass(Type type)
-        {
-            return type.IsClass && !type.IsAbstract && type != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(type)
-                && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type);
-        }
-
-        static object Placeholder(Type type, string name, Component owner, int depth)
-        {
-            if (type == typeof(string))
-            {
-                return string.Empty;
-            }
-            if (type.IsArray)
-            {
-                return Array.CreateInstance(type.GetElementType(), 0);
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return Activator.CreateInstance(type);
-            }
-            if (IsSerializableClass(type))
-            {
-                // Unity makes a serializable class without a parameterless constructor uninitialized.
-                object value = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type)
-                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-                if (depth < 3)
-                {
-                    Fill(value, depth + 1, owner);
-                }
-                return value;
-            }
-            if (type == typeof(AnimationCurve))
-            {
-                return new AnimationCurve();
-            }
-            if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
-            {
-                // An abstract part is held in the scene as one of its kinds.
-                type = Array.Find(type.Assembly.GetTypes(), t => t.IsSubclassOf(type) && !t.IsAbstract);
-            }
-            if (type == null || !typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract)
-            {
-                return null;
-            }
-            if (typeof(ScriptableObject).IsAssignableFrom(type))
-            {
-                ScriptableObject asset = ScriptableObject.CreateInstance(type);
-                Fill(asset, depth + 1);
-                return asset;
-            }
-            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-            {
-                if (owner == null || depth > 2)
-                {
-                    return null;
-                }
-                GameObject child = new GameObject(name);
-                child.transform.SetParent(owner.transform, false);
-                if (type == typeof(GameObject))
-                {
-                    return child;
-                }
-                if (type == typeof(Transform))
-                {
-                    return child.transform;
-                }
-                // The game's own parts the test doesn't build stay switched off: a blank of them
-                // would only fail in its own Awake.
-                if (type.Assembly == typeof(jCharInterface).Assembly)
-                {
-                    child.SetActive(false);
-                }
-                Component component = child.GetComponent(type) ?? child.AddComponent(type);
-                if (component is tk2dSpriteAnimator && child.GetComponent<tk2dSprite>() == null)
-                {
-                    child.AddComponent<tk2dSprite>();
-                }
-                if (component is UITweener && child.GetComponent<UITexture>() == null)
-                {
-                    child.AddComponent<UITexture>();
-                }
-                return component;
-            }
-            ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
-            return ctor != null ? ctor.Invoke(null) : null;
         }
     }
 }

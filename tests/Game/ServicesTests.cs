@@ -77,13 +77,13 @@ namespace Tests.Game
             Assert.Equal("Loading Leaderboards...", names.text);
 
             // Right on the board row, then back left twice: the boards wrap to the run time.
-            MoveAxis("Move Horizontal", 1f);
+            GameKit.Push("Move Horizontal", 1f);
             Assert.Equal("Single Run Dragon Kills", boardText.text);
-            MoveAxis("Move Horizontal", -1f);
-            MoveAxis("Move Horizontal", -1f);
+            GameKit.Push("Move Horizontal", -1f);
+            GameKit.Push("Move Horizontal", -1f);
             Assert.Equal("Complete Run Time", boardText.text);
-            MoveAxis("Move Vertical", -1f);
-            MoveAxis("Move Horizontal", -1f);
+            GameKit.Push("Move Vertical", -1f);
+            GameKit.Push("Move Horizontal", -1f);
             Assert.Equal("Your Rank", placeText.text);
             HostLoop.RunSeconds(1.2f);
             Assert.Equal("Loading Leaderboards...", names.text);
@@ -102,12 +102,5 @@ namespace Tests.Game
             Assert.False(board.gameObject.activeSelf);
         }
 
-        static void MoveAxis(string axis, float value)
-        {
-            GameKit.Player.HostSetAxis(axis, value);
-            HostLoop.Run(1);
-            GameKit.Player.HostSetAxis(axis, 0f);
-            HostLoop.Run(1);
-        }
     }
 }

@@ -207,8 +207,8 @@ namespace Tests.Game
 
             AppraiserShelves Build(ScrapTable table)
             {
-                Placeholders(GameKit.Add<LoadingManager>("LoadingManager"));
-                SavedGameManager save = Placeholders(GameKit.Add<SavedGameManager>("SavedGameManager"));
+                FightKit.Wire(GameKit.Add<LoadingManager>("LoadingManager"), slots: 0, live: false);
+                SavedGameManager save = FightKit.Wire(GameKit.Add<SavedGameManager>("SavedGameManager"), slots: 0, live: false);
                 save.scrapTable = table;
                 GameKit.Set(GameKit.Add<ScrapStockMarket>("ScrapStockMarket"), "scrapTable", table);
 
@@ -222,7 +222,7 @@ namespace Tests.Game
                 AppraiserDave dave = GameKit.Add<AppraiserDave>("Dave", room.transform);
                 dave.gameObject.AddComponent<Animator>();
                 AppraiserMarketGraph graph = GameKit.Add<AppraiserMarketGraph>("MarketGraph", room.transform);
-                SpeechBubble bubble = Placeholders(GameKit.Add<SpeechBubble>("SpeechBubble", room.transform));
+                SpeechBubble bubble = FightKit.Wire(GameKit.Add<SpeechBubble>("SpeechBubble", room.transform), slots: 0, live: false);
                 daveText = bubble.textMesh;
                 daveText.onUndrawnEvent = bubble.OnUndrawn;
                 daveText.customEvent = room.STMEvent;
@@ -231,7 +231,7 @@ namespace Tests.Game
                 MainMenu mainMenu = GameKit.Add<MainMenu>("MainMenu");
                 mainMenu.enabled = false;
                 GameKit.Set(mainMenu, "appraiserRoom", room);
-                Placeholders(mainMenu);
+                FightKit.Wire(mainMenu, slots: 0, live: false);
 
                 GameKit.Set(room, "inkJSON", Resources.Load<TextAsset>("Ink/AppraiserRoom"));
                 GameKit.Set(room, "speechBubble", bubble);
@@ -239,21 +239,21 @@ namespace Tests.Game
                 GameKit.Set(room, "marketGraph", graph);
                 GameKit.Set(room, "waterTank", tank);
                 GameKit.Set(room, "screen", screen);
-                Placeholders(room);
+                FightKit.Wire(room, slots: 0, live: false);
 
                 GameKit.Set(shelves, "screen", screen);
                 GameKit.Set(shelves, "mainMenu", mainMenu);
                 GameKit.Set(shelves, "scrapTable", table);
-                GameKit.Set(shelves, "cabinetPrefab", Art<tk2dSprite>("Cabinet").gameObject);
-                GameKit.Set(shelves, "shelfPrefab", Art<tk2dSprite>("Shelf").gameObject);
-                GameKit.Set(shelves, "scrapPrefab", Art<AppraiserScrap>("Scrap").gameObject);
+                GameKit.Set(shelves, "cabinetPrefab", Lobby.Art<tk2dSprite>("Cabinet").gameObject);
+                GameKit.Set(shelves, "shelfPrefab", Lobby.Art<tk2dSprite>("Shelf").gameObject);
+                GameKit.Set(shelves, "scrapPrefab", Lobby.Art<AppraiserScrap>("Scrap").gameObject);
                 AppraiserShelves.PowerupCabinetData powerups = new AppraiserShelves.PowerupCabinetData();
-                powerups.powerupsPg1 = table.powerupList.ConvertAll(data => Art<AppraiserPowerup>(data.displayName, p => p.powerupType = data.powerupType)).ToArray();
+                powerups.powerupsPg1 = table.powerupList.ConvertAll(data => Lobby.Art<AppraiserPowerup>(data.displayName, p => p.powerupType = data.powerupType)).ToArray();
                 powerups.powerupsPg2 = powerups.powerupsPg3 = new AppraiserPowerup[0];
                 AppraiserShelves.TeethCabinetData teeth = new AppraiserShelves.TeethCabinetData();
-                teeth.teeth = table.toothList.ConvertAll(data => Art<AppraiserTooth>(data.displayName, t => t.toothType = data.toothType)).ToArray();
+                teeth.teeth = table.toothList.ConvertAll(data => Lobby.Art<AppraiserTooth>(data.displayName, t => t.toothType = data.toothType)).ToArray();
                 AppraiserShelves.EggCabinetData eggs = new AppraiserShelves.EggCabinetData();
-                eggs.eggs = table.eggList.ConvertAll(data => Art<AppraiserEgg>(data.displayName, e => e.dragon = data.eggType)).ToArray();
+                eggs.eggs = table.eggList.ConvertAll(data => Lobby.Art<AppraiserEgg>(data.displayName, e => e.dragon = data.eggType)).ToArray();
                 AppraiserShelves.SimpleCabinetData scraps = new AppraiserShelves.SimpleCabinetData();
                 scraps.numPages = 3;
                 GameKit.Set(shelves, "powerupCabinatData", powerups);
@@ -261,33 +261,28 @@ namespace Tests.Game
                 GameKit.Set(shelves, "eggsCabinetData", eggs);
                 GameKit.Set(shelves, "scrapsCabinetData", scraps);
                 GameKit.Set(shelves, "costumesCabinetData", new AppraiserShelves.SimpleCabinetData());
-                Placeholders(shelves);
+                FightKit.Wire(shelves, slots: 0, live: false);
 
                 GameKit.Set(screen, "scrapTable", table);
                 GameKit.Set(screen, "appraiserRoom", room);
                 GameKit.Set(screen, "marketGraph", graph);
                 GameKit.Set(screen, "shelves", shelves);
                 GameKit.Set(screen, "waterTank", tank);
-                GameKit.Set(screen, "topItemsTransform", Labelled<tk2dSprite>(screen.transform, "TopItems", 5)[0].transform.parent);
-                GameKit.Set(screen, "bottomItemsTransform", Labelled<tk2dSprite>(screen.transform, "BottomItems", 5)[0].transform.parent);
+                GameKit.Set(screen, "topItemsTransform", Lobby.Labelled<tk2dSprite>(screen.transform, "TopItems", 5)[0].transform.parent);
+                GameKit.Set(screen, "bottomItemsTransform", Lobby.Labelled<tk2dSprite>(screen.transform, "BottomItems", 5)[0].transform.parent);
                 foreach (string costs in new[] { "eggCostSprites", "toothCostSprites", "tankEggCostSprites", "tankToothCostSprites" })
                 {
-                    GameKit.Set(screen, costs, Labelled<tk2dSprite>(screen.transform, costs, 2));
+                    GameKit.Set(screen, costs, Lobby.Labelled<tk2dSprite>(screen.transform, costs, 2));
                 }
-                Placeholders(screen);
+                FightKit.Wire(screen, slots: 0, live: false);
 
                 GameKit.Set(tank, "scrapTable", table);
                 GameKit.Set(tank, "screen", screen);
-                AppraiserWaterTank.TankUpgradeData[] levels = new AppraiserWaterTank.TankUpgradeData[table.waterTankUpgrades.Count];
-                for (int i = 0; i < levels.Length; i++)
-                {
-                    levels[i] = new AppraiserWaterTank.TankUpgradeData();
-                }
-                GameKit.Set(tank, "upgradeData", levels);
+                GameKit.Set(tank, "upgradeData", Lobby.TankLevels(table));
                 GameKit.Set(tank, "upgradeSwipeSFX", new AudioClip());
-                Placeholders(tank);
-                Placeholders(dave);
-                Placeholders(graph);
+                FightKit.Wire(tank, slots: 0, live: false);
+                FightKit.Wire(dave, slots: 0, live: false);
+                FightKit.Wire(graph, slots: 0, live: false);
                 return shelves;
             }
 
@@ -306,9 +301,7 @@ namespace Tests.Game
             /// </summary>
             public void Move(float direction)
             {
-                GameKit.Player.HostSetAxis("Move Horizontal", direction);
-                HostLoop.Run(1);
-                GameKit.Player.HostSetAxis("Move Horizontal", 0f);
+                GameKit.Push("Move Horizontal", direction);
                 HostLoop.RunSeconds(2f);
             }
 
@@ -319,106 +312,6 @@ namespace Tests.Game
                 GameKit.Player.HostHold("Confirm", false);
                 HostLoop.Run(1);
             }
-        }
-
-        /// <summary>
-        /// A shelf or shelf-item prefab: a blank tk2d sprite (and its renderer) with the component.
-        /// </summary>
-        static T Art<T>(string name, Action<T> set = null) where T : Component
-        {
-            GameObject prefab = HostLoop.CreatePrefab(name);
-            prefab.AddComponent<tk2dSprite>();
-            T component = prefab.GetComponent<T>() ?? prefab.AddComponent<T>();
-            set?.Invoke(component);
-            return component;
-        }
-
-        /// <summary>
-        /// count children of a new group under parent, each a blank component with a text mesh under it.
-        /// </summary>
-        static T[] Labelled<T>(Transform parent, string group, int count) where T : Component
-        {
-            Transform holder = Child(group, parent).transform;
-            T[] items = new T[count];
-            for (int i = 0; i < count; i++)
-            {
-                items[i] = GameKit.Add<T>(group + " " + i, holder);
-                GameKit.Add<SuperTextMesh>("Text", items[i].transform);
-            }
-            return items;
-        }
-
-        /// <summary>
-        /// What loading a scene gives a component: its serialized arrays and lists are never null, and each art
-        /// or engine reference the test leaves unset (text meshes, sprites, audio sources, UI pieces, transforms,
-        /// objects, the sound settings) is a blank placeholder on a child object.
-        /// </summary>
-        static T Placeholders<T>(T component) where T : Component
-        {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null) && field.GetCustomAttribute<NonSerializedAttribute>() == null;
-                    if (!serialized || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    Type fieldType = field.FieldType;
-                    if (fieldType.IsArray)
-                    {
-                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                    }
-                    else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                    }
-                    else if (fieldType == typeof(SoundSettings))
-                    {
-                        field.SetValue(component, Sounds());
-                    }
-                    else if (fieldType == typeof(GameObject))
-                    {
-                        field.SetValue(component, Child(field.Name, component.transform));
-                    }
-                    else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && fieldType.Assembly != typeof(AppraiserRoom).Assembly)
-                    {
-                        GameObject holder = Child(field.Name, component.transform);
-                        Component placeholder = fieldType == typeof(Transform) ? holder.transform
-                            : fieldType == typeof(RectTransform) ? holder.AddComponent<Image>().rectTransform
-                            : holder.AddComponent(fieldType);
-                        field.SetValue(component, placeholder);
-                    }
-                }
-            }
-            return component;
-        }
-
-        static GameObject Child(string name, Transform parent)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent, false);
-            return child;
-        }
-
-        /// <summary>
-        /// The sound settings asset with a blank clip in every sound.
-        /// </summary>
-        static SoundSettings Sounds()
-        {
-            SoundSettings sound = ScriptableObject.CreateInstance<SoundSettings>();
-            foreach (FieldInfo field in typeof(SoundSettings).GetFields())
-            {
-                if (field.FieldType == typeof(SoundSettings.SFX))
-                {
-                    field.SetValue(sound, new SoundSettings.SFX(new AudioClip()));
-                }
-                else if (field.FieldType == typeof(SoundSettings.RandomSFX))
-                {
-                    field.SetValue(sound, new SoundSettings.RandomSFX { clips = new[] { new SoundSettings.SFX(new AudioClip()) } });
-                }
-            }
-            return sound;
         }
     }
 }

@@ -168,17 +168,24 @@ namespace Tests.Game
                 exit.tag = "PlatCaveExit";
                 exit.transform.position = new Vector3(300f, 0f, 0f);
                 exit.isTrigger = true;
-                exit.gameObject.AddComponent<BlockCaveEntrance>();
+                GameKit.Set(exit.gameObject.AddComponent<BlockCaveEntrance>(), "exitSortDelay", true);
             });
             Assert.False(inside.enabled);
+            SortingGroup sorting = player.GetComponent<SortingGroup>();
 
             player.transform.position = new Vector3(100f, 0f, 0f);
             HostLoop.Run(2);
             Assert.True(inside.enabled);
+            player.movement.EnterCave();
+            Assert.Equal("Platforms", sorting.sortingLayerName);
 
             player.transform.position = new Vector3(300f, 0f, 0f);
             HostLoop.Run(2);
             Assert.False(inside.enabled);
+            Assert.Equal("Platforms", sorting.sortingLayerName);
+            player.transform.position = new Vector3(600f, 0f, 0f);
+            HostLoop.RunSeconds(1.1f);
+            Assert.Equal("Player", sorting.sortingLayerName);
             Assert.Null(HostLoop.LastException);
         }
 

@@ -1,6 +1,4 @@
-// Stand-in for Rewired's ControlMapper (the remapping screen): opens and closes, reports isOpen, and tells
-// its listeners when it closes.
-using System;
+// Stand-in for Rewired's ControlMapper (the remapping screen): opens and reports isOpen.
 using UnityEngine;
 
 namespace Rewired.UI.ControlMapper
@@ -9,18 +7,9 @@ namespace Rewired.UI.ControlMapper
     {
         public bool isOpen { get; private set; }
 
-        public event Action ScreenClosedEvent;
-
         public void Open()
         {
             isOpen = true;
-        }
-
-        public void Close(bool save)
-        {
-            if (!isOpen) return;
-            isOpen = false;
-            ScreenClosedEvent?.Invoke();
         }
     }
 }

@@ -7,7 +7,6 @@ namespace Spine.Unity
     public class SkeletonAnimation : MonoBehaviour
     {
         public float timeScale = 1f;
-        public bool loop;
 
         Skeleton skeleton;
         // Kept outside the fields, so that a copy made by Instantiate gets its own state, not the original's.
@@ -26,21 +25,6 @@ namespace Spine.Unity
         public AnimationState AnimationState
         {
             get { return states.GetValue(this, sa => new AnimationState(sa.Skeleton.Data)); }
-        }
-
-        public string AnimationName
-        {
-            get
-            {
-                TrackEntry entry = AnimationState.GetCurrent(0);
-                return entry != null ? entry.Animation.Name : null;
-            }
-            set
-            {
-                if (value == AnimationName) return;
-                if (string.IsNullOrEmpty(value)) AnimationState.ClearTracks();
-                else AnimationState.SetAnimation(0, value, loop);
-            }
         }
 
         public void ClearState()

@@ -7,9 +7,8 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
 
-        // Host API: the snapshot last transitioned to, and the seconds that transition takes.
+        // Host API: the snapshot last transitioned to.
         public AudioMixerSnapshot HostSnapshot { get; internal set; }
-        public float HostTransitionTime { get; internal set; }
 
         public bool SetFloat(string name, float value)
         {

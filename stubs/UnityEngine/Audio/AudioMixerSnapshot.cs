@@ -10,7 +10,6 @@ namespace UnityEngine.Audio
             if (audioMixer == null)
                 return;
             audioMixer.HostSnapshot = this;
-            audioMixer.HostTransitionTime = timeToReach;
         }
     }
 }

@@ -13,11 +13,9 @@ namespace UnityEngine.SceneManagement
         static readonly List<Action> s_pending = new List<Action>();
         static SceneData s_active, s_dontDestroy;
         static bool s_inFrame;
-        internal static double s_levelLoadTime;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static SceneData ActiveData
         {
@@ -37,9 +35,6 @@ namespace UnityEngine.SceneManagement
             get { return s_dontDestroy ?? (s_dontDestroy = new SceneData("DontDestroyOnLoad", -1) { loaded = true }); }
         }
 
-        public static int sceneCount { get { return s_loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_registry.Count; } }
-
         internal static void Register(int buildIndex, string name, Action builder) { s_registry[buildIndex] = (name, builder); }
 
         internal static void Reset()
@@ -50,7 +45,6 @@ namespace UnityEngine.SceneManagement
             s_pending.Clear();
             s_active = null;
             s_dontDestroy = null;
-            s_levelLoadTime = 0;
         }
 
         public static Scene GetActiveScene() { return new Scene(ActiveData); }
@@ -58,17 +52,8 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             if (scene.Data == null || !scene.Data.loaded || scene.Data == s_dontDestroy) return false;
-            SceneData old = ActiveData;
             s_active = scene.Data;
-            activeSceneChanged?.Invoke(new Scene(old), scene);
             return true;
-        }
-
-        public static Scene GetSceneAt(int index) { return new Scene(s_loaded[index]); }
-
-        public static Scene GetSceneByName(string name)
-        {
-            return new Scene(s_loaded.Find(s => s.name == name));
         }
 
         public static Scene GetSceneByBuildIndex(int buildIndex)
@@ -105,9 +90,6 @@ namespace UnityEngine.SceneManagement
             else LoadNow(index, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return LoadSceneAsync(IndexOf(sceneName), mode, sceneName); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(sceneBuildIndex, mode, sceneBuildIndex.ToString()); }
 
         static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode, string what)
@@ -117,9 +99,6 @@ namespace UnityEngine.SceneManagement
             s_operations.Add(op);
             return op;
         }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
@@ -182,7 +161,6 @@ namespace UnityEngine.SceneManagement
             s_loaded.Add(data);
             SceneData old = s_active;
             s_active = data;
-            s_levelLoadTime = Time.s_time;
             HostLoop.BeginDeferredWake();
             try
             {
@@ -199,7 +177,6 @@ namespace UnityEngine.SceneManagement
             }
             try
             {
-                if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(new Scene(old), new Scene(data));
                 sceneLoaded?.Invoke(new Scene(data), mode);
             }
             catch (Exception e)
