@@ -48,7 +48,7 @@ namespace Tests.Game
                 spawner.enabled = false;
                 root = new GameObject("BG Objects");
                 root.tag = "BGObjRoot";
-                new GameObject("Layout A").transform.SetParent(root.transform, false);
+                GameKit.Child("Layout A", root.transform);
                 run = RunBackground();
                 bg = GameKit.Add<jBGManager>("BG Manager");
                 bg.runBG = run;
@@ -87,8 +87,7 @@ namespace Tests.Game
                 GameObject root = new GameObject("BG Objects");
                 foreach (bool loop in new[] { true, false })
                 {
-                    GameObject go = new GameObject(loop ? "Mountain" : "Tower");
-                    go.transform.SetParent(root.transform, false);
+                    GameObject go = GameKit.Child(loop ? "Mountain" : "Tower", root.transform);
                     go.transform.position = new Vector3(-400f, 0f, 0f);
                     BGObject obj = go.AddComponent<BGObject>();
                     obj.BGRoot = root.transform;

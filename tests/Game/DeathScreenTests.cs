@@ -39,9 +39,6 @@ namespace Tests.Game
             screen.GetComponentInChildren<AppraiserDave>().gameObject.AddComponent<Animator>();
             FightKit.BuildRun(1);
             Object.FindObjectOfType<SavedGameManager>().scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
-            LoadingManager loading = Object.FindObjectOfType<LoadingManager>();
-            loading.mainMenuAudioSource = loading.gameObject.AddComponent<AudioSource>();
-            loading.endingsAudioSource = loading.gameObject.AddComponent<AudioSource>();
             return screen;
         }
 
@@ -61,7 +58,7 @@ namespace Tests.Game
         /// What the lobby's shelves hand the persistent save before a run: its power-ups as the
         /// shop shows them (none bought).
         /// </summary>
-        internal static void ShelvesBuiltInTheLobby()
+        static void ShelvesBuiltInTheLobby()
         {
             SavedGameManager save = SavedGameManager.instance;
             Dictionary<PowerUpType, AppraiserPowerup> byType = new Dictionary<PowerUpType, AppraiserPowerup>();
@@ -76,6 +73,19 @@ namespace Tests.Game
             save.StoreAppraiserPowerupInfo(byType);
         }
 
+        /// <summary>
+        /// The run with its death screen loaded and started, the lobby's shelves handed to the save.
+        /// </summary>
+        internal static DeathScreen StartRun()
+        {
+            GameKit.Reset();
+            DeathScreen screen = null;
+            GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
+            FightKit.Ready();
+            ShelvesBuiltInTheLobby();
+            return screen;
+        }
+
         static string Said(DeathScreen screen)
         {
             return screen.GetComponentInChildren<SpeechBubble>().textMesh.text;
@@ -85,11 +95,7 @@ namespace Tests.Game
         [Fact]
         public void A_death_banks_the_water_counts_the_run_has_the_appraiser_judge_it_and_Confirm_restarts()
         {
-            GameKit.Reset();
-            DeathScreen screen = null;
-            GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
-            FightKit.Ready();
-            ShelvesBuiltInTheLobby();
+            DeathScreen screen = StartRun();
             jCharInterface stan = jCharInterface.instance;
             SavedGameManager.instance.AddWater(100000);
             stan.waterAtStartOfRun = 100000;
@@ -121,11 +127,7 @@ namespace Tests.Game
         [Fact]
         public void Eaten_by_Ijeoma_with_a_new_tooth_the_screen_forces_the_lobby()
         {
-            GameKit.Reset();
-            DeathScreen screen = null;
-            GameKit.LoadScene(() => screen = BuildRunWithDeathScreen());
-            FightKit.Ready();
-            ShelvesBuiltInTheLobby();
+            DeathScreen screen = StartRun();
             jPowerUpManager.instance.DragonTeeth[jPowerUpManager.DragonToothType.WORLD_1_1] = 1;
             jPowerUpManager.instance.PowerUpDict[PowerUpType.SWORD_LIGHT] = new jPowerUpManager.PowerUpItem { PowerUpType = PowerUpType.SWORD_LIGHT };
 

@@ -5,18 +5,12 @@ using PathologicalGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using Xunit;
 
 namespace Tests.Game
 {
     public class DebugToolsTests
     {
-        static T Child<T>(string name, Component parent) where T : Component
-        {
-            return GameKit.Add<T>(name, parent.transform);
-        }
-
         // G28
         [Fact]
         public void ObjectCounter_shows_its_panel_on_C_counts_the_level_and_warns_at_its_limit()
@@ -27,14 +21,14 @@ namespace Tests.Game
             GameKit.LoadScene(() =>
             {
                 counter = GameKit.Add<ObjectCounter>("ObjectCounter");
-                panel = Child<Image>("Panel", counter);
+                panel = GameKit.Add<Image>("Panel", counter.transform);
                 panel.color = Color.black;
                 GameKit.Set(counter, "panelImage", panel);
                 GameKit.Set(counter, "warningNumber", 3);
                 GameKit.Set(counter, "warningPanelColor", Color.red);
                 foreach (string text in new[] { "totalText", "enemiesText", "scrapsText", "eggsText", "powerupsText", "balloonsText", "platformsText", "cloudBushesText", "blockPlatformsText" })
                 {
-                    GameKit.Set(counter, text, Child<Text>(text, panel));
+                    GameKit.Set(counter, text, GameKit.Add<Text>(text, panel.transform));
                 }
                 panel.gameObject.SetActive(false);
                 GameKit.Add<CloudBush>("CloudBush");
@@ -78,16 +72,10 @@ namespace Tests.Game
                 platform = GameKit.Add<UILabel>("Platform");
                 platform.gameObject.AddComponent<platformDebug>();
                 info = GameKit.Add<jUIEditorInfo>("EditorInfo");
-                info.lblDist = Child<UILabel>("Dist", info);
-                info.lblTime = Child<UILabel>("Time", info);
+                info.lblDist = GameKit.Add<UILabel>("Dist", info.transform);
+                info.lblTime = GameKit.Add<UILabel>("Time", info.transform);
                 // The player as the level editor holds it; its run upkeep is the run's job, not this one's.
-                jCharInterface player = GameKit.Add<jCharInterface>("Player");
-                player.editorTrailRenderer = player.gameObject.AddComponent<TrailRenderer>();
-                foreach (string sprite in new[] { "whiteOverlayWorld", "deathBubbleSpriteRend", "deathRingFront", "deathRingBack" })
-                {
-                    GameKit.Set(player, sprite, Child<SpriteRenderer>(sprite, player));
-                }
-                player.enabled = false;
+                jCharInterface player = SetPieceKit.Player(Vector3.zero);
                 player.distFromStart = 42.5f;
                 player.timeThisDragon = 7f;
             });
@@ -116,13 +104,7 @@ namespace Tests.Game
             GameKit.LoadScene(() =>
             {
                 // The camera the debugger reads through; its own work is the camera job's.
-                GameObject cam = new GameObject("Main Camera");
-                cam.tag = "MainCamera";
-                cam.AddComponent<Camera>();
-                cam.AddComponent<Bloom>();
-                CameraManager manager = cam.AddComponent<CameraManager>();
-                manager.speedLinesSprite = Child<tk2dAnimatedSprite>("SpeedLines", cam.transform);
-                manager.enabled = false;
+                SetPieceKit.Camera(Vector3.zero).enabled = false;
                 debugger = GameKit.Add<mRuntimeDebugger>("Debugger");
                 // Unity's serializer fills a serializable class array with instances.
                 debugger.AllDebugVars = Array.ConvertAll(new int[350], i => new mRuntimeDebugger.DEBUGVARS());

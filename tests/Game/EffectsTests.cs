@@ -27,8 +27,7 @@ namespace Tests.Game
                 cloud = GameKit.Add<tempfollowplayer>("Cloud");
                 cloud.follow = player;
                 cloud.transform.position = new Vector3(0f, 0f, 5f);
-                Transform rocks = new GameObject("Rocks").transform;
-                rocks.SetParent(new GameObject("Ground").transform, false);
+                Transform rocks = GameKit.Child("Rocks", new GameObject("Ground").transform).transform;
                 rock = GameKit.Add<MeshRenderer>("Rock", rocks).gameObject.AddComponent<JSortRocks>();
                 rock.transform.position = new Vector3(0f, 0f, 1f);
                 sparks = GameKit.Add<CFX_AutoDestructShuriken>("Sparks").GetComponent<ParticleSystem>();

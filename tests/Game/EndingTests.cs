@@ -52,7 +52,6 @@ namespace Tests.Game
             SavedGameManager save = GameKit.Add<SavedGameManager>("SavedGameManager");
             save.scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
             GameKit.Set(save, "persistent", true);
-            FightKit.Wire(save);
         }
 
         // G25

@@ -91,8 +91,7 @@ namespace Tests.Game
             SkydiveChecklist.ChecklistSlot[] slots = new SkydiveChecklist.ChecklistSlot[3];
             for (int i = 0; i < slots.Length; i++)
             {
-                Transform slot = new GameObject("Slot " + i).transform;
-                slot.SetParent(go.transform, false);
+                Transform slot = GameKit.Child("Slot " + i, go.transform).transform;
                 slots[i] = new SkydiveChecklist.ChecklistSlot
                 {
                     transform = slot,

@@ -120,12 +120,8 @@ namespace Tests.Game
                 GameObject prefab = HostLoop.CreatePrefab("InventoryItem");
                 InventoryItem item = prefab.AddComponent<InventoryItem>();
                 item.rectTransform = prefab.AddComponent<RectTransform>();
-                GameObject sprite = new GameObject("Sprite");
-                sprite.transform.SetParent(prefab.transform, false);
-                GameObject text = new GameObject("Count");
-                text.transform.SetParent(prefab.transform, false);
-                GameKit.Set(item, "sprite", sprite.AddComponent<tk2dSprite>());
-                GameKit.Set(item, "text", text.AddComponent<Text>());
+                GameKit.Set(item, "sprite", GameKit.Add<tk2dSprite>("Sprite", prefab.transform));
+                GameKit.Set(item, "text", GameKit.Add<Text>("Count", prefab.transform));
 
                 Inventory inventory = GameKit.Add<Inventory>("Inventory");
                 inventory.itemPrefab = prefab;

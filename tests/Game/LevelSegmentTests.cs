@@ -31,17 +31,14 @@ namespace Tests.Game
                 chunk.StageData = Resources.Load<TextAsset>("Stages/" + stage);
                 chunk.Body = HostLoop.CreatePrefab(stage + " Body");
                 jBuilderSegement seg = GameKit.Add<jBuilderSegement>("Segment", chunk.Body.transform);
-                new GameObject("Spine").transform.SetParent(seg.transform, false);
-                seg.Left = seg.transform.GetChild(0);
-                seg.Right = new GameObject("Right").transform;
-                seg.Right.SetParent(seg.transform, false);
+                seg.Left = GameKit.Child("Spine", seg.transform).transform;
+                seg.Right = GameKit.Child("Right", seg.transform).transform;
                 seg.Right.localPosition = new Vector3(1000f, 0f, 0f);
                 seg.TexUVs = new float[] { 0f };
                 GameKit.Set(seg, "body", seg.Left.gameObject);
                 seg.Left.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
                 // The Collision child is the ground the player runs on.
-                seg.Collision = new GameObject("Collision").transform;
-                seg.Collision.SetParent(seg.transform, false);
+                seg.Collision = GameKit.Child("Collision", seg.transform).transform;
                 BoxCollider ground = seg.Collision.gameObject.AddComponent<BoxCollider>();
                 ground.center = new Vector3(500f, -10f, 0f);
                 ground.size = new Vector3(1000f, 20f, 100f);
@@ -100,8 +97,8 @@ namespace Tests.Game
             for (int i = 0; i < ui.HUD.altSegments.Length; i++)
             {
                 ui.HUD.altSegments[i] = new GameObject("Alt Segment").transform;
-                new GameObject("Top").transform.SetParent(ui.HUD.altSegments[i], false);
-                new GameObject("Bottom").transform.SetParent(ui.HUD.altSegments[i], false);
+                GameKit.Child("Top", ui.HUD.altSegments[i]);
+                GameKit.Child("Bottom", ui.HUD.altSegments[i]);
             }
             ui.HUD.altDotAnimator.transform.SetParent(ui.transform, false);
             var checklists = new System.Collections.Generic.List<SkydiveChecklist.ChecklistDragonList>();
@@ -139,8 +136,7 @@ namespace Tests.Game
 
         static AuraScript Aura(string name, Transform player)
         {
-            GameObject aura = new GameObject(name);
-            aura.transform.SetParent(player, false);
+            GameObject aura = GameKit.Child(name, player);
             aura.AddComponent<BoxCollider>().isTrigger = true;
             aura.AddComponent<MeshRenderer>();
             aura.AddComponent<tk2dAnimatedSprite>();
@@ -180,7 +176,7 @@ namespace Tests.Game
                     pool.prefabList.Add(next.transform);
                     GameObject bg = new GameObject("BG Objects");
                     bg.tag = "BGObjRoot";
-                    new GameObject("Layout 0").transform.SetParent(bg.transform, false);
+                    GameKit.Child("Layout 0", bg.transform);
                     LevelInfoLoader level = FightKit.Wire(GameKit.Add<LevelInfoLoader>("LevelInfo"));
                     GameKit.Set(level, "LevelName", levelName);
                     GameKit.Set(level, "WorldNum", w + 1);
@@ -224,8 +220,7 @@ namespace Tests.Game
         /// <summary>The end of a head fight: locked on the head, then the jump-off into the dive.</summary>
         internal static void JumpOffTheHead()
         {
-            GameObject head = new GameObject("Dragon Head");
-            head.transform.SetParent(PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform, false);
+            GameObject head = GameKit.Child("Dragon Head", PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform);
             head.transform.position = jCharInterface.instance.transform.position;
             jCharInterface.instance.movement.SetHeadTarget(head);
             jCharInterface.instance.movement.LockMeToHead();
@@ -300,8 +295,7 @@ namespace Tests.Game
             segment.SetActive(false);
             jBuilderSegement seg = segment.AddComponent<jBuilderSegement>();
             GameKit.Set(seg, "m_TriggerType", jBuilderSegement.MyTriggerType.HEAD);
-            GameObject head = new GameObject("Dragon Head");
-            head.transform.SetParent(segment.transform, false);
+            GameObject head = GameKit.Child("Dragon Head", segment.transform);
             DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
             dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
             dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();

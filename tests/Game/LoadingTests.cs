@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -41,13 +40,7 @@ namespace Tests.Game
 
         static GameObject[] Pages(params string[] names)
         {
-            var pages = new List<GameObject>();
-            foreach (string name in names)
-            {
-                pages.Add(new GameObject(name));
-                pages[pages.Count - 1].transform.SetParent(loading.transform, false);
-            }
-            return pages.ToArray();
+            return System.Array.ConvertAll(names, name => GameKit.Child(name, loading.transform));
         }
 
         static bool Loaded(int buildIndex)

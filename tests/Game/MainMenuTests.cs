@@ -18,7 +18,6 @@ namespace Tests.Game
             SavedGameManager save = GameKit.Add<SavedGameManager>("SavedGameManager");
             save.scrapTable = table;
             GameKit.Set(save, "persistent", true);
-            FightKit.Wire(save);
             GameKit.Set(GameKit.Add<ScrapStockMarket>("ScrapStockMarket"), "scrapTable", table);
 
             GameObject cam = new GameObject("Main Camera");

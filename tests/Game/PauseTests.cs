@@ -5,21 +5,11 @@ namespace Tests.Game
 {
     public class PauseTests
     {
-        static DeathScreen StartRun()
-        {
-            GameKit.Reset();
-            DeathScreen screen = null;
-            GameKit.LoadScene(() => screen = DeathScreenTests.BuildRunWithDeathScreen());
-            FightKit.Ready();
-            DeathScreenTests.ShelvesBuiltInTheLobby();
-            return screen;
-        }
-
         // G6
         [Fact]
         public void Pause_freezes_the_run_Resume_gives_back_its_time_and_a_confirmed_Quit_ends_it_on_the_death_screen()
         {
-            DeathScreen screen = StartRun();
+            DeathScreen screen = DeathScreenTests.StartRun();
             jUIControl ui = jUIControl.m_Instance;
             jCharInterface.instance.runStopwatch = 83.5f;
             Time.timeScale = 0.5f;

@@ -37,9 +37,9 @@ namespace Tests.Game
             RunScene.Build();
             Transform scrap = ScrapPrefab("SCR_Black");
             GameObject group = HostLoop.CreatePrefab("ScrapGroup");
-            new GameObject("SCR_Black").transform.SetParent(group.transform, false);
+            GameKit.Child("SCR_Black", group.transform);
             group.transform.GetChild(0).localPosition = new Vector3(1f, 2f, 0f);
-            new GameObject("SCR_Black").transform.SetParent(group.transform, false);
+            GameKit.Child("SCR_Black", group.transform);
             group.transform.GetChild(1).localPosition = new Vector3(3f, 0f, 0f);
             group.AddComponent<jScrapGroup>().ScrapPerfabRefs = new[] { scrap };
             group.GetComponent<jScrapGroup>().RandomGroups = new Transform[0];
@@ -128,15 +128,13 @@ namespace Tests.Game
             RunScene.Build();
             Transform scrap = ScrapPrefab("SCR_BlueChunks");
             GameObject root = HostLoop.CreatePrefab("BalloonRoot");
-            GameObject go = new GameObject("Balloon");
-            go.transform.SetParent(root.transform, false);
+            GameObject go = GameKit.Child("Balloon", root.transform);
             go.AddComponent<Animator>();
             go.AddComponent<AudioSource>();
             go.AddComponent<MeshRenderer>();
             go.AddComponent<BoxCollider>().isTrigger = true;
             jBalloon balloon = go.AddComponent<jBalloon>();
-            balloon.attachPoint = new GameObject("AttachPoint").transform;
-            balloon.attachPoint.SetParent(go.transform, false);
+            balloon.attachPoint = GameKit.Child("AttachPoint", go.transform).transform;
             balloon.attachPoint.localPosition = new Vector3(0f, -3f, 0f);
             balloon.popForceVec = new Vector3(0f, 50f, 0f);
             balloon.items = new[] { new jBalloon.BalloonItem { item = scrap, spawnChance = 0 }, new jBalloon.BalloonItem { item = scrap, spawnChance = 1 } };
@@ -194,9 +192,7 @@ namespace Tests.Game
             fx.AddComponent<ParticleSystem>();
             for (int i = 0; i < 2; i++)
             {
-                GameObject child = new GameObject("Sparkle");
-                child.transform.SetParent(fx.transform, false);
-                child.AddComponent<ParticleSystem>();
+                GameKit.Add<ParticleSystem>("Sparkle", fx.transform);
             }
             GameKit.Set(scrap, "collectEffect", fx.GetComponent<ParticleSystem>());
             FightKit.Wire(scrap, slots: 0, live: false);

@@ -283,12 +283,7 @@ namespace Tests.Game
                 FightKit.Wire(ui, slots: 0, live: false);
                 FightKit.Wire(GameKit.Add<BillOfSale>("BillOfSale"), slots: 0, live: false);
 
-                Slots = GameKit.Add<jUIPowerUpManager>("PowerUpSlots");
-                GameObject slot = HostLoop.CreatePrefab("PowerUpSlot");
-                slot.AddComponent<UnityEngine.Rendering.SortingGroup>();
-                slot.AddComponent<AudioSource>();
-                FightKit.Wire(slot.AddComponent<jUIPowerUpSlot>(), slots: 0, live: false);
-                Slots.PowerUpSlotPrefab = slot;
+                Slots = FightKit.PowerUpHud("PowerUpSlots");
 
                 // The inspector list holds every power-up; the save decides which are unlocked.
                 PowerUps = GameKit.Add<jPowerUpManager>("PowerUps");
@@ -331,15 +326,11 @@ namespace Tests.Game
         /// </summary>
         public static Shield AddShield(GameObject player)
         {
-            GameObject go = new GameObject("Shield");
-            go.transform.SetParent(player.transform, false);
+            GameObject go = GameKit.Child("Shield", player.transform);
             go.AddComponent<SpriteRenderer>();
             go.AddComponent<_2dxFX_Fire>();
             Shield shield = go.AddComponent<Shield>();
-            GameObject sphere = new GameObject("ContactSphere");
-            sphere.AddComponent<MeshRenderer>();
-            sphere.transform.SetParent(go.transform, false);
-            GameKit.Set(shield, "contactSphere", sphere);
+            GameKit.Set(shield, "contactSphere", GameKit.Add<MeshRenderer>("ContactSphere", go.transform).gameObject);
             SpriteRenderer rainbow = GameKit.Add<SpriteRenderer>("RainbowShield", go.transform);
             rainbow.gameObject.AddComponent<_2dxFX_Fire>();
             GameKit.Set(shield, "rainbowShield", rainbow);
@@ -377,9 +368,7 @@ namespace Tests.Game
             go.AddComponent<tk2dSprite>().SetSprite(name);
             go.AddComponent<BoxCollider>().isTrigger = true;
             jCloudPickup clouds = go.AddComponent<jCloudPickup>();
-            GameObject cloud = new GameObject("Cloud");
-            cloud.transform.SetParent(go.transform, false);
-            clouds.FadeCloud1 = clouds.FadeCloud2 = cloud.AddComponent<tk2dSprite>().gameObject.AddComponent<jFadeMe>();
+            clouds.FadeCloud1 = clouds.FadeCloud2 = GameKit.Add<tk2dSprite>("Cloud", go.transform).gameObject.AddComponent<jFadeMe>();
             go.AddComponent<jBasePowerUp>().MyType = type;
             return go.transform;
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Tier = jPowerUpManager.PowerUpItem.UpgradeTier;
 using Tooth = jPowerUpManager.DragonToothType;
@@ -208,7 +206,7 @@ namespace Tests.Game
             AppraiserShelves Build(ScrapTable table)
             {
                 FightKit.Wire(GameKit.Add<LoadingManager>("LoadingManager"), slots: 0, live: false);
-                SavedGameManager save = FightKit.Wire(GameKit.Add<SavedGameManager>("SavedGameManager"), slots: 0, live: false);
+                SavedGameManager save = GameKit.Add<SavedGameManager>("SavedGameManager");
                 save.scrapTable = table;
                 GameKit.Set(GameKit.Add<ScrapStockMarket>("ScrapStockMarket"), "scrapTable", table);
 

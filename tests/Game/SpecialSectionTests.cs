@@ -23,18 +23,15 @@ namespace Tests.Game
         static Room PocketRoom(Vector3 doorway, bool startsLocked = false, Transform owner = null)
         {
             Room room = new Room();
-            GameObject go = new GameObject("Pocket Section");
-            go.transform.SetParent(owner, false);
+            GameObject go = GameKit.Child("Pocket Section", owner);
             go.transform.position = doorway;
             BoxCollider door = go.AddComponent<BoxCollider>();
             door.size = Vector3.one * 20f;
             door.isTrigger = true;
-            Transform parent = new GameObject("Room").transform;
-            parent.SetParent(go.transform, false);
+            Transform parent = GameKit.Child("Room", go.transform).transform;
             room.wall = GameKit.Add<tk2dSprite>("Wall", parent);
             room.floor = GameKit.Add<BoxCollider>("Floor", parent);
-            room.enter = new GameObject("Enter").transform;
-            room.enter.SetParent(parent, false);
+            room.enter = GameKit.Child("Enter", parent).transform;
             room.enter.localPosition = new Vector3(-100f, 40f, 0f);
             BoxCollider warpZone = GameKit.Add<BoxCollider>("Warp", parent);
             warpZone.transform.localPosition = new Vector3(400f, 0f, 0f);
@@ -267,12 +264,6 @@ namespace Tests.Game
         static SpawnPool PowerUpScene(PowerUpType? held)
         {
             SpawnPool pool = null;
-            GameObject slotPrefab = HostLoop.CreatePrefab("PowerUp Slot");
-            slotPrefab.AddComponent<SortingGroup>();
-            slotPrefab.AddComponent<AudioSource>();
-            jUIPowerUpSlot slot = slotPrefab.AddComponent<jUIPowerUpSlot>();
-            slot.mySprite = GameKit.Add<tk2dClippedSprite>("Icon", slotPrefab.transform);
-            slot.myOutline = GameKit.Add<tk2dSprite>("Outline", slotPrefab.transform);
             GameKit.LoadScene(() =>
             {
                 Program.BuildBootScene();
@@ -282,7 +273,7 @@ namespace Tests.Game
                 sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { name = "Pickup", length = 1f }) };
                 SetPieceKit.Music(new AudioMixer(), sound);
                 SetPieceKit.Player(new Vector3(-1000f, 0f, 0f));
-                GameKit.Add<jUIPowerUpManager>("PowerUp HUD").PowerUpSlotPrefab = slotPrefab;
+                FightKit.PowerUpHud("PowerUp HUD");
                 jPowerUpManager powerups = GameKit.Add<jPowerUpManager>("PowerUp Manager");
                 powerups.PowerUpList = new[] { PowerUpType.CITY_KEY, PowerUpType.FABERGE_COMPLETE }.Select(type => new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.UPGRADED, PowerupTime = 30f }).ToArray();
                 pool = GameKit.Add<SpawnPool>("World-5");
