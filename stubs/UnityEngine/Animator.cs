@@ -1,6 +1,7 @@
 // Stand-in for Unity's Animator: keeps its parameters (by name and by StringToHash id) and the current state of its
-// controller's one layer; after Update it takes the controller's transitions and advances the state's time by scaled
-// time times speed (normalizedTime counts on past 1, as Unity's does). Play queues a state for the next update, as Unity does.
+// controller's one layer; after Update it takes the controller's transitions, tells the states' StateMachineBehaviours
+// when their state is entered or left, and advances the state's time by scaled time times speed (normalizedTime counts on past 1, as Unity's does).
+// Play queues a state for the next update, as Unity does.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -22,6 +23,7 @@ namespace UnityEngine
             public readonly Dictionary<int, float> values = new Dictionary<int, float>();
             public readonly HashSet<int> triggers = new HashSet<int>();
             public readonly Dictionary<int, State> ownStates = new Dictionary<int, State>();
+            public readonly Dictionary<StateMachineBehaviour, StateMachineBehaviour> copies = new Dictionary<StateMachineBehaviour, StateMachineBehaviour>();
         }
 
         private Data m_Data;
@@ -130,10 +132,34 @@ namespace UnityEngine
             return D.triggers.Remove(id) || GetBool(id);
         }
 
+        private IEnumerable<StateMachineBehaviour> Behaviours()
+        {
+            if (runtimeAnimatorController == null)
+                yield break;
+            foreach ((string state, StateMachineBehaviour b) in runtimeAnimatorController.m_Behaviours.ToArray())
+            {
+                if (state != null && state != m_State.name)
+                    continue;
+                if (b.GetType().IsDefined(typeof(SharedBetweenAnimatorsAttribute), true))
+                {
+                    yield return b;
+                    continue;
+                }
+                if (!D.copies.TryGetValue(b, out StateMachineBehaviour copy))
+                    D.copies[b] = copy = Instantiate(b);
+                yield return copy;
+            }
+        }
+
         private void Enter(State s, float normalizedTime)
         {
+            if (m_State != null)
+                foreach (StateMachineBehaviour b in Behaviours())
+                    b.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
             m_State = s;
             m_Time = s.clip.length * Math.Max(0f, normalizedTime);
+            foreach (StateMachineBehaviour b in Behaviours())
+                b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
         }
 
         private void Advance(float dt)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's RuntimeAnimatorController: the states and transitions an Animator runs.
+// Stand-in for Unity's RuntimeAnimatorController: the states, transitions and state behaviours an Animator runs.
 // Controller assets are not loaded here, so the host builds one with the Host* methods (one layer).
 using System.Collections.Generic;
 
@@ -14,6 +14,7 @@ namespace UnityEngine
 
         internal readonly List<State> m_States = new List<State>();
         internal readonly List<(string from, string condition, string to)> m_Transitions = new List<(string, string, string)>();
+        internal readonly List<(string state, StateMachineBehaviour behaviour)> m_Behaviours = new List<(string, StateMachineBehaviour)>();
 
         // The first state added is the entry state. A clip of the given length is made for it.
         public void HostAddState(string name, float length = 1f)
@@ -26,6 +27,12 @@ namespace UnityEngine
         public void HostAddTransition(string from, string condition, string to)
         {
             m_Transitions.Add((from, condition, to));
+        }
+
+        // state null: on every state of the layer.
+        public void HostAddBehaviour(string state, StateMachineBehaviour behaviour)
+        {
+            m_Behaviours.Add((state, behaviour));
         }
 
         internal State Find(int hash)

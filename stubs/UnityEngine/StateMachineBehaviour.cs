@@ -1,5 +1,5 @@
-// Stand-in for Unity's StateMachineBehaviour: a script on an animator controller's states. No controller asset is
-// loaded here, so no Animator runs one.
+// Stand-in for Unity's StateMachineBehaviour: a script on an animator controller's states, told by the Animator when
+// one of its states is entered and left.
 namespace UnityEngine
 {
     public abstract partial class StateMachineBehaviour : ScriptableObject

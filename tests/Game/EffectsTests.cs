@@ -55,5 +55,43 @@ namespace Tests.Game
             HostLoop.Run(1);
             Assert.Equal("Foreground", rock.GetComponent<Renderer>().sortingLayerName);
         }
+
+        // The game's state machine behaviours, told by the Animator as its controller's states change.
+        [Fact]
+        public void A_shared_SMB_syncs_later_animators_to_the_first_and_HeartSMB_starts_the_egg_intro_when_its_state_ends()
+        {
+            GameKit.Reset();
+            RuntimeAnimatorController scales = new RuntimeAnimatorController();
+            scales.HostAddState("Ripple", 2f);
+            scales.HostAddBehaviour(null, ScriptableObject.CreateInstance<SMB>());
+            Animator first = GameKit.Add<Animator>("Scales A");
+            first.runtimeAnimatorController = scales;
+            HostLoop.RunSeconds(1f);
+            Animator second = GameKit.Add<Animator>("Scales B");
+            second.runtimeAnimatorController = scales;
+            HostLoop.Run(2);
+            // Within one frame of the first one's time, not starting from 0.
+            Assert.InRange(second.GetCurrentAnimatorStateInfo(0).normalizedTime - first.GetCurrentAnimatorStateInfo(0).normalizedTime, -0.011f, 0.011f);
+
+            RuntimeAnimatorController heart = new RuntimeAnimatorController();
+            heart.HostAddState("Beat", 0.5f);
+            heart.HostAddState("Rest");
+            heart.HostAddTransition("Beat", null, "Rest");
+            HeartSMB heartSMB = ScriptableObject.CreateInstance<HeartSMB>();
+            RuntimeAnimatorController eggIntro = new RuntimeAnimatorController();
+            eggIntro.HostAddState("Hidden");
+            eggIntro.HostAddState("Intro");
+            eggIntro.HostAddTransition("Hidden", "Intro", "Intro");
+            heartSMB.Egg1 = GameKit.Add<Animator>("Egg");
+            heartSMB.Egg1.runtimeAnimatorController = eggIntro;
+            heart.HostAddBehaviour("Beat", heartSMB);
+            GameKit.Add<Animator>("Heart").runtimeAnimatorController = heart;
+            HostLoop.Run(2);
+            Assert.True(heartSMB.Egg1.GetCurrentAnimatorStateInfo(0).IsName("Hidden"));
+
+            HostLoop.RunSeconds(0.6f);
+
+            Assert.True(heartSMB.Egg1.GetCurrentAnimatorStateInfo(0).IsName("Intro"));
+        }
     }
 }
