@@ -90,17 +90,7 @@ namespace UnityEngine
 
         public Bounds bounds
         {
-            get
-            {
-                Bounds local = LocalBounds();
-                Vector3 c = local.center, e = local.extents;
-                Bounds world = new Bounds(transform.TransformPoint(c - e), Vector3.zero);
-                for (int i = 1; i < 8; i++)
-                {
-                    world.Encapsulate(transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
-                }
-                return world;
-            }
+            get { return transform.WorldBounds(LocalBounds()); }
         }
 
         internal virtual Bounds LocalBounds()
