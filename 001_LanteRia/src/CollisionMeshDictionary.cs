@@ -14,14 +14,13 @@ public class CollisionMeshDictionary : MonoBehaviour
     private bool useCollisionDictionary = true;
 
     public bool UseCollisionDictionary { get; set; }
-    public bool OriginalUseCollisionDictionary { get; private set; }
+    public bool OriginalUseCollisionDictionary { get { return useCollisionDictionary; } }
 
     private Dictionary<string, Mesh> meshes = new Dictionary<string, Mesh>();
 
     void Awake()
     {
         Instance = this;
-        OriginalUseCollisionDictionary = useCollisionDictionary;
         UseCollisionDictionary = useCollisionDictionary;
     }
 

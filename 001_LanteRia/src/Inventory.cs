@@ -51,7 +51,6 @@ public class Inventory : Singleton<Inventory>
         switch (type) {
             case InventoryItemType.Scrap: return SPRITE_SCALE_SCRAPS;
             case InventoryItemType.RareScrap: return SPRITE_SCALE_SCRAPS;
-            case InventoryItemType.None: return SPRITE_SCALE_SCRAPS;
             case InventoryItemType.Tooth: return SPRITE_SCALE_TEETH;
             case InventoryItemType.Egg: return SPRITE_SCALE_EGGS;
             case InventoryItemType.Special: return SPRITE_SCALE_EGGS;
@@ -91,7 +90,7 @@ public class Inventory : Singleton<Inventory>
             id = new InventoryItemData(spriteName, waterValue, type);
             id.numberCollected = 1;
 
-            if (type == InventoryItemType.Scrap || type == InventoryItemType.RareScrap || type == InventoryItemType.None) {
+            if (type == InventoryItemType.Scrap || type == InventoryItemType.RareScrap) {
                 id.spriteCollection = scrapsCollection;
             } else if (type == InventoryItemType.Egg) {
                 id.spriteCollection = eggsCollection;

@@ -1,6 +1,5 @@
 /// <summary>
-/// Which inventory bucket a pickup goes to. Inventory files Scrap and RareScrap, Tooth, Egg and
-/// Special in their own collections and puts anything else, None included, with the scraps.
+/// Which inventory bucket a pickup goes to; Inventory keeps each in its own collection.
 /// </summary>
 public enum InventoryItemType
 {
@@ -9,5 +8,8 @@ public enum InventoryItemType
     Egg,
     Tooth,
     Special,
-    None
+    /// <summary>
+    /// The plain scrap under the name its pickups and inventory grids use.
+    /// </summary>
+    None = Scrap
 }

@@ -47,8 +47,7 @@ public class LoadingManager : Singleton<LoadingManager>
     public bool isLoading = false;
     [HideInInspector]
     public bool isLoadingToWorld = false;
-    [HideInInspector]
-    public bool loadingComplete = true;
+    public bool loadingComplete { get { return !isLoading; } }
     /// <summary>
     /// Set when the last scene load left the main loader, so the main menu returns to the lobby
     /// instead of playing the title.
@@ -263,7 +262,6 @@ public class LoadingManager : Singleton<LoadingManager>
     private IEnumerator LoadSceneCo(int scene, GameState toState, bool showTip)
     {
         isLoading = true;
-        loadingComplete = false;
         comingFromMainLoader = SceneManager.GetSceneByBuildIndex(MAIN_LOADER_SCENE).isLoaded;
 
         yield return StartCoroutine(FadeLoadScreen(true));
@@ -284,7 +282,6 @@ public class LoadingManager : Singleton<LoadingManager>
     private IEnumerator EndSceneLoad()
     {
         isLoading = false;
-        loadingComplete = true;
         yield return StartCoroutine(CloseLoadIcon());
         yield return StartCoroutine(FadeLoadScreen(false));
     }
