@@ -18,7 +18,11 @@ namespace DG.Tweening
             new ValueTweener<Vector2>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
 
         public static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration) =>
-            new ValueTweener<Vector3>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b);
+            To(getter, setter, endValue, duration, null);
+
+        // fixEnd turns the end value about the start value (the short way round, for rotations).
+        internal static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration, Func<Vector3, Vector3, Vector3> fixEnd) =>
+            new ValueTweener<Vector3>(getter, setter, endValue, duration, (a, b, t) => a + (b - a) * t, (a, b) => a + b, fixEnd);
 
         public static Tweener To(Func<Color> getter, Action<Color> setter, Color endValue, float duration) =>
             new ValueTweener<Color>(getter, setter, endValue, duration,

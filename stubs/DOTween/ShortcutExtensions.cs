@@ -65,14 +65,10 @@ namespace DG.Tweening
 
         // Fast turns each angle the short way; FastBeyond360 goes the whole way from the start angles.
         static Tweener Rotate(Transform t, Func<Vector3> get, Action<Quaternion> set, Vector3 end, float duration, RotateMode mode) =>
-            new ValueTweener<Vector3>(get, v => set(Quaternion.Euler(v)), end, duration, (a, b, k) => a + (b - a) * k, (a, b) => a + b,
+            DOTween.To(get, v => set(Quaternion.Euler(v)), end, duration,
                 mode == RotateMode.Fast ? (a, b) => a + new Vector3(Turn(a.x, b.x), Turn(a.y, b.y), Turn(a.z, b.z)) : null).On(t);
 
-        static float Turn(float from, float to)
-        {
-            float d = ((to - from) % 360f + 540f) % 360f - 180f;
-            return d;
-        }
+        static float Turn(float from, float to) => ((to - from) % 360f + 540f) % 360f - 180f;
 
         public static Tweener DORotate(this Transform t, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
             Rotate(t, () => t.eulerAngles, q => t.rotation = q, endValue, duration, mode);

@@ -137,8 +137,7 @@ namespace DG.Tweening
         public float ElapsedPercentage(bool includeLoops = true)
         {
             if (duration <= 0f) return complete ? 1f : 0f;
-            float whole = includeLoops ? FullDuration : duration;
-            return Math.Min(1f, Elapsed(includeLoops) / whole);
+            return Math.Min(1f, Elapsed(includeLoops) / Duration(includeLoops));
         }
 
         public CustomYieldInstruction WaitForCompletion() => new TweenWait(this);

@@ -22,19 +22,14 @@ namespace DG.Tweening
 
         public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
         {
-            t.ease = ease;
-            t.easeCurve = null;
             t.overshoot = overshoot;
-            return t;
+            return t.SetEase(ease);
         }
 
         public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
         {
-            t.ease = ease;
-            t.easeCurve = null;
-            t.overshoot = amplitude;
             t.period = period;
-            return t;
+            return t.SetEase(ease, amplitude);
         }
 
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween

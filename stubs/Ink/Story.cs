@@ -42,7 +42,7 @@ namespace Ink.Runtime
             stringValue = null;
             JsonArray container = Find(path);
             // A knot with no content of its own runs into its first stitch.
-            JsonObject named = container.Count > 0 ? container[container.Count - 1] as JsonObject : null;
+            JsonObject named = NamedContents(container);
             if (container.Count == 1 && named != null)
             {
                 foreach (KeyValuePair<string, JsonNode> pair in named)
@@ -85,11 +85,10 @@ namespace Ink.Runtime
         }
 
         // The named sub-containers of a container sit in a dictionary at its end.
-        static JsonArray Named(JsonArray container, string name)
-        {
-            JsonObject named = container.Count > 0 ? container[container.Count - 1] as JsonObject : null;
-            return named != null ? named[name] as JsonArray : null;
-        }
+        static JsonObject NamedContents(JsonArray container) =>
+            container.Count > 0 ? container[container.Count - 1] as JsonObject : null;
+
+        static JsonArray Named(JsonArray container, string name) => NamedContents(container)?[name] as JsonArray;
 
         // Returns false once "done" or "end" is met.
         bool Gather(JsonArray container, StringBuilder line, Stack<object> eval, int depth)

@@ -91,9 +91,7 @@ public abstract class UITweener : MonoBehaviour
         comp.duration = duration;
         comp.style = Style.Once;
         comp.mFactor = 0f;
-        comp.mDirection = 1f;
-        comp.mStarted = false;
-        comp.enabled = true;
+        comp.Play(true);
         return comp;
     }
 }

@@ -14,32 +14,20 @@ namespace PathologicalGames
         // The prefabs the pool holds, as its scene lists them; each is found by its name.
         public List<Transform> prefabList = new List<Transform>();
 
-        PrefabsDict prefabsDict;
-        Dictionary<Transform, Transform> prefabOf; // spawned instance -> its prefab
-        Dictionary<Transform, Stack<Transform>> despawned;
-        Dictionary<Transform, int> spawnCount;
+        // Dictionaries are not copied by Instantiate, so a copy of a pool starts with its own, empty ones.
+        readonly Dictionary<Transform, Transform> prefabOf = new Dictionary<Transform, Transform>(); // spawned instance -> its prefab
+        readonly Dictionary<Transform, Stack<Transform>> despawned = new Dictionary<Transform, Stack<Transform>>();
+        readonly Dictionary<Transform, int> spawnCount = new Dictionary<Transform, int>();
 
-        public PrefabsDict prefabs => Setup().prefabsDict;
+        public PrefabsDict prefabs => new PrefabsDict(this);
 
         void Awake()
         {
             if (string.IsNullOrEmpty(poolName)) poolName = gameObject.name;
-            Setup();
             PoolManager.Pools.Add(this);
         }
 
         void OnDestroy() => PoolManager.Pools.Remove(this);
-
-        // Built on first use rather than by field initializers, so an instantiated copy of a pool gets its own.
-        SpawnPool Setup()
-        {
-            if (prefabsDict != null) return this;
-            prefabsDict = new PrefabsDict(this);
-            prefabOf = new Dictionary<Transform, Transform>();
-            despawned = new Dictionary<Transform, Stack<Transform>>();
-            spawnCount = new Dictionary<Transform, int>();
-            return this;
-        }
 
         internal Transform FindPrefab(string prefabName)
         {
@@ -72,7 +60,6 @@ namespace PathologicalGames
 
         Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot, Transform parent)
         {
-            Setup();
             if (prefab == null) return null;
             if (FindPrefab(prefab.name) == null) prefabList.Add(prefab);
             Transform instance = null;
@@ -96,7 +83,7 @@ namespace PathologicalGames
             return instance;
         }
 
-        bool IsSpawned(Transform instance) => instance != null && Setup().prefabOf.ContainsKey(instance);
+        bool IsSpawned(Transform instance) => instance != null && prefabOf.ContainsKey(instance);
 
         public void Despawn(Transform instance)
         {

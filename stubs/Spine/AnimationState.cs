@@ -46,7 +46,7 @@ namespace Spine
             while (last.Next != null) last = last.Next;
             TrackEntry entry = NewEntry(animationName, loop);
             // A delay of 0 or less counts from the end of the entry before it.
-            entry.Delay = delay <= 0f ? delay + (last.AnimationEnd - last.AnimationStart) : delay;
+            entry.Delay = delay <= 0f ? delay + last.AnimationEnd : delay;
             if (entry.Delay < 0f) entry.Delay = 0f;
             last.Next = entry;
             return entry;
@@ -72,7 +72,7 @@ namespace Spine
                     step = -entry.Delay;
                     entry.Delay = 0f;
                 }
-                float length = entry.AnimationEnd - entry.AnimationStart;
+                float length = entry.AnimationEnd;
                 entry.TrackTime += step;
                 int loops = length > 0f ? (int)(entry.TrackTime / length) : (entry.TrackTime > 0f ? 1 : 0);
                 if (loops > entry.loopsDone && (entry.Loop || entry.loopsDone == 0))

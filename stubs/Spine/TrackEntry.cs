@@ -8,8 +8,7 @@ namespace Spine
         public float Delay { get; set; }
         public float TrackTime { get; set; }
         public float TimeScale { get; set; } = 1f;
-        public float AnimationStart { get; set; }
-        public float AnimationEnd { get; set; }
+        public float AnimationEnd { get; set; } // the animation runs from 0 to here
         public TrackEntry Next { get; internal set; }
         internal int loopsDone;
 
@@ -17,9 +16,8 @@ namespace Spine
         {
             get
             {
-                float length = AnimationEnd - AnimationStart;
-                if (Loop) return length > 0f ? AnimationStart + TrackTime % length : AnimationStart;
-                return System.Math.Min(AnimationStart + TrackTime, AnimationEnd);
+                if (Loop) return AnimationEnd > 0f ? TrackTime % AnimationEnd : 0f;
+                return System.Math.Min(TrackTime, AnimationEnd);
             }
         }
     }

@@ -27,6 +27,13 @@ namespace UnityEngine
             m_Center = min + m_Extents;
         }
 
+        // One of the box's eight corners: bits 0, 1 and 2 of the index pick the high side on x, y and z.
+        internal Vector3 Corner(int index)
+        {
+            return m_Center + new Vector3((index & 1) != 0 ? m_Extents.x : -m_Extents.x, (index & 2) != 0 ? m_Extents.y : -m_Extents.y,
+                (index & 4) != 0 ? m_Extents.z : -m_Extents.z);
+        }
+
         public void Encapsulate(Vector3 point)
         {
             Vector3 lo = min, hi = max;

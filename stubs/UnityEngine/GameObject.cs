@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public sealed partial class GameObject : Object
     {
-        internal static readonly List<GameObject> s_gameObjects = new List<GameObject>();
         internal readonly List<Component> m_components = new List<Component>();
         internal SceneData m_scene;
         internal bool m_activeSelf = true;
@@ -18,7 +17,6 @@ namespace UnityEngine
         {
             this.name = name;
             m_scene = scene;
-            s_gameObjects.Add(this);
             Transform t = new Transform();
             t.Attach(this);
             m_components.Add(t);
@@ -133,19 +131,15 @@ namespace UnityEngine
         internal List<Component> Collect(Type type, bool children, bool includeInactive)
         {
             List<Component> list = new List<Component>();
-            Collect(type, children, includeInactive, list);
-            return list;
-        }
-
-        void Collect(Type type, bool children, bool includeInactive, List<Component> list)
-        {
-            if (children && !includeInactive && !activeInHierarchy) return;
-            foreach (Component c in m_components)
+            if (children && !includeInactive && !activeInHierarchy) return list;
+            foreach (GameObject go in children ? HostLoop.Hierarchy(this, !includeInactive) : new[] { this })
             {
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
+                foreach (Component c in go.m_components)
+                {
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
+                }
             }
-            if (!children) return;
-            foreach (Transform t in transform.m_children.ToArray()) t.gameObject.Collect(type, true, includeInactive, list);
+            return list;
         }
 
         static T[] ToArray<T>(List<Component> list)
@@ -219,8 +213,7 @@ namespace UnityEngine
 
         internal static List<GameObject> LiveObjects()
         {
-            s_gameObjects.RemoveAll(g => g.m_destroyed);
-            return s_gameObjects.FindAll(g => g.IsLive);
+            return Snapshot(typeof(GameObject)).ConvertAll(o => (GameObject)o).FindAll(g => g.IsLive);
         }
     }
 }

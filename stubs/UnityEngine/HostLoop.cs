@@ -24,8 +24,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_sceneBuilt = new List<MonoBehaviour>();
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float due, bool early)> s_destroyQueue = new List<(Object, float, bool)>();
-        static bool s_inStep;
-        static Type s_cameraType;
+        internal static bool s_inStep;
 
         public static GameObject CreatePrefab(string name) { return new GameObject(name, (SceneData)null); }
 
@@ -86,9 +85,14 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (Object o in Object.s_all) o.m_destroyed = true;
-            Object.s_all.Clear();
-            GameObject.s_gameObjects.Clear();
+            // Every scene goes, as when Unity unloads it: live objects get OnDisable and OnDestroy, so the
+            // game lets go of the static events it subscribed them to.
+            s_inStep = false;
+            foreach (GameObject go in GameObject.LiveObjects())
+            {
+                if (go.transform.m_parent == null) DestroyGameObject(go);
+            }
+            Object.DestroyAll();
             s_behaviours.Clear();
             s_destroyQueue.Clear();
             s_deferred.Clear();
@@ -132,7 +136,7 @@ namespace UnityEngine
 
         static bool Runs(MonoBehaviour mb)
         {
-            return !mb.m_destroyed && mb.m_enabled && mb.m_gameObject.IsLive && mb.m_gameObject.activeInHierarchy;
+            return !mb.m_destroyed && mb.isActiveAndEnabled;
         }
 
         static void RunStarts()
@@ -156,21 +160,23 @@ namespace UnityEngine
             s_behaviours.RemoveAll(b => b.m_destroyed);
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
             {
-                if (mb.m_started && Runs(mb) && Messages.Has(mb, message)) Messages.Invoke(mb, message, null);
+                if (mb.m_started && Messages.Has(mb, message) && Runs(mb)) Messages.Invoke(mb, message, null);
             }
         }
 
+        // OnPostRender goes to the GameObjects of enabled cameras, in the order they were made.
         static void PostRender()
         {
-            if (s_cameraType == null) s_cameraType = typeof(Object).Assembly.GetType("UnityEngine.Camera");
-            if (s_cameraType == null) return;
-            foreach (GameObject go in GameObject.LiveObjects())
+            List<GameObject> viewers = new List<GameObject>();
+            foreach (Object cam in Object.Snapshot(typeof(Camera)))
             {
-                if (!go.activeInHierarchy || !(go.GetComponent(s_cameraType) is Behaviour cam) || !cam.enabled) continue;
-                foreach (Component c in go.m_components.ToArray())
-                {
-                    if (c is MonoBehaviour mb && Runs(mb) && Messages.Has(mb, "OnPostRender")) Messages.Invoke(mb, "OnPostRender", null);
-                }
+                GameObject go = ((Camera)cam).m_gameObject;
+                if (!viewers.Contains(go)) viewers.Add(go);
+            }
+            viewers.Sort((a, b) => a.m_id.CompareTo(b.m_id));
+            foreach (GameObject go in viewers)
+            {
+                if (go.GetComponent<Camera>() is Camera cam && cam.enabled) Messages.SendTo(go, "OnPostRender", null);
             }
         }
 

@@ -7,7 +7,10 @@ namespace UnityEngine
     public partial class Object
     {
         static int s_nextId;
-        internal static readonly List<Object> s_all = new List<Object>();
+        // Every object by its own type, each list in the order the objects were made; and for each type asked for, the
+        // lists of the types it takes in (found again when a new type appears).
+        static readonly Dictionary<Type, List<Object>> s_byType = new Dictionary<Type, List<Object>>();
+        static readonly Dictionary<Type, List<List<Object>>> s_matching = new Dictionary<Type, List<List<Object>>>();
         internal int m_id;
         internal bool m_destroyed;
         internal bool m_destroyQueued;
@@ -23,7 +26,12 @@ namespace UnityEngine
             m_id = ++s_nextId;
             m_destroyed = false;
             m_destroyQueued = false;
-            s_all.Add(this);
+            if (!s_byType.TryGetValue(GetType(), out List<Object> list))
+            {
+                s_byType[GetType()] = list = new List<Object>();
+                s_matching.Clear();
+            }
+            list.Add(this);
         }
 
         internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
@@ -92,18 +100,18 @@ namespace UnityEngine
             if (go.m_scene != null) go.SetSceneRecursive(SceneManagement.SceneManager.DontDestroyScene);
         }
 
-        public static Object Instantiate(Object original) { return ObjectCloner.Clone(original, null, false, null, null); }
+        public static Object Instantiate(Object original) { return ObjectCloner.Clone(original, null, null, null); }
 
-        public static Object Instantiate(Object original, Transform parent) { return ObjectCloner.Clone(original, parent, false, null, null); }
+        public static Object Instantiate(Object original, Transform parent) { return ObjectCloner.Clone(original, parent, null, null); }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            return ObjectCloner.Clone(original, null, true, position, rotation);
+            return ObjectCloner.Clone(original, null, position, rotation);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
         {
-            return ObjectCloner.Clone(original, parent, true, position, rotation);
+            return ObjectCloner.Clone(original, parent, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
@@ -138,19 +146,45 @@ namespace UnityEngine
         // Objects in loaded scenes on active GameObjects, and loaded non-scene objects (ScriptableObjects, materials...).
         internal static IEnumerable<Object> FindLive(Type type)
         {
-            foreach (Object o in Snapshot())
+            foreach (Object o in Snapshot(type))
             {
-                if (o.m_destroyed || !type.IsInstanceOfType(o)) continue;
+                if (o.m_destroyed) continue;
                 GameObject go = o as GameObject ?? (o as Component)?.m_gameObject;
                 if (go != null && (!go.IsLive || !go.activeInHierarchy)) continue;
                 yield return o;
             }
         }
 
-        internal static Object[] Snapshot()
+        // The objects of a type and of the types derived from it, in the order they were made.
+        internal static List<Object> Snapshot(Type type)
         {
-            s_all.RemoveAll(o => o.m_destroyed);
-            return s_all.ToArray();
+            if (!s_matching.TryGetValue(type, out List<List<Object>> lists))
+            {
+                s_matching[type] = lists = new List<List<Object>>();
+                foreach (KeyValuePair<Type, List<Object>> e in s_byType)
+                {
+                    if (type.IsAssignableFrom(e.Key)) lists.Add(e.Value);
+                }
+            }
+            List<Object> found = new List<Object>();
+            foreach (List<Object> list in lists)
+            {
+                list.RemoveAll(o => o.m_destroyed);
+                found.AddRange(list);
+            }
+            if (lists.Count > 1) found.Sort((a, b) => a.m_id.CompareTo(b.m_id));
+            return found;
+        }
+
+        // HostLoop.Reset: every object is gone.
+        internal static void DestroyAll()
+        {
+            foreach (List<Object> list in s_byType.Values)
+            {
+                foreach (Object o in list) o.m_destroyed = true;
+            }
+            s_byType.Clear();
+            s_matching.Clear();
         }
     }
 }

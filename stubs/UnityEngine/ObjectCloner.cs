@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -39,17 +39,14 @@ namespace UnityEngine
                 rt.position = position.Value;
                 rt.rotation = rotation.Value;
             }
-            else if (parent == null || worldSpace)
+            else if (parent == null)
             {
                 rt.position = st.position;
                 rt.rotation = st.rotation;
-                if (parent != null) rt.localScale = Vector3.Scale(st.lossyScale, new Vector3(1f / NonZero(parent.lossyScale.x), 1f / NonZero(parent.lossyScale.y), 1f / NonZero(parent.lossyScale.z)));
             }
             HostLoop.ActiveChanged(root, false);
             return original is GameObject ? root : (Object)map[original];
         }
-
-        static float NonZero(float f) { return f == 0f ? 1f : f; }
 
         static GameObject CopyTree(GameObject source, SceneData scene, Dictionary<object, object> map)
         {

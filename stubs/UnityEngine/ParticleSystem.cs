@@ -11,8 +11,8 @@ namespace UnityEngine
 
         private Phase m_Phase;
         private float m_Time, m_Owed;
-        private List<float> m_Ages;
-        private int m_AgesOwner;
+        // A copy made by Instantiate starts with no particles of its own.
+        [System.NonSerialized] private List<float> m_Ages = new List<float>();
 
         // Module values (read and written through the module structs).
         internal float m_Duration = 5f;
@@ -25,7 +25,7 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 
         public bool isPlaying { get { return m_Phase == Phase.Playing; } }
-        public bool isStopped { get { return m_Phase == Phase.Stopped && Ages.Count == 0; } }
+        public bool isStopped { get { return m_Phase == Phase.Stopped && m_Ages.Count == 0; } }
         public float time { get { return m_Time; } }
 
         public float startLifetime { get { return m_StartLifetime.constant; } set { m_StartLifetime = value; } }
@@ -33,20 +33,6 @@ namespace UnityEngine
         public Color startColor { get { return m_StartColor.color; } set { m_StartColor = value; } }
         public float emissionRate { get { return m_Rate.constant; } set { m_Rate = value; } }
         public bool enableEmission { get { return m_Emitting; } set { m_Emitting = value; } }
-
-        private List<float> Ages
-        {
-            get
-            {
-                // A copy made by Instantiate starts with no particles of its own.
-                if (m_AgesOwner != GetInstanceID())
-                {
-                    m_Ages = new List<float>();
-                    m_AgesOwner = GetInstanceID();
-                }
-                return m_Ages;
-            }
-        }
 
         public void Play()
         {
@@ -80,14 +66,14 @@ namespace UnityEngine
                 ps.m_Phase = Phase.Stopped;
                 ps.m_Owed = 0f;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
-                    ps.Ages.Clear();
+                    ps.m_Ages.Clear();
             }
         }
 
         public bool IsAlive(bool withChildren)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
-                if (ps.m_Phase != Phase.Stopped || ps.Ages.Count > 0)
+                if (ps.m_Phase != Phase.Stopped || ps.m_Ages.Count > 0)
                     return true;
             return false;
         }
@@ -100,7 +86,7 @@ namespace UnityEngine
         private void Advance()
         {
             float dt = m_UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
-            List<float> ages = Ages;
+            List<float> ages = m_Ages;
             for (int i = ages.Count - 1; i >= 0; i--)
                 if ((ages[i] += dt) >= m_StartLifetime.constant)
                     ages.RemoveAt(i);

@@ -32,7 +32,7 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || !c.gameObject.activeInHierarchy || (layerMask & (1 << c.gameObject.layer)) == 0
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0
                     || (c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore))
                     continue;
                 Vector3 normal;

@@ -45,13 +45,12 @@ namespace UnityEngine
         private static void Step()
         {
             foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
-                if (body.gameObject.activeInHierarchy)
-                    body.Step(Time.fixedDeltaTime);
+                body.Step(Time.fixedDeltaTime);
 
             // Sweep along x over the colliders sorted by their boxes' left edges.
             List<(Collider c, Bounds b, Rigidbody rb)> live = new List<(Collider, Bounds, Rigidbody)>();
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
-                if (c.enabled && c.gameObject.activeInHierarchy)
+                if (c.enabled)
                     live.Add((c, c.bounds, c.attachedRigidbody));
             live.Sort((p, q) => p.b.min.x.CompareTo(q.b.min.x));
 

@@ -25,7 +25,7 @@ namespace UnityEngine
                     float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
                     for (int i = 0; i < 8; i++)
                     {
-                        Vector3 v = cam.WorldToViewportPoint(b.center + Vector3.Scale(b.extents, new Vector3((i & 1) != 0 ? 1f : -1f, (i & 2) != 0 ? 1f : -1f, (i & 4) != 0 ? 1f : -1f)));
+                        Vector3 v = cam.WorldToViewportPoint(b.Corner(i));
                         if (v.z <= 0f) continue;
                         minX = Mathf.Min(minX, v.x); maxX = Mathf.Max(maxX, v.x);
                         minY = Mathf.Min(minY, v.y); maxY = Mathf.Max(maxY, v.y);

@@ -55,12 +55,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
-            List<T> list = new List<T>();
-            foreach (Object o in Object.Snapshot())
-            {
-                if (o is T t && !o.m_destroyed) list.Add(t);
-            }
-            return list.ToArray();
+            return Object.Snapshot(typeof(T)).ConvertAll(o => (T)o).ToArray();
         }
 
         public static void UnloadAsset(Object assetToUnload) { }

@@ -17,12 +17,8 @@ namespace UnityEngine
         // The world axis-aligned box around a local box's eight corners as this transform places them.
         internal Bounds WorldBounds(Bounds local)
         {
-            Vector3 c = local.center, e = local.extents;
-            Bounds world = new Bounds(TransformPoint(c - e), Vector3.zero);
-            for (int i = 1; i < 8; i++)
-            {
-                world.Encapsulate(TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z)));
-            }
+            Bounds world = new Bounds(TransformPoint(local.Corner(0)), Vector3.zero);
+            for (int i = 1; i < 8; i++) world.Encapsulate(TransformPoint(local.Corner(i)));
             return world;
         }
 

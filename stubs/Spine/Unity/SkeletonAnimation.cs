@@ -9,9 +9,8 @@ namespace Spine.Unity
         public float timeScale = 1f;
 
         Skeleton skeleton;
-        // Kept outside the fields, so that a copy made by Instantiate gets its own state, not the original's.
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<SkeletonAnimation, AnimationState> states =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<SkeletonAnimation, AnimationState>();
+        // Not serialized, so that a copy made by Instantiate makes its own state, not the original's.
+        [System.NonSerialized] AnimationState state;
 
         public Skeleton Skeleton
         {
@@ -24,7 +23,7 @@ namespace Spine.Unity
 
         public AnimationState AnimationState
         {
-            get { return states.GetValue(this, sa => new AnimationState(sa.Skeleton.Data)); }
+            get { return state ?? (state = new AnimationState(Skeleton.Data)); }
         }
 
         public void ClearState()

@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<AsyncOperation> s_operations = new List<AsyncOperation>();
         static readonly List<Action> s_pending = new List<Action>();
         static SceneData s_active, s_dontDestroy;
-        static bool s_inFrame;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
@@ -86,7 +85,7 @@ namespace UnityEngine.SceneManagement
         static void LoadScene(int index, LoadSceneMode mode, string what)
         {
             if (!Check(index, what)) return;
-            if (s_inFrame) s_pending.Add(() => LoadNow(index, mode));
+            if (HostLoop.s_inStep) s_pending.Add(() => LoadNow(index, mode));
             else LoadNow(index, mode);
         }
 
@@ -127,7 +126,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void AdvanceOperations()
         {
-            s_inFrame = true;
             foreach (AsyncOperation op in s_operations.ToArray())
             {
                 try
@@ -146,7 +144,6 @@ namespace UnityEngine.SceneManagement
         {
             Action[] pending = s_pending.ToArray();
             s_pending.Clear();
-            s_inFrame = false;
             foreach (Action a in pending) a();
         }
 
