@@ -101,9 +101,13 @@ namespace UnityEngine
         {
             for (Type t = from.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
             {
+                // A script's fields are copied as Unity serializes them (public or [SerializeField]); the stand-ins'
+                // own components keep all their state, as their plug-ins' serializers would.
+                bool script = t.Assembly != typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
                     if (f.IsDefined(typeof(NonSerializedAttribute), false) || Skipped(f.FieldType)) continue;
+                    if (script && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))) continue;
                     f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
                 }
             }
