@@ -8,7 +8,7 @@ namespace Tests.Game
         // Stan in a world 1 run.
         static void StartRun(params PowerUpType[] unlocked)
         {
-            GameKit.LoadScene(() => FightKit.BuildRun(1, unlocked));
+            GameKit.LoadScene(() => FightKit.BuildRun(false, unlocked));
             FightKit.Ready();
             // Standing on the ground, as the (here idle) movement would hold him.
             jCharInterface.instance._rigidbody.isKinematic = true;

@@ -37,7 +37,7 @@ namespace Tests.Game
             GameKit.Set(screen, "eggsStat", eggs);
             FightKit.Wire(screen, 3);
             screen.GetComponentInChildren<AppraiserDave>().gameObject.AddComponent<Animator>();
-            FightKit.BuildRun(1);
+            FightKit.BuildRun();
             Object.FindObjectOfType<SavedGameManager>().scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
             return screen;
         }

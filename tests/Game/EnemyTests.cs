@@ -13,7 +13,7 @@ namespace Tests.Game
         {
             GameKit.LoadScene(() =>
             {
-                FightKit.BuildRun(1, PowerUpType.SHIELD);
+                FightKit.BuildRun(false, PowerUpType.SHIELD);
                 Object.FindObjectOfType<jSpawnMangager>().LevelName = LEVEL;
                 SpawnPool level = GameKit.Add<SpawnPool>(LEVEL);
                 level.prefabList.AddRange(levelPrefabs);

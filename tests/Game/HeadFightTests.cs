@@ -13,7 +13,7 @@ namespace Tests.Game
             World1DragonHeadSequence seq = null;
             GameKit.LoadScene(() =>
             {
-                FightKit.BuildRun(1);
+                FightKit.BuildRun();
                 GameObject head = new GameObject("Dragon Head");
                 DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
                 dragonHead.Eye.AddComponent<MeshRenderer>();

@@ -54,17 +54,7 @@ namespace Tests.Game
         /// <summary>The main loader scene: the run's managers and Stan, as FightKit builds them, with what the run itself reaches.</summary>
         internal static void BuildRunScene()
         {
-            FightKit.BuildRun(1);
-            if (PlaySyd)
-            {
-                // The player object as Syd's run scene holds it: her movement in place of Stan's.
-                GameObject player = Object.FindObjectOfType<jCharacterMovement>().gameObject;
-                Object.DestroyImmediate(player.GetComponent<jCharacterMovement>());
-                jSydneyMovement syd = player.AddComponent<jSydneyMovement>();
-                syd.KillAura = Aura("Kill Aura", player.transform);
-                syd.HeadAura = Aura("Head Aura", player.transform);
-                FightKit.Wire(syd).enabled = false;
-            }
+            FightKit.BuildRun(PlaySyd);
             // The inspector list holds every power-up, locked until the save or a pickup unlocks it.
             Object.FindObjectOfType<jPowerUpManager>().PowerUpList = System.Array.ConvertAll((PowerUpType[])System.Enum.GetValues(typeof(PowerUpType)),
                 type => new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.LOCKED });
@@ -132,19 +122,6 @@ namespace Tests.Game
                 GameKit.Add<tk2dSprite>("Ground", ground);
                 GameKit.Add<tk2dSprite>("Fake Ground", ground);
             }
-        }
-
-        static AuraScript Aura(string name, Transform player)
-        {
-            GameObject aura = GameKit.Child(name, player);
-            aura.AddComponent<BoxCollider>().isTrigger = true;
-            aura.AddComponent<MeshRenderer>();
-            aura.AddComponent<tk2dAnimatedSprite>();
-            FightKit.Wire(aura.AddComponent<jFadeMe>());
-            AuraScript script = FightKit.Wire(aura.AddComponent<AuraScript>());
-            script.flameMeshRenderer.gameObject.AddComponent<LarryFireMatScript>();
-            script.flameMeshRenderer.sharedMaterial = new Material((Shader)null);
-            return script;
         }
 
         /// <summary>

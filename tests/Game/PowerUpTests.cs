@@ -211,11 +211,10 @@ namespace Tests.Game
         public static jCharInterface Player;
         public static jPowerUpManager PowerUps;
         public static jUIPowerUpManager Slots;
-        public static ScrapTable Table;
 
         /// <summary>
-        /// Builds the run scene for Stan (or Syd) in world 1 with the given power-ups unlocked
-        /// (BASE in the save, every other one LOCKED), then runs the first frame.
+        /// Builds the run scene (FightKit.BuildRun) for Stan (or Syd) after the boot scene, with the
+        /// given power-ups unlocked (BASE in the save, every other one LOCKED), then runs the first frame.
         /// </summary>
         public static void Build(bool syd = false, Action<GameObject> extra = null, params PowerUpType[] unlocked)
         {
@@ -235,88 +234,35 @@ namespace Tests.Game
 
             GameKit.LoadScene(() =>
             {
-                Table = Program.LoadAsset<ScrapTable>("ScrapTable");
-                ScrapStockMarket market = GameKit.Add<ScrapStockMarket>("ScrapStockMarket");
-                GameKit.Set(market, "scrapTable", Table);
-
-                jMusic music = GameKit.Add<jMusic>("Music");
-                music.gameObject.AddComponent<AudioSource>();
-                FightKit.Wire(music, slots: 0, live: false);
-                music.sound.sfxPowerups = new[] { new SoundSettings.SFX(new AudioClip { length = 1f }) };
-                music.sound.sfxPowerupCountdown = new SoundSettings.SFX(new AudioClip { length = 3f });
-                music.sound.worldSoundData = new[] { new WorldSound { comboNotes = new[] { new AudioClip { length = 0.5f } } } };
-                music.sound.shadowComboSounds = new[] { new AudioClip { length = 0.5f } };
+                FightKit.BuildRun(syd);
+                Player = UnityEngine.Object.FindObjectOfType<jCharInterface>();
+                PowerUps = UnityEngine.Object.FindObjectOfType<jPowerUpManager>();
+                Slots = UnityEngine.Object.FindObjectOfType<jUIPowerUpManager>();
                 FightKit.Wire(GameKit.Add<jLevelManager>("LevelManager"), slots: 0, live: false);
 
-                GameObject player = new GameObject("Player");
-                player.tag = "Player";
-                player.AddComponent<Rigidbody>();
-                // The player's box is its hit box: a trigger, as pickups and scraps meet it.
-                player.AddComponent<BoxCollider>().isTrigger = true;
-                player.AddComponent<AudioSource>();
-                player.AddComponent<UnityEngine.Rendering.SortingGroup>();
-                player.AddComponent<tk2dAnimatedSprite>();
-                MonoBehaviour movement = syd ? player.AddComponent<jSydneyMovement>() : (MonoBehaviour)player.AddComponent<jCharacterMovement>();
-                movement.enabled = false;
-                FightKit.Wire(movement, slots: 0, live: false);
-                FightKit.Wire(Player = player.AddComponent<jCharInterface>(), slots: 0, live: false);
-                // The movement's dive, loop and invincibility boxes sit on layers pickups don't
+                // The player's box is its hit box: a trigger, as pickups and scraps meet it. The
+                // movement's dive, loop and invincibility boxes sit on layers pickups don't
                 // touch; only the player's own collider picks things up.
+                GameObject player = Player.gameObject;
+                player.AddComponent<BoxCollider>().isTrigger = true;
                 foreach (Collider box in player.GetComponentsInChildren<Collider>())
                 {
                     box.enabled = box.gameObject == player;
                 }
-
-                jUIControl ui = GameKit.Add<jUIControl>("UI");
-                // The HUD's three egg slots: the egg animation (with its anim-event relay) and the
-                // filled egg sprite.
-                ui.HUD = new jUIControl.UI_HUD();
-                ui.HUD.eggAnims = new tk2dSpriteAnimator[3];
-                ui.HUD.eggFilledSprites = new tk2dSprite[3];
-                for (int i = 0; i < 3; i++)
-                {
-                    ui.HUD.eggAnims[i] = GameKit.Add<tk2dSpriteAnimator>("Egg " + (i + 1), ui.transform);
-                    ui.HUD.eggAnims[i].gameObject.AddComponent<tk2dSprite>();
-                    ui.HUD.eggAnims[i].gameObject.AddComponent<UIAnimEvents>();
-                    ui.HUD.eggFilledSprites[i] = GameKit.Add<tk2dSprite>("Egg Filled " + (i + 1), ui.transform);
-                }
-                FightKit.Wire(ui, slots: 0, live: false);
-                FightKit.Wire(GameKit.Add<BillOfSale>("BillOfSale"), slots: 0, live: false);
-
-                Slots = FightKit.PowerUpHud("PowerUpSlots");
-
-                // The inspector list holds every power-up; the save decides which are unlocked.
-                PowerUps = GameKit.Add<jPowerUpManager>("PowerUps");
-                List<jPowerUpManager.PowerUpItem> items = new List<jPowerUpManager.PowerUpItem>();
-                foreach (PowerUpType type in Enum.GetValues(typeof(PowerUpType)))
-                {
-                    items.Add(new jPowerUpManager.PowerUpItem { PowerUpType = type, ItemLevel = jPowerUpManager.PowerUpItem.UpgradeTier.BASE });
-                }
-                PowerUps.PowerUpList = items.ToArray();
-                FightKit.Wire(PowerUps, slots: 0, live: false);
-
-                // The camera (its own states are not run here: scraps only measure from it).
-                Camera camera = GameKit.Add<Camera>("Main Camera");
-                camera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Bloom>();
-                CameraManager cam = camera.gameObject.AddComponent<CameraManager>();
-                cam.enabled = false;
-                FightKit.Wire(cam, slots: 0, live: false);
+                // No boots are loaded onto the player here.
+                GameKit.Set(Player.GetComponent<jBaseMovement>(), "bootEquips", new jBaseMovement.BootEquip[0]);
 
                 AddPool("Persistent");
-                jSpawnMangager spawner = GameKit.Add<jSpawnMangager>("SpawnManager");
+                // The level's spawner is not run here; pickups only ask it for their pool.
+                jSpawnMangager spawner = UnityEngine.Object.FindObjectOfType<jSpawnMangager>();
                 spawner.enabled = false;
                 spawner.LevelName = "World-1";
-
                 if (extra != null)
                 {
                     extra(player);
                 }
             }, 0);
-            // The run starts as the loader starts it: world 1, a fresh inventory, the Running state.
-            LoadingManager.instance.currentWorld = 1;
-            LoadingManager.CurrentGameState = GameState.Running;
-            Inventory.instance.InitInventory();
-            jMusic.m_instance.PlayLevel(true);
+            FightKit.Ready();
             HostLoop.Run(1);
         }
 
