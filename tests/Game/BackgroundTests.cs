@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class BackgroundTests
+    public class BackgroundTests : GameTest
     {
         static RunBG RunBackground()
         {
@@ -71,7 +71,6 @@ namespace Tests.Game
             HostLoop.RunSeconds(1f);
             Assert.True(bg.movingAwayForHeadSeq);
             Assert.InRange(root.transform.position.y, 49f, 51f);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
@@ -132,7 +131,6 @@ namespace Tests.Game
 
             Assert.True(cam.WorldToScreenPoint(layer.transform.position).x > cam.pixelWidth);
             Assert.Equal(200f, layer.transform.position.z);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]

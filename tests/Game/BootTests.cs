@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class BootTests
+    public class BootTests : GameTest
     {
         // G1
         [Fact]

@@ -127,7 +127,7 @@ namespace Tests.Game
         }
     }
 
-    public class CameraTests
+    public class CameraTests : GameTest
     {
         // G22
         [Fact]
@@ -157,7 +157,6 @@ namespace Tests.Game
             Assert.False(cam.CameraEventExists("ROOF"));
             Assert.Equal(0f, cam.zoomOut);
             Assert.Equal(0f, cam.desiredXOffset);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]

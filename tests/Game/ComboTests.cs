@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class ComboTests
+    public class ComboTests : GameTest
     {
         // G15
         [Fact]

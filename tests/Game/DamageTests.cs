@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class DamageTests
+    public class DamageTests : GameTest
     {
         // Stan in a world 1 run.
         static void StartRun(params PowerUpType[] unlocked)

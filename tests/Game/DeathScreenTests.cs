@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class DeathScreenTests
+    public class DeathScreenTests : GameTest
     {
         /// <summary>
         /// The run's death screen as the main loader scene holds it (its tank prefab under

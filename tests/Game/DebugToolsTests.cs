@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class DebugToolsTests
+    public class DebugToolsTests : GameTest
     {
         // G28
         [Fact]

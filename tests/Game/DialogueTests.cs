@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class DialogueTests
+    public class DialogueTests : GameTest
     {
         // A story as ink compiles it: knot ENSIGN, stitch ATTACK holding one line.
         const string STORY = "{\"inkVersion\":21,\"root\":[[\"done\",null],\"done\",{\"ENSIGN\":[{\"ATTACK\":[\"^You'll never catch me!\",\"\\n\",\"done\",null]}]}],\"listDefs\":{}}";

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class EffectsTests
+    public class EffectsTests : GameTest
     {
         // G27: one script of each kind, as their scenes hold them, run for a second.
         [Fact]

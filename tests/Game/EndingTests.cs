@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class EndingTests
+    public class EndingTests : GameTest
     {
         const int CREDITS_SCENE = 8;
 

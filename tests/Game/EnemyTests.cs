@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class EnemyTests
+    public class EnemyTests : GameTest
     {
         const string LEVEL = "World-1";
 

@@ -115,4 +115,16 @@ namespace Tests.Game
             return value;
         }
     }
+
+    /// <summary>
+    /// A game test fails when a script threw while it ran: the host loop logs it and goes on, as Unity does.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        public void Dispose()
+        {
+            Exception e = HostLoop.LastException;
+            Assert.True(e == null, "The game threw: " + e);
+        }
+    }
 }

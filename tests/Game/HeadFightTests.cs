@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class HeadFightTests
+    public class HeadFightTests : GameTest
     {
         // A world 1 dragon's head as its HEAD segment holds it, started as jBuilderSegement starts
         // it, with Stan locked onto it as his movement does on landing. Each stab deals `stab`

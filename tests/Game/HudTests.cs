@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class HudTests
+    public class HudTests : GameTest
     {
         // G16
         [Fact]

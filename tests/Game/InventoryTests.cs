@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class InventoryTests
+    public class InventoryTests : GameTest
     {
         // G19: a run's pickups go into the inventory (plain scraps as j2DScraps files them), and the scraps grid
         // shows each scrap once, with its count, its art from the scraps collection and the scraps' scale.

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class LevelSegmentTests
+    public class LevelSegmentTests : GameTest
     {
         internal const int DRAGON_LAYER = 8;
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class LoadingTests
+    public class LoadingTests : GameTest
     {
         const int CREDITS_SCENE = 8;
 
@@ -86,7 +86,6 @@ namespace Tests.Game
             Assert.False(Loaded(LoadingManager.MAIN_LOADER_SCENE) || Loaded(3));
             Assert.True(loading.comingFromMainLoader);
             Assert.Equal(GameState.MainMenu, LoadingManager.CurrentGameState);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]

@@ -172,7 +172,7 @@ namespace Tests.Game
         }
     }
 
-    public class MainMenuTests
+    public class MainMenuTests : GameTest
     {
         // G2
         [Fact]

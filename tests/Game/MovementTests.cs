@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class MovementTests
+    public class MovementTests : GameTest
     {
         // G8
         [Fact]

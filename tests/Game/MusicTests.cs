@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class MusicTests
+    public class MusicTests : GameTest
     {
         static AudioClip Clip(string name, float length = 60f)
         {
@@ -75,7 +75,6 @@ namespace Tests.Game
             Assert.Equal(0f, GameKit.Fader(mixer, "Level Chiptune"));
             Assert.Equal(jMusic.FADER_MIN, GameKit.Fader(mixer, "Level Full Band"));
             Assert.Equal(-2f, GameKit.Fader(mixer, "Combo Notes"));
-            Assert.Null(HostLoop.LastException);
             OptionsSettings.musicStyle = MusicStyle.Random;
             OptionsSettings.musicVol = OptionsSettings.sfxVol = 1f;
         }
@@ -121,7 +120,6 @@ namespace Tests.Game
             {
                 music.PlayComboSFX(combo);
             }
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using Option = OptionsScreen.Option;
 
 namespace Tests.Game
 {
-    public class OptionsTests
+    public class OptionsTests : GameTest
     {
         static OptionsScreen screen;
         static LoadingManager loading;

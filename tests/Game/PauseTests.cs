@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class PauseTests
+    public class PauseTests : GameTest
     {
         // G6
         [Fact]

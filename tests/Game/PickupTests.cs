@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class PickupTests
+    public class PickupTests : GameTest
     {
         // G14
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class PowerUpTests
+    public class PowerUpTests : GameTest
     {
         // G13
         [Fact]

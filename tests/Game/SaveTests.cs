@@ -9,7 +9,7 @@ using PowerUpStates = System.Collections.Generic.Dictionary<PowerUpType, jPowerU
 
 namespace Tests.Game
 {
-    public class SaveTests
+    public class SaveTests : GameTest
     {
         static readonly string SAVE_FILE = GameKit.SaveFile;
 

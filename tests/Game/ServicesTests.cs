@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class ServicesTests
+    public class ServicesTests : GameTest
     {
         static ServicesInterface LoadServices(System.Action extra = null)
         {
@@ -46,7 +46,6 @@ namespace Tests.Game
             // Without Steam nothing is queued, so no send is tried on the missing stats.
             services.AddRankScores(1000, 2, 3);
             HostLoop.RunSeconds(3f);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]

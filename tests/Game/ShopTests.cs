@@ -8,7 +8,7 @@ using Tooth = jPowerUpManager.DragonToothType;
 
 namespace Tests.Game
 {
-    public class ShopTests
+    public class ShopTests : GameTest
     {
         // G18: Dave lists what the save can afford; on the shelves Confirm on an owned power-up asks, holding
         // Confirm upgrades it and pays its water, teeth and eggs.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class SkydiveTests
+    public class SkydiveTests : GameTest
     {
         const int NEXT_WORLD_LAYER = 9;
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Game
 {
-    public class SpecialSectionTests
+    public class SpecialSectionTests : GameTest
     {
         class Room
         {
@@ -105,7 +105,6 @@ namespace Tests.Game
             Assert.False(player.movement.inPocketSection);
             Assert.False(CameraManager.instance.totalCamFreeze);
             Assert.Equal("neutralSnapshot", mixer.HostSnapshot.name);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
@@ -183,7 +182,6 @@ namespace Tests.Game
             player.transform.position = new Vector3(600f, 0f, 0f);
             HostLoop.RunSeconds(1.1f);
             Assert.Equal("Player", sorting.sortingLayerName);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
@@ -228,7 +226,6 @@ namespace Tests.Game
             Assert.False(inside.enabled);
             Assert.Equal(0f, shadow.color.a, 2);
             Assert.True(jMusic.m_instance.transform.Find("miscOneShotsSource").GetComponent<AudioSource>().isPlaying);
-            Assert.Null(HostLoop.LastException);
         }
 
         // A city gate (EarthnightGate) as its stage prefab holds it: shaking door parts, particles, the cave
@@ -312,7 +309,6 @@ namespace Tests.Game
             Assert.Equal(BlockCollisionsType.None, jCharInterface.instance.blockCollisionsType);
             Assert.Equal(jUIControl.PauseMode.PauseEnabled, jUIControl.m_Instance.pauseMode);
             Assert.False(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.CITY_KEY));
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
@@ -331,7 +327,6 @@ namespace Tests.Game
             Assert.Equal(1f, Time.timeScale);
             Assert.False(gate.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
             Assert.False(gate.GetComponent<AudioSource>().isPlaying);
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
@@ -392,7 +387,6 @@ namespace Tests.Game
             Assert.True(mixer.GetFloat("LEVEL MUSIC", out level));
             Assert.Equal(0f, level);
             Assert.False(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.FABERGE_COMPLETE));
-            Assert.Null(HostLoop.LastException);
             pool.Despawn(bernice.transform);
             Assert.Equal(0f, TempKill.additionalKillDist);
         }
@@ -439,7 +433,6 @@ namespace Tests.Game
             HostLoop.RunSeconds(10.1f);
             Assert.False(CameraManager.instance.CameraEventExists("FAKE MEECH CAM"));
             Assert.False(cave.gameObject.activeSelf);
-            Assert.Null(HostLoop.LastException);
         }
 
         // World 1's skydive: the player falling past the layers the spawn manager pools.
@@ -501,7 +494,6 @@ namespace Tests.Game
 
             HostLoop.RunSeconds(2.1f);
             Assert.All(layer.DragonsInPool, slot => Assert.Equal(diff, slot.myRenderer.material.shader));
-            Assert.Null(HostLoop.LastException);
         }
 
         [Fact]
