@@ -9,11 +9,20 @@ namespace Tests.Game
     public class DeathScreenTests : GameTest
     {
         /// <summary>
-        /// The run's death screen as the main loader scene holds it (its tank prefab under
-        /// Resources, its story, two judgements, an item bar per inventory stat), then the run's
-        /// managers and Stan, whose UI takes this death screen.
+        /// The run's managers and Stan, whose UI holds the death screen.
         /// </summary>
         internal static DeathScreen BuildRunWithDeathScreen()
+        {
+            FightKit.BuildRun();
+            Object.FindObjectOfType<SavedGameManager>().scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
+            return Object.FindObjectOfType<DeathScreen>();
+        }
+
+        /// <summary>
+        /// The run's death screen as the main loader scene holds it (its tank prefab under
+        /// Resources, its story, two judgements, an item bar per inventory stat).
+        /// </summary>
+        internal static DeathScreen BuildDeathScreen()
         {
             GameObject tankPrefab = Resources.Load<GameObject>("DeathScreenTanks/Water Tank 0");
             DeathScreenTank tank = tankPrefab.AddComponent<DeathScreenTank>();
@@ -37,8 +46,6 @@ namespace Tests.Game
             GameKit.Set(screen, "eggsStat", eggs);
             FightKit.Wire(screen, 3);
             screen.GetComponentInChildren<AppraiserDave>().gameObject.AddComponent<Animator>();
-            FightKit.BuildRun();
-            Object.FindObjectOfType<SavedGameManager>().scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
             return screen;
         }
 

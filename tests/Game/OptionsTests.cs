@@ -59,34 +59,43 @@ namespace Tests.Game
                 loading = GameKit.Add<LoadingManager>("LoadingManager");
                 GameKit.Set(loading, "cancelPrompt", GameKit.Add<CanvasGroup>("Cancel Prompt", loading.transform));
                 GameKit.Set(GameKit.Add<SavedGameManager>("SavedGameManager"), "persistent", true);
-                screen = GameKit.Add<CanvasGroup>("Options").gameObject.AddComponent<OptionsScreen>();
-                GameKit.Set(screen, "isMainLoader", isMainLoader);
-                foreach (string group in new[] { "musicStyle", "hudStyle" })
-                {
-                    GameKit.Set(screen, group, Group(group, 3));
-                }
-                GameKit.Set(screen, "gameModeFull", Group("Game Mode", 4));
-                GameKit.Set(screen, "gameModeNoob", Group("Game Mode Noob", 2));
-                GameKit.Set(screen, "musicVol", Slider("Music"));
-                GameKit.Set(screen, "sfxVol", Slider("SFX"));
-                foreach (string button in new[] { "controlsFull", "controlsNoob", "tipsFull", "tipsNoob", "leaderboardPC", "defaultsPC", "quitGame", "remap" })
-                {
-                    GameKit.Set(screen, button, Button(button));
-                }
-                foreach (string part in new[] { "noobGroup", "noobUnder", "fullGroup", "fullUnder", "consoleButtons", "pcButtons" })
-                {
-                    GameKit.Set(screen, part, Rect(part).gameObject);
-                }
-                GameKit.Set(screen, "cursorTrans", Rect("Cursor"));
-                GameKit.Set(screen, "rashad", GameKit.Add<Image>("Rashad", screen.transform));
-                GameKit.Set(screen, "rashadSprites", new[] { new Sprite(), new Sprite() });
-                GameKit.Set(screen, "descriptionText", GameKit.Add<Text>("Description", screen.transform));
-                GameKit.Set(screen, "mixer", menuMixer = new AudioMixer());
-                GameKit.Set(screen, "sfxSource", screen.gameObject.AddComponent<AudioSource>());
-                GameKit.Set(screen, "sfxTester", new AudioClip());
-                GameKit.Set(screen, "sfxClick", new AudioClip());
+                BuildScreen(isMainLoader);
                 extra?.Invoke();
             });
+        }
+
+        /// <summary>
+        /// The options screen alone, with its option groups, sliders and buttons.
+        /// </summary>
+        internal static OptionsScreen BuildScreen(bool isMainLoader)
+        {
+            screen = GameKit.Add<CanvasGroup>("Options").gameObject.AddComponent<OptionsScreen>();
+            GameKit.Set(screen, "isMainLoader", isMainLoader);
+            foreach (string group in new[] { "musicStyle", "hudStyle" })
+            {
+                GameKit.Set(screen, group, Group(group, 3));
+            }
+            GameKit.Set(screen, "gameModeFull", Group("Game Mode", 4));
+            GameKit.Set(screen, "gameModeNoob", Group("Game Mode Noob", 2));
+            GameKit.Set(screen, "musicVol", Slider("Music"));
+            GameKit.Set(screen, "sfxVol", Slider("SFX"));
+            foreach (string button in new[] { "controlsFull", "controlsNoob", "tipsFull", "tipsNoob", "leaderboardPC", "defaultsPC", "quitGame", "remap" })
+            {
+                GameKit.Set(screen, button, Button(button));
+            }
+            foreach (string part in new[] { "noobGroup", "noobUnder", "fullGroup", "fullUnder", "consoleButtons", "pcButtons" })
+            {
+                GameKit.Set(screen, part, Rect(part).gameObject);
+            }
+            GameKit.Set(screen, "cursorTrans", Rect("Cursor"));
+            GameKit.Set(screen, "rashad", GameKit.Add<Image>("Rashad", screen.transform));
+            GameKit.Set(screen, "rashadSprites", new[] { new Sprite(), new Sprite() });
+            GameKit.Set(screen, "descriptionText", GameKit.Add<Text>("Description", screen.transform));
+            GameKit.Set(screen, "mixer", menuMixer = new AudioMixer());
+            GameKit.Set(screen, "sfxSource", screen.gameObject.AddComponent<AudioSource>());
+            GameKit.Set(screen, "sfxTester", new AudioClip());
+            GameKit.Set(screen, "sfxClick", new AudioClip());
+            return screen;
         }
 
         // G5
