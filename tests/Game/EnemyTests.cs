@@ -26,6 +26,7 @@ namespace Tests.Game
         static Transform KillScrap()
         {
             GameObject scrap = HostLoop.CreatePrefab("KillScrap");
+            scrap.AddComponent<tk2dSprite>().SetSprite("SCR_BlackChunks");
             scrap.AddComponent<Rigidbody>();
             scrap.AddComponent<BoxCollider>();
             FightKit.Wire(scrap.AddComponent<j2DScraps>());

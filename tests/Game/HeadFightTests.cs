@@ -5,34 +5,45 @@ namespace Tests.Game
 {
     public class HeadFightTests : GameTest
     {
-        // A world 1 dragon's head as its HEAD segment holds it, started as jBuilderSegement starts
-        // it, with Stan locked onto it as his movement does on landing. Each stab deals `stab`
-        // percent of the dragon's health.
-        static World1DragonHeadSequence StartFight(float stab)
+        // A world 1 dragon's head as its HEAD segment holds it.
+        internal static World1DragonHeadSequence Head(Transform parent = null)
         {
-            World1DragonHeadSequence seq = null;
-            GameKit.LoadScene(() =>
-            {
-                FightKit.BuildRun();
-                GameObject head = new GameObject("Dragon Head");
-                DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
-                dragonHead.Eye.AddComponent<MeshRenderer>();
-                dragonHead.EyeWhite.AddComponent<MeshRenderer>();
-                dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
-                dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();
-                FightKit.Wire(head.AddComponent<DeadHeadMatController>());
-                seq = FightKit.Wire(head.AddComponent<World1DragonHeadSequence>());
-                seq.data = FightKit.Wire(ScriptableObject.CreateInstance<DragonHeadSequenceData>());
-                seq.data.killParticles = HostLoop.CreatePrefab("Kill Particles");
-                seq.data.killParticles.AddComponent<ParticleSystem>();
-            });
-            FightKit.Ready();
-            jCharInterface.instance.HeadSequenceDamageDealt = new AnimationCurve(new Keyframe(0f, stab));
+            // Built switched off, as a level piece is, so that it wakes filled.
+            GameObject head = GameKit.Child("Dragon Head", parent);
+            head.SetActive(false);
+            DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
+            dragonHead.Eye.AddComponent<MeshRenderer>();
+            dragonHead.EyeWhite.AddComponent<MeshRenderer>();
+            dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
+            dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();
+            World1DragonHeadSequence seq = head.AddComponent<World1DragonHeadSequence>();
+            GameKit.Set(seq, "matController", FightKit.Wire(head.AddComponent<DeadHeadMatController>()));
+            FightKit.Wire(seq);
+            seq.data = FightKit.Wire(ScriptableObject.CreateInstance<DragonHeadSequenceData>());
+            seq.data.killParticles = HostLoop.CreatePrefab("Kill Particles");
+            seq.data.killParticles.AddComponent<ParticleSystem>();
+            head.SetActive(true);
+            return seq;
+        }
 
+        // The fight started as jBuilderSegement starts it, with the hero locked onto the head as his
+        // movement does on landing. Each stab deals `stab` percent of the dragon's health.
+        internal static void Fight(World1DragonHeadSequence seq, float stab)
+        {
+            jCharInterface.instance.HeadSequenceDamageDealt = new AnimationCurve(new Keyframe(0f, stab));
             seq.StartHeadSequence();
             HostLoop.Run(2);
             jCharInterface.instance.movement.LockMeToHead();
             HostLoop.Run(5);
+        }
+
+        // The head in the main loader scene.
+        static World1DragonHeadSequence StartFight(float stab)
+        {
+            World1DragonHeadSequence seq = null;
+            LevelSegmentTests.LoadRun(() => seq = Head());
+            FightKit.Ready();
+            Fight(seq, stab);
             return seq;
         }
 

@@ -194,18 +194,18 @@ namespace Tests.Game
             HostLoop.RunSeconds(8f);
         }
 
-        /// <summary>The end of a head fight: locked on the head, then the jump-off into the dive.</summary>
+        /// <summary>The end of a head fight: one stab kills the dragon and the hero jumps off into the dive.</summary>
         internal static void JumpOffTheHead()
         {
-            GameObject head = GameKit.Child("Dragon Head", PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform);
-            head.transform.position = jCharInterface.instance.transform.position;
-            jCharInterface.instance.movement.SetHeadTarget(head);
-            jCharInterface.instance.movement.LockMeToHead();
-            HostLoop.Run(2);
-            // DragonHeadSequence.DoJumpOff
-            jCharInterface.instance._rigidbody.isKinematic = false;
-            jCharInterface.instance._transform.parent = null;
-            jSpawnMangager.m_instance.StartSkyDive();
+            World1DragonHeadSequence seq = HeadFightTests.Head(PoolManager.Pools[jSpawnMangager.m_instance.LevelName].transform);
+            seq.transform.position = jCharInterface.instance.transform.position;
+            HostLoop.Run(1);
+            HeadFightTests.Fight(seq, 100f);
+            GameKit.Press("Jump", 1);
+            for (int i = 0; i < 2000 && jCharInterface.instance.movement.movementMode != jBaseMovement.eMovementMode.DIVE; i++)
+            {
+                HostLoop.Run(1);
+            }
         }
 
         static Vector3[] Spawned(string prefab)
@@ -272,13 +272,7 @@ namespace Tests.Game
             segment.SetActive(false);
             jBuilderSegement seg = segment.AddComponent<jBuilderSegement>();
             GameKit.Set(seg, "m_TriggerType", jBuilderSegement.MyTriggerType.HEAD);
-            GameObject head = GameKit.Child("Dragon Head", segment.transform);
-            DragonHead dragonHead = FightKit.Wire(head.AddComponent<DragonHead>(), leaveEmpty: new[] { "CrackedHead", "MyArm" });
-            dragonHead.Tooth.gameObject.AddComponent<MeshRenderer>();
-            dragonHead.Tooth.gameObject.AddComponent<tk2dSprite>();
-            FightKit.Wire(head.AddComponent<DeadHeadMatController>());
-            World1DragonHeadSequence fight = FightKit.Wire(head.AddComponent<World1DragonHeadSequence>());
-            fight.data = FightKit.Wire(ScriptableObject.CreateInstance<DragonHeadSequenceData>());
+            GameObject head = HeadFightTests.Head(segment.transform).gameObject;
             segment.SetActive(true);
             HostLoop.Run(1);
 

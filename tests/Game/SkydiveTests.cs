@@ -29,6 +29,7 @@ namespace Tests.Game
             }, world1, new[] { LevelSegmentTests.Dragon("Dragon2-1", "Dragon1-1 B") });
             jCharInterface.instance.StartCoroutine(LanteRia.Singleton<LoadingManager>.instance.LoadToWorld(2, false));
             HostLoop.Run(5);
+            FightKit.Ready();
             return marker;
         }
 
