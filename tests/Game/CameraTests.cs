@@ -250,8 +250,12 @@ namespace Tests.Game
             CameraManager cam = null;
             GameKit.LoadScene(() =>
             {
-                player = SetPieceKit.Player(Vector3.zero);
-                cam = SetPieceKit.Camera(new Vector3(0f, 0f, -100f));
+                // The run scene, whose running camera follows the hero and asks the power-ups for binoculars.
+                FightKit.BuildRun();
+                player = Object.FindObjectOfType<jCharInterface>();
+                player.GetComponent<Rigidbody>().isKinematic = true;
+                cam = Object.FindObjectOfType<CameraManager>();
+                cam.transform.position = new Vector3(0f, 0f, -100f);
                 PocketCam zone = SetPieceKit.Trigger("Pocket Zone", new Vector3(500f, 0f, 0f), 100f).gameObject.AddComponent<PocketCam>();
             });
             Assert.Equal(CameraState.OFF, cam.cameraState);
@@ -264,7 +268,7 @@ namespace Tests.Game
 
             // 200 past the pocket's centre at 600 hands the camera back to running.
             player.transform.position = new Vector3(801f, 0f, 0f);
-            HostLoop.Run(1);
+            HostLoop.Run(2);
             Assert.Equal(CameraState.RUNNING, cam.cameraState);
         }
 

@@ -249,10 +249,24 @@ namespace Tests.Game
                 {
                     box.enabled = box.gameObject == player;
                 }
-                // No boots are loaded onto the player here.
-                GameKit.Set(Player.GetComponent<jBaseMovement>(), "bootEquips", new jBaseMovement.BootEquip[0]);
-
-                AddPool("Persistent");
+                // The boots the movement puts on the player at its start, and the puffs that a
+                // pair spawns in the persistent pool when it goes on.
+                PowerUpType[] boots = { PowerUpType.DOUBLE_JUMP, PowerUpType.SPIKE_BOOTS, PowerUpType.BOUNCY_BOOTS };
+                jBaseMovement.BootEquip[] equips = new jBaseMovement.BootEquip[boots.Length];
+                Transform[] puffs = new Transform[boots.Length];
+                for (int i = 0; i < boots.Length; i++)
+                {
+                    GameObject art = GameKit.Child(boots[i] + " Boots", player.transform);
+                    art.AddComponent<MeshRenderer>();
+                    art.AddComponent<tk2dSprite>();
+                    equips[i] = new jBaseMovement.BootEquip { powerupTpe = boots[i], animator = art.AddComponent<tk2dSpriteAnimator>(), equipPuffsName = boots[i] + " Puffs" };
+                    equips[i].Init();
+                    puffs[i] = HostLoop.CreatePrefab(equips[i].equipPuffsName).transform;
+                }
+                GameKit.Set(Player.GetComponent<jBaseMovement>(), "bootEquips", equips);
+                // Running, the hero plays his run clip, which the boots follow.
+                player.GetComponent<tk2dAnimatedSprite>().Play("RunSlow");
+                AddPool("Persistent", puffs);
                 // The level's spawner is not run here; pickups only ask it for their pool.
                 jSpawnMangager spawner = UnityEngine.Object.FindObjectOfType<jSpawnMangager>();
                 spawner.enabled = false;
