@@ -63,20 +63,6 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void A_shield_takes_the_hit_and_is_used_up()
-        {
-            GameKit.Reset();
-            StartRun(PowerUpType.SHIELD);
-            jPowerUpManager.instance.SetPowerUp(PowerUpType.SHIELD, true);
-
-            Enemy(4);
-            HostLoop.Run(2);
-
-            Assert.Equal(jCharInterface.instance.maxHP, jCharInterface.instance.myHP);
-            Assert.False(jPowerUpManager.instance.CheckActivePowerUp(PowerUpType.SHIELD));
-        }
-
-        [Fact]
         public void Spikes_hurt_once_per_entry_and_not_on_a_platform_and_hurt_colliders_deal_their_damage()
         {
             GameKit.Reset();

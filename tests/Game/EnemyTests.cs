@@ -98,6 +98,7 @@ namespace Tests.Game
             HostLoop.Run(2);
             Assert.True(stunned.gameObject.activeSelf);
             Assert.True(stunned.StunTime > 1.5f);
+            Assert.Equal(1, jCharInterface.instance.comboCounter);
             PoolManager.Pools[LEVEL].Despawn(stunned.transform);
 
             jEnemy knocked = PoolManager.Pools[LEVEL].Spawn("Tough", new Vector3(0f, -4f, 0f), Quaternion.identity).GetComponent<jEnemy>();

@@ -19,12 +19,13 @@ namespace Tests.Game
         static readonly string Root = Path.Combine(Path.GetTempPath(), "lanteria-tests-" + Environment.ProcessId);
 
         /// <summary>
-        /// Resets the world and the game's statics the scenes would reset, and starts from an
+        /// Resets the world and the game's statics as a fresh start holds them, and starts from an
         /// empty working folder (saves are written under it).
         /// </summary>
         public static void Reset()
         {
             HostLoop.Reset();
+            AppraiserRoom.inAppraiserRoom = false;
             if (Directory.Exists(Root))
             {
                 Directory.Delete(Root, true);
