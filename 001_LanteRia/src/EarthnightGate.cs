@@ -324,7 +324,7 @@ public class EarthnightGate : MonoBehaviour
         particlesTopEmission.rateOverTimeMultiplier = 0f;
         particlesBottomEmission.rateOverTimeMultiplier = 0f;
 
-        CameraManager.instance.RemoveCameraEvent(camEventTrig.camEventName);
+        CameraManager.instance.RemoveCameraEvent(CAM_EVENT);
 
         t = 0f;
 

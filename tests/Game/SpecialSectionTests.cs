@@ -229,7 +229,7 @@ namespace Tests.Game
         }
 
         // A city gate (EarthnightGate) as its stage prefab holds it: shaking door parts, particles, the cave
-        // entrance it opens, its camera zone and the pocket section behind it.
+        // entrance it opens, its camera zone (named for the event the gate removes) and the pocket section behind it.
         static EarthnightGate GatePrefab()
         {
             GameObject gatePrefab = HostLoop.CreatePrefab("Gate");
@@ -250,7 +250,7 @@ namespace Tests.Game
             BoxCollider camZone = GameKit.Add<BoxCollider>("Cam Zone", gatePrefab.transform);
             camZone.isTrigger = true;
             CameraEventTrigger camTrigger = camZone.gameObject.AddComponent<CameraEventTrigger>();
-            camTrigger.camEventName = "GATE ZONE";
+            camTrigger.camEventName = "EARTHNIGHT GATE";
             GameKit.Set(gate, "camEventTrig", camTrigger);
             GameKit.Set(gate, "distToZoom", camZone.gameObject.AddComponent<DistanceToZoom>());
             GameKit.Set(gate, "pocketSection", PocketRoom(new Vector3(600f, 0f, 0f), true, gatePrefab.transform).pocket);
@@ -296,14 +296,14 @@ namespace Tests.Game
             jCharInterface.instance.transform.position = new Vector3(200f, 0f, 0f);
             HostLoop.RunSeconds(3f);
             Assert.Equal(0f, Time.timeScale);
-            Assert.True(CameraManager.instance.CameraEventExists("GATE ZONE"));
+            Assert.True(CameraManager.instance.CameraEventExists("EARTHNIGHT GATE"));
             Assert.Equal(BlockCollisionsType.BlockAll, jCharInterface.instance.blockCollisionsType);
             Assert.True(gate.GetComponent<AudioSource>().isPlaying);
 
             HostLoop.RunSeconds(9f);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(pocket.locked);
-            Assert.False(CameraManager.instance.CameraEventExists("GATE ZONE"));
+            Assert.False(CameraManager.instance.CameraEventExists("EARTHNIGHT GATE"));
             Assert.True(gate.transform.Find("Block Cave Entrance").GetComponent<BoxCollider>().enabled);
             Assert.Equal(Vector3.zero, gate.transform.Find("doorMoveTransform").localPosition);
             Assert.Equal(BlockCollisionsType.None, jCharInterface.instance.blockCollisionsType);
