@@ -5,6 +5,5 @@ public enum ControlsIconSet
 {
     Keyboard,
     Xbox,
-    XboxOne,
-    PS4
+    XboxOne
 }

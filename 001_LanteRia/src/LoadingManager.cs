@@ -460,10 +460,6 @@ public class LoadingManager : Singleton<LoadingManager>
             {
                 controlsIconSet = ControlsIconSet.XboxOne;
             }
-            else if (padName.Contains("wireless controller") || padName.Contains("ps4") || padName.Contains("dualshock"))
-            {
-                controlsIconSet = ControlsIconSet.PS4;
-            }
             else
             {
                 // Other pads are read as Xbox 360 style pads.
