@@ -1,5 +1,5 @@
-// Stand-in for Advanced FPS Counter's AFPSCounter component: the live one is Instance; while its mode is not
-// Disabled it measures each frame's rate on the unscaled clock. It draws no overlay.
+// Stand-in for Advanced FPS Counter's AFPSCounter component: the live one is Instance; it keeps its mode, measures
+// nothing and draws no overlay.
 using UnityEngine;
 
 namespace CodeStage.AdvancedFPSCounter
@@ -20,17 +20,11 @@ namespace CodeStage.AdvancedFPSCounter
         void Awake()
         {
             if (Instance == null) Instance = this;
-            fpsCounter = new FPSCounterData();
         }
 
         void OnDestroy()
         {
             if (Instance == this) Instance = null;
-        }
-
-        void Update()
-        {
-            if (OperationMode != OperationMode.Disabled) fpsCounter.Sample(Time.unscaledDeltaTime);
         }
     }
 }

@@ -1,22 +1,19 @@
-// Stand-in for NGUI's UIPlayTween: plays the tweeners of one group on a target (and its children) forward or back.
+// Stand-in for NGUI's UIPlayTween: plays the tweeners of one group on a target forward or back.
 using UnityEngine;
 
 public class UIPlayTween : MonoBehaviour
 {
     public GameObject tweenTarget;
     public int tweenGroup;
-    public bool includeChildren;
-    public bool resetOnPlay;
 
     public void Play(bool forward)
     {
         GameObject go = tweenTarget != null ? tweenTarget : gameObject;
-        UITweener[] tweens = includeChildren ? go.GetComponentsInChildren<UITweener>(true) : go.GetComponents<UITweener>();
+        UITweener[] tweens = go.GetComponents<UITweener>();
         foreach (UITweener tw in tweens)
         {
             if (tw.tweenGroup != tweenGroup) continue;
             tw.Play(forward);
-            if (resetOnPlay) tw.ResetToBeginning();
         }
     }
 }

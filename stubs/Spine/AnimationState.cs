@@ -11,19 +11,12 @@ namespace Spine
 
         public event TrackEntryDelegate Complete;
 
-        public float TimeScale { get; set; } = 1f;
-
         readonly SkeletonData data;
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
         public AnimationState(SkeletonData data)
         {
             this.data = data;
-        }
-
-        public TrackEntry GetCurrent(int trackIndex)
-        {
-            return trackIndex < tracks.Count ? tracks[trackIndex] : null;
         }
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
@@ -36,7 +29,7 @@ namespace Spine
 
         public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
         {
-            TrackEntry last = GetCurrent(trackIndex);
+            TrackEntry last = trackIndex < tracks.Count ? tracks[trackIndex] : null;
             if (last == null)
             {
                 TrackEntry first = SetAnimation(trackIndex, animationName, loop);
@@ -59,12 +52,11 @@ namespace Spine
 
         public void Update(float delta)
         {
-            delta *= TimeScale;
             for (int i = 0; i < tracks.Count; i++)
             {
                 TrackEntry entry = tracks[i];
                 if (entry == null) continue;
-                float step = delta * entry.TimeScale;
+                float step = delta;
                 if (entry.Delay > 0f)
                 {
                     entry.Delay -= step;

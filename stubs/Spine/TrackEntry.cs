@@ -7,7 +7,6 @@ namespace Spine
         public bool Loop { get; set; }
         public float Delay { get; set; }
         public float TrackTime { get; set; }
-        public float TimeScale { get; set; } = 1f;
         public float AnimationEnd { get; set; } // the animation runs from 0 to here
         public TrackEntry Next { get; internal set; }
         internal int loopsDone;

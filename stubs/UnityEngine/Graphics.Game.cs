@@ -1,5 +1,5 @@
-// Stand-in for Unity's Graphics (the image effects' part): Blit copies one texture into another through a material;
-// nothing is drawn here.
+// Stand-in for Unity's Graphics (the image effects' part): Blit, which in Unity copies one texture into another
+// through a material, does nothing here.
 namespace UnityEngine
 {
     public static partial class Graphics

@@ -4,12 +4,11 @@ using System;
 [Serializable]
 public class tk2dSpriteAnimationClip
 {
-    public enum WrapMode { Loop, LoopSection, Once, PingPong }
+    public enum WrapMode { Loop, Once }
 
     public string name;
     public tk2dSpriteAnimationFrame[] frames = new tk2dSpriteAnimationFrame[0];
     public float fps = 30f;
-    public int loopStart;
     public WrapMode wrapMode = WrapMode.Loop;
 
     // A clip whose art is missing: one blank frame, played once.

@@ -76,20 +76,7 @@ public class tk2dSpriteAnimator : MonoBehaviour
             if (clip == null) return 0;
             int n = Math.Max(1, clip.frames.Length);
             int f = (int)(clipTime * fps + 1e-4f);
-            switch (clip.wrapMode)
-            {
-                case tk2dSpriteAnimationClip.WrapMode.Once:
-                    return Math.Min(f, n);
-                case tk2dSpriteAnimationClip.WrapMode.PingPong:
-                    if (n == 1) return 0;
-                    f %= 2 * n - 2;
-                    return f < n ? f : 2 * n - 2 - f;
-                case tk2dSpriteAnimationClip.WrapMode.LoopSection:
-                    int start = Mathf.Clamp(clip.loopStart, 0, n - 1);
-                    return f < n ? f : start + (f - start) % (n - start);
-                default:
-                    return f % n;
-            }
+            return clip.wrapMode == tk2dSpriteAnimationClip.WrapMode.Once ? Math.Min(f, n) : f % n;
         }
     }
 

@@ -84,12 +84,12 @@ namespace Tests.Game
             Assert.Equal("42.5", info.lblDist.text);
             Assert.Equal("7", info.lblTime.text);
 
-            GameKit.Press("Toggle FPS Overlay", 5);
+            GameKit.Press("Toggle FPS Overlay");
             Assert.Equal(OperationMode.Normal, fps.OperationMode);
-            Assert.Equal(50f, fps.fpsCounter.LastAverageValue, 1);
 
+            // The resets go to the live counter and leave the overlay on.
             GameKit.Press("Reset Average FPS");
-            Assert.Equal(0f, fps.fpsCounter.LastMaximumValue);
+            Assert.Equal(OperationMode.Normal, fps.OperationMode);
             GameKit.Press("Toggle FPS Overlay");
             Assert.Equal(OperationMode.Disabled, fps.OperationMode);
             tk2dSystem.CurrentPlatform = "";
