@@ -1,5 +1,5 @@
 /// <summary>
-/// Achievements; each name is its platform ID. ServicesInterface.DragonKillAchievement casts tooth
+/// Each name is its platform ID. ServicesInterface.DragonKillAchievement casts tooth
 /// types to 1-16 and 29, so those values are the dragon kills, and it counts the names for
 /// ALL_TROPHIES. Saves store the ints, so the order must stay.
 /// </summary>

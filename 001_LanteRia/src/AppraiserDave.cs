@@ -1,10 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Dave, the appraiser. His poses are Animator bools named after the speech events that ask for
-/// them (AppraiserRoom.STMEvent): Talk(0/1/2) is TalkStop, Talk and TalkLong; Gesture(0..4) is
-/// Idle, TankHandScoop, ShelfHandOpen, ShelfHandThumb and Lean. Only the chosen bool of each set
-/// is on, so a pose holds until another replaces it.
+/// His poses are Animator bools named after the speech events that ask for them
+/// (AppraiserRoom.STMEvent).
 /// </summary>
 public class AppraiserDave : MonoBehaviour {
     private static readonly int[] talkHashes = {

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A dragon egg on the appraiser's shelves. dragon is the egg's type string: the key of its
-/// EggData, of the saved egg counts and of its Ink stitch ("EGG_" + the upper-cased dragon).
+/// dragon is the egg's type string: the key of its EggData, of the saved egg counts and of its Ink
+/// stitch ("EGG_" + the upper-cased dragon).
 /// </summary>
 public class AppraiserEgg : AppraiserShelfItem {
     [Header("Egg Settings")]

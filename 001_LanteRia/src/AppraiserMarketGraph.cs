@@ -1,12 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 
-/// <summary>
-/// The appraiser screen's graph of an item's value over the last days: one point per day, oldest
-/// on the left and today on the right, spaced over graphWidth and raised between 0 (the lowest
-/// value shown) and graphHeight (the highest). The screen sets graphShowing with the graph's
-/// active state.
-/// </summary>
 public class AppraiserMarketGraph : MonoBehaviour {
     [Header("Graph Settings")]
     [SerializeField] private float graphWidth = 4f;
@@ -17,14 +11,10 @@ public class AppraiserMarketGraph : MonoBehaviour {
     [Header("Assign Refs")]
     [SerializeField] private Transform[] points;
 
-    public bool graphShowing { get; set; }
+    public bool graphShowing { get; set; } // set by the screen with the graph's active state
 
     private Tween[] pointTweens;
 
-    /// <summary>
-    /// Moves each point to its day's value, from wherever the last graph left it. A flat history
-    /// sits in the middle of the graph.
-    /// </summary>
     public void DisplayGraph(MarketData marketData) {
         KillTweens();
 
@@ -49,9 +39,6 @@ public class AppraiserMarketGraph : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Drops every point to the bottom at once, so the next graph rises from there.
-    /// </summary>
     public void ResetGraph() {
         KillTweens();
 

@@ -2,20 +2,13 @@ using System.Collections;
 using UnityEngine;
 using DG.Tweening;
 
-/// <summary>
-/// A power-up on the appraiser's shelves. Its upgraded look is a child sprite named "Ultra",
-/// hidden by Init and faded in by Upgrade; an item without one shows no change when upgraded.
-/// </summary>
 public class AppraiserPowerup : AppraiserShelfItem {
     private const string ULTRA_SPRITE_NAME = "Ultra";
 
     [Header("Powerup Settings")]
     public PowerUpType powerupType;
 
-    /// <summary>
-    /// Set by the shelves: only the first page's power-ups can be upgraded.
-    /// </summary>
-    public bool upgradable { get; set; }
+    public bool upgradable { get; set; } // set by the shelves: only the first page's power-ups can be upgraded
     public bool upgraded { get; private set; }
     public PowerupData powerupData { get; set; }
 
@@ -34,8 +27,7 @@ public class AppraiserPowerup : AppraiserShelfItem {
 
     /// <summary>
     /// Sets upgraded at once, before the fade, so affordability checks made in the same frame
-    /// (the shelves replay this on build) already count the item as upgraded. A fadeTime of 0
-    /// shows the upgraded look on the next frame.
+    /// (the shelves replay this on build) already count the item as upgraded.
     /// </summary>
     public IEnumerator Upgrade(float fadeTime = 0f) {
         upgraded = true;

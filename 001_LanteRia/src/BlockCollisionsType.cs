@@ -1,6 +1,3 @@
-/// <summary>
-/// How much the player is kept from colliding with things: None blocks nothing.
-/// </summary>
 public enum BlockCollisionsType
 {
     None,

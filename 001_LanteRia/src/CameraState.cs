@@ -1,6 +1,3 @@
-/// <summary>
-/// What the CameraManager follows; OFF is the state it starts in.
-/// </summary>
 public enum CameraState
 {
     OFF,

@@ -1,5 +1,5 @@
 /// <summary>
-/// The playable character. Syd is 0: code casts it to an int (0 = Syd) and stores it as one.
+/// Code casts it to an int (0 = Syd) and stores it as one.
 /// </summary>
 public enum Character
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Collision meshes kept by name while a dragon's segments are up, cleared between dragons.
 /// UseCollisionDictionary can be switched off for one dragon; OriginalUseCollisionDictionary is
 /// the setting it goes back to.
 /// </summary>

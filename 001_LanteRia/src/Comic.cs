@@ -4,11 +4,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using Rewired;
 
-/// <summary>
-/// The title screen's intro comic. Its canvas starts up, covering the title; StartComic fades the
-/// panels in one by one and then fades the canvas away. A replay (the title left idle or
-/// cancelled) can be skipped with Confirm or Cancel.
-/// </summary>
 public class Comic : MonoBehaviour
 {
     const string CONFIRM = "Confirm";
@@ -23,9 +18,7 @@ public class Comic : MonoBehaviour
     [SerializeField] private float panelFadeTime = 1f;
     [SerializeField] private float panelStayTime = 3f;
 
-    /// <summary>
-    /// White with zero alpha, so a later alpha-only fade shows the panel at its own colours.
-    /// </summary>
+    // White, so a later alpha-only fade shows the panel at its own colours.
     private Color CLEAR = new Color(1f, 1f, 1f, 0f);
 
     private Player rewiredPlayer;

@@ -2,15 +2,11 @@ using UnityEngine;
 using LanteRia;
 
 /// <summary>
-/// Debug switches, all off by default. Callers null-check the instance, so play goes on without
-/// one in the scene.
+/// Callers null-check the instance, so play goes on without one in the scene.
 /// </summary>
 public class DebugControlManager : Singleton<DebugControlManager>
 {
-    /// <summary>
-    /// Set by LoadingManager when the game was started straight in the main loader.
-    /// </summary>
-    public static bool startedInMainLoader = false;
+    public static bool startedInMainLoader = false; // set by LoadingManager
 
     [Header("Player")]
     public bool godModeOn = false;
@@ -22,10 +18,7 @@ public class DebugControlManager : Singleton<DebugControlManager>
 
     [Header("Trailer")]
     public bool trailerModeOn = false;
-    /// <summary>
-    /// 1-based world whose combo notes trailer mode plays; 0 plays the shadow combo notes.
-    /// </summary>
-    public int trailerModeSFXWorld = 0;
+    public int trailerModeSFXWorld = 0; // 1-based world whose combo notes it plays; 0 plays the shadow combo notes
 
     void Start()
     {

@@ -1,6 +1,6 @@
 /// <summary>
-/// How much of the HUD shows. The options menus cast their row index to it and saves store the
-/// int: Regular is the default row 0.
+/// The options menus cast their row index to it and saves store the int: Regular is the default
+/// row 0.
 /// </summary>
 public enum HUDStyle
 {

@@ -1,6 +1,3 @@
-/// <summary>
-/// Which inventory bucket a pickup goes to; Inventory keeps each in its own collection.
-/// </summary>
 public enum InventoryItemType
 {
     Scrap,
@@ -8,8 +5,5 @@ public enum InventoryItemType
     Egg,
     Tooth,
     Special,
-    /// <summary>
-    /// The plain scrap under the name its pickups and inventory grids use.
-    /// </summary>
-    None = Scrap
+    None = Scrap // the plain scrap under the name its pickups and inventory grids use
 }

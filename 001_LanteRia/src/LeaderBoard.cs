@@ -1,6 +1,6 @@
 /// <summary>
-/// The online boards. LeaderboardScreen wraps around from SingleRun_Water (first) to
-/// Complete_RunTime (last before MaxBoards).
+/// LeaderboardScreen wraps around from SingleRun_Water (first) to Complete_RunTime (last before
+/// MaxBoards).
 /// </summary>
 public enum LeaderBoard
 {

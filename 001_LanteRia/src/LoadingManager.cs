@@ -8,10 +8,6 @@ using DG.Tweening;
 using LanteRia;
 
 /// <summary>
-/// Lives across scenes: loads the main menu, the main loader (the run), the worlds on top of it
-/// and the credits, and owns the UI that outlives them: the load screen and icon, the save icon,
-/// the confirm/cancel/next button prompts, the controls and tips galleries, and the menu and
-/// ending music sources.
 /// Build indices: 0 is the main menu, 1 the main loader, and world N is N + 1, loaded additively
 /// on top of the main loader.
 /// </summary>
@@ -19,10 +15,7 @@ public class LoadingManager : Singleton<LoadingManager>
 {
     #region Statics
     public static GameState CurrentGameState = GameState.MainMenu;
-    /// <summary>
-    /// Raised and cleared by jLevelManager around its world loads and warps.
-    /// </summary>
-    public static bool LOADING = false;
+    public static bool LOADING = false; // raised and cleared by jLevelManager around its world loads and warps
     public static ControlsIconSet controlsIconSet = ControlsIconSet.Keyboard;
     #endregion
 
@@ -33,14 +26,8 @@ public class LoadingManager : Singleton<LoadingManager>
     [Header("Scenes")]
     [SerializeField] private int creditsScene = 8;
 
-    /// <summary>
-    /// 1-based world the player is in; set by LoadToWorld.
-    /// </summary>
     [HideInInspector]
-    public int currentWorld = 1;
-    /// <summary>
-    /// The loaded world scene, or the scene LoadToScene loaded when no world is loaded on top.
-    /// </summary>
+    public int currentWorld = 1; // 1-based
     [HideInInspector]
     public Scene currentScene;
     [HideInInspector]
@@ -60,9 +47,6 @@ public class LoadingManager : Singleton<LoadingManager>
     [HideInInspector]
     public bool firstDragonThisWorld = true;
 
-    /// <summary>
-    /// Raised before a world scene is unloaded, so pooled pieces can go back to their pools.
-    /// </summary>
     public event Action OnPreWorldLoaded;
     #endregion
 
@@ -88,9 +72,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Button Prompts
-    /// <summary>
-    /// The button sprites of one ControlsIconSet.
-    /// </summary>
     [Serializable]
     public class ButtonIcons
     {
@@ -178,10 +159,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Scene Loading
-    /// <summary>
-    /// Fades to black and loads a scene by build index in place of the current ones. Loading the
-    /// main loader also loads world 1 on top of it.
-    /// </summary>
     public void LoadToScene(int scene, bool playLoadSong = false, bool fadeEndingsAudio = false)
     {
         if (isLoading)
@@ -192,9 +169,8 @@ public class LoadingManager : Singleton<LoadingManager>
     }
 
     /// <summary>
-    /// The credits start once their scene has loaded. The Earth's core ending comes here with its
-    /// comic still up (EndingComic keeps itself through the load), which fades out once the
-    /// credits are in.
+    /// The Earth's core ending comes here with its comic still up (EndingComic keeps itself through
+    /// the load).
     /// </summary>
     public void LoadToCredits(bool ecEnding)
     {
@@ -227,7 +203,6 @@ public class LoadingManager : Singleton<LoadingManager>
 
         if (toRun)
         {
-            // Each run starts with an empty inventory and in world 1.
             if (Singleton<Inventory>.instance != null)
             {
                 Singleton<Inventory>.instance.InitInventory();
@@ -267,7 +242,6 @@ public class LoadingManager : Singleton<LoadingManager>
         yield return StartCoroutine(FadeLoadScreen(true));
         yield return StartCoroutine(StartLoadIcon(showTip, false));
 
-        // A scene load always leaves slow motion and pauses behind.
         Time.timeScale = 1f;
         CurrentGameState = toState;
 
@@ -287,8 +261,7 @@ public class LoadingManager : Singleton<LoadingManager>
     }
 
     /// <summary>
-    /// Swaps the loaded world for the world scene at this build index (world number plus one),
-    /// loaded on top of the main loader.
+    /// worldScene is a build index: the world number plus one.
     /// </summary>
     public IEnumerator LoadToWorld(int worldScene, bool specialWarpToEC)
     {
@@ -342,10 +315,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Load and Save Icons
-    /// <summary>
-    /// Shows the loading icon, with its text unless noText, and with the next queued tip when
-    /// showTip.
-    /// </summary>
     public IEnumerator StartLoadIcon(bool showTip, bool noText)
     {
         if (loadText != null)
@@ -379,9 +348,6 @@ public class LoadingManager : Singleton<LoadingManager>
         }
     }
 
-    /// <summary>
-    /// Fades the save icon in over fadeTime; EndSaveIcon fades it out over the same time.
-    /// </summary>
     public void StartSaveIcon(float fadeTime)
     {
         saveIconFadeTime = fadeTime;
@@ -405,9 +371,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Music
-    /// <summary>
-    /// Plays the load song on the main menu source, which carries on through the load.
-    /// </summary>
     public void PlayLoadSong()
     {
         KillTween(musicTween);
@@ -417,9 +380,6 @@ public class LoadingManager : Singleton<LoadingManager>
         mainMenuAudioSource.Play();
     }
 
-    /// <summary>
-    /// Fades out what the main menu source plays, then plays the clip from the start.
-    /// </summary>
     public void FadeAndQueueBGM(AudioClip clip, float fadeTime)
     {
         StartCoroutine(FadeAndQueueBGMCo(clip, fadeTime));
@@ -442,10 +402,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Controller
-    /// <summary>
-    /// Picks the icon set from the first connected pad (none means keyboard) and sets the button
-    /// sprites from it; updatePrompts also puts them on this manager's own prompts.
-    /// </summary>
     public void DetermineCurrentController(bool updatePrompts = true)
     {
         controlsIconSet = ControlsIconSet.Keyboard;
@@ -492,9 +448,6 @@ public class LoadingManager : Singleton<LoadingManager>
         confirmTween = FadePrompt(confirmPrompt, confirmTween, show, fadeTime);
     }
 
-    /// <summary>
-    /// As ShowConfirmButton, ending when the fade has.
-    /// </summary>
     public IEnumerator ShowConfirmButtonCo(bool show, float fadeTime = 0f)
     {
         ShowConfirmButton(show, fadeTime);
@@ -525,9 +478,6 @@ public class LoadingManager : Singleton<LoadingManager>
         return prompt.DOFade(show ? 1f : 0f, fadeTime).SetUpdate(true);
     }
 
-    /// <summary>
-    /// Holds the cancel button down until ReleaseButton.
-    /// </summary>
     public IEnumerator PressButton()
     {
         cancelButton.rectTransform.localPosition = cancelRestPos + Vector3.down * PRESS_AMOUNT;
@@ -552,9 +502,6 @@ public class LoadingManager : Singleton<LoadingManager>
         yield break;
     }
 
-    /// <summary>
-    /// Taps the confirm (true) or cancel (false) button: down, and back up after the press time.
-    /// </summary>
     public IEnumerator PressButton(bool confirm)
     {
         RectTransform button = confirm ? confirmButton.rectTransform : cancelButton.rectTransform;
@@ -564,9 +511,6 @@ public class LoadingManager : Singleton<LoadingManager>
         button.localPosition = restPos;
     }
 
-    /// <summary>
-    /// Presses a button that another screen owns; release brings it back up after the press time.
-    /// </summary>
     public IEnumerator PressButton(RectTransform button, bool release)
     {
         Vector3 restPos = button.localPosition;
@@ -579,9 +523,6 @@ public class LoadingManager : Singleton<LoadingManager>
         button.localPosition = restPos;
     }
 
-    /// <summary>
-    /// The cancel button's radial fills while cancel is held: UpdateHoldCancel takes 0 to 1.
-    /// </summary>
     public void StartHoldCancel()
     {
         cancelButton.rectTransform.localPosition = cancelRestPos + Vector3.down * PRESS_AMOUNT;
@@ -602,8 +543,7 @@ public class LoadingManager : Singleton<LoadingManager>
 
     #region Controls Gallery
     /// <summary>
-    /// Shows the controls pages of a character (as an int, Syd = 0), or of both for -1, from the
-    /// first page; Confirm (the next prompt) advances.
+    /// character is a Character as an int, or -1 for both characters' pages.
     /// </summary>
     public void ShowControlsGallery(int character)
     {
@@ -646,9 +586,6 @@ public class LoadingManager : Singleton<LoadingManager>
     #endregion
 
     #region Tips
-    /// <summary>
-    /// Shows the tips that fit a character (as an int, Syd = 0; -1 for all), from the first.
-    /// </summary>
     public void ShowTipsGallery(int character)
     {
         DetermineCurrentController();
@@ -674,9 +611,6 @@ public class LoadingManager : Singleton<LoadingManager>
         NextTip(1);
     }
 
-    /// <summary>
-    /// Steps through the tips by dir (+1 or -1), wrapping at both ends.
-    /// </summary>
     public void NextTip(int dir)
     {
         if (galleryTips.Count == 0)
@@ -694,9 +628,6 @@ public class LoadingManager : Singleton<LoadingManager>
         nextTween = FadePrompt(nextPrompt, nextTween, false, 0.2f);
     }
 
-    /// <summary>
-    /// Queues the tips of a power-up just unlocked in the save, to be shown on the next loads.
-    /// </summary>
     public void QueuePowerupTip(PowerUpType powerup)
     {
         SavedGameManager save = Singleton<SavedGameManager>.instance;
@@ -711,9 +642,6 @@ public class LoadingManager : Singleton<LoadingManager>
         save.StoreTipsQueue(queue);
     }
 
-    /// <summary>
-    /// Shows the first queued tip that fits the active character and takes it off the queue.
-    /// </summary>
     private void ShowQueuedTip()
     {
         SavedGameManager save = Singleton<SavedGameManager>.instance;
@@ -739,9 +667,6 @@ public class LoadingManager : Singleton<LoadingManager>
         }
     }
 
-    /// <summary>
-    /// Tips without a PowerupTip, and those not exclusive to a character, fit everyone.
-    /// </summary>
     private bool TipFitsCharacter(string tipName, int character)
     {
         if (character < 0)

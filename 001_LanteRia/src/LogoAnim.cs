@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The title logo's animation, run by the animator's "AnimOn" bool.
-/// </summary>
 public class LogoAnim : MonoBehaviour
 {
     private const string ANIM_ON = "AnimOn";

@@ -1,6 +1,6 @@
 /// <summary>
-/// Which version of the level songs jMusic plays. The options menus cast their row index to it and
-/// saves store the int: Random is the default row 0.
+/// The options menus cast their row index to it and saves store the int: Random is the default
+/// row 0.
 /// </summary>
 public enum MusicStyle
 {

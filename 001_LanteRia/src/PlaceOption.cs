@@ -1,6 +1,5 @@
 /// <summary>
-/// Which ranks of a board to show. LeaderboardScreen wraps around from YourPlace (first) to
-/// FriendsPlaces (last before MaxOption).
+/// LeaderboardScreen wraps around from YourPlace (first) to FriendsPlaces (last before MaxOption).
 /// </summary>
 public enum PlaceOption
 {

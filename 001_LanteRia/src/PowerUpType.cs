@@ -1,7 +1,7 @@
 /// <summary>
-/// Every power-up. The names are also the Ink stitch names of the appraiser's POWERUPS knot and
-/// the market's keys (AppraiserScreen parses them back by name), and saves store the ints, so
-/// names and order must stay. The order follows jUIPowerUpSlot's sprite switch.
+/// The names are also the Ink stitch names of the appraiser's POWERUPS knot and the market's keys
+/// (AppraiserScreen parses them back by name), and saves store the ints, so names and order must
+/// stay. The order follows jUIPowerUpSlot's sprite switch.
 /// </summary>
 public enum PowerUpType
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// A power-up as the appraiser sells it. purchaseLiters of 0 means it can't be bought and is
-/// only unlocked by playing (unlockString says how).
+/// purchaseLiters of 0 means it can't be bought and is only unlocked by playing (unlockString says
+/// how).
 /// </summary>
 [Serializable]
 public class PowerupData

@@ -1,6 +1,3 @@
-/// <summary>
-/// A score waiting in ServicesInterface's queue to be sent to one board.
-/// </summary>
 public class RankScore
 {
     public LeaderBoard m_BoardID;

@@ -2,8 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The puffs under the player's feet while running. Toggles wait out their delay in unscaled time,
-/// since they are used while time is slowed.
+/// Toggles wait out their delay in unscaled time, since they are used while time is slowed.
 /// </summary>
 public class RunPuffsPlayer : MonoBehaviour
 {

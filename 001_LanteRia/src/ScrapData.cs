@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// A scrap, keyed by its sprite name. IGNORE leaves it off the shelves, the lobby and the scrap
-/// count. The scrap goes on shelf page appraiserPage + 1 (-1 is the first page), ordered by rarity.
+/// IGNORE leaves it off the shelves, the lobby and the scrap count. The scrap goes on shelf page
+/// appraiserPage + 1 (-1 is the first page), ordered by rarity.
 /// </summary>
 [Serializable]
 public class ScrapData
@@ -12,10 +12,7 @@ public class ScrapData
     public bool IGNORE;
     public int appraiserPage = -1;
     public int rarity;
-    /// <summary>
-    /// How many must be collected before the scrap shows in the lobby.
-    /// </summary>
-    public int numForLobby = 1;
+    public int numForLobby = 1; // how many must be collected before the scrap shows in the lobby
     public SoundSettings.SFX sfxSelect = new SoundSettings.SFX(null);
     public MarketData marketData = new MarketData();
 }

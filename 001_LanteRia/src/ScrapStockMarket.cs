@@ -4,38 +4,25 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Prices scraps, teeth, eggs and power-ups for today. Each item's value for a day is its
-/// MarketData baseValue moved up or down by at most its volatility, drawn from the date and the
-/// item's name, so a day's prices are the same all day and for every player. Values are in
-/// hundredths of a mL, the unit of the saved water: 2500 is 25 mL. An item the ScrapTable doesn't
-/// list is worth nothing.
+/// A day's prices are the same all day and for every player. Values are in hundredths of a mL, the
+/// unit of the saved water: 2500 is 25 mL.
 /// </summary>
 public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
 {
-    /// <summary>
-    /// Today's change from yesterday: changeValue in the market's unit, changePercent as a fraction
-    /// of yesterday's value (0.05 is up 5%).
-    /// </summary>
     public struct MarketChange
     {
         public int changeValue;
-        public float changePercent;
+        public float changePercent; // a fraction of yesterday's value: 0.05 is up 5%
     }
 
     [SerializeField] private ScrapTable scrapTable;
 
-    // Every priced item by its market name: the scrap's sprite name, the power-up or tooth type's
-    // name, or the egg's dragon string.
     private Dictionary<string, MarketData> marketDataByName;
     private Dictionary<MarketData, string> nameByMarketData;
 
     private Dictionary<string, float> changesOrdered;
     private int changesOrderedDay = -1;
 
-    /// <summary>
-    /// Every item's change today as a fraction, keyed by market name, biggest riser first. Rebuilt
-    /// when the date changes.
-    /// </summary>
     public Dictionary<string, float> marketChangesOrdered
     {
         get
@@ -57,9 +44,6 @@ public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
         }
     }
 
-    /// <summary>
-    /// The scraps a player can collect, IGNORE ones left out.
-    /// </summary>
     public int numTotalScraps
     {
         get
@@ -108,9 +92,6 @@ public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
         return GetChange(powerupType.ToString(), Today());
     }
 
-    /// <summary>
-    /// The value of an item daysAgo days before today (0 is today), for the appraiser's graph.
-    /// </summary>
     public int GetValueDaysAgo(MarketData marketData, int daysAgo)
     {
         BuildMarket();
@@ -141,7 +122,6 @@ public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
             return 0;
         }
 
-        // The same name and day always draw the same swing, between -1 and 1.
         float swing = StableHash(name + ":" + day) / (float)uint.MaxValue * 2f - 1f;
         return Mathf.Max(0, Mathf.RoundToInt(marketData.baseValue * (1f + marketData.volatility * swing)));
     }
@@ -175,7 +155,6 @@ public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
 
     private void AddToMarket(string name, MarketData marketData)
     {
-        // Entries without a name or market data are left unpriced.
         if (string.IsNullOrEmpty(name) || marketData == null)
         {
             return;
@@ -184,18 +163,14 @@ public class ScrapStockMarket : LanteRia.Singleton<ScrapStockMarket>
         nameByMarketData[marketData] = name;
     }
 
-    /// <summary>
-    /// Days since year 1 of the local date.
-    /// </summary>
     private static int Today()
     {
         return (int)(DateTime.Today.Ticks / TimeSpan.TicksPerDay);
     }
 
     /// <summary>
-    /// string.GetHashCode differs between runs, so the text is hashed here (FNV-1a, then mixed so
-    /// that names one character apart, like neighbouring days, land far apart) to keep a day's
-    /// prices the same from one run to the next.
+    /// string.GetHashCode differs between runs. FNV-1a, then mixed so that names one character
+    /// apart, like neighbouring days, land far apart.
     /// </summary>
     private static uint StableHash(string text)
     {

@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Everything the appraiser sells and the market prices: scraps, power-ups, teeth, eggs and the
-/// water tank levels. The lookups are built from the lists on first read, so fill the lists before
-/// reading any of them.
+/// The lookups are built from the lists on first read, so fill the lists before reading any of
+/// them.
 /// </summary>
 [CreateAssetMenu(fileName = "Scrap Table", menuName = "LanteRia/Scrap Table")]
 public class ScrapTable : ScriptableObject
@@ -13,10 +12,7 @@ public class ScrapTable : ScriptableObject
     public List<PowerupData> powerupList = new List<PowerupData>();
     public List<ToothData> toothList = new List<ToothData>();
     public List<EggData> eggList = new List<EggData>();
-    /// <summary>
-    /// One entry per tank level, starting at level 0.
-    /// </summary>
-    public List<TankUpgradeCost> waterTankUpgrades = new List<TankUpgradeCost>();
+    public List<TankUpgradeCost> waterTankUpgrades = new List<TankUpgradeCost>(); // one entry per tank level, from level 0
 
     private Dictionary<string, ScrapData> _scrapDataBySpriteName;
     private Dictionary<PowerUpType, PowerupData> _powerupDataByType;
@@ -66,7 +62,6 @@ public class ScrapTable : ScriptableObject
             return;
         }
 
-        // A later entry with the same key replaces an earlier one.
         _scrapDataBySpriteName = new Dictionary<string, ScrapData>();
         foreach (ScrapData scrapData in scrapList)
         {

@@ -1,8 +1,5 @@
 using System;
 
-/// <summary>
-/// Teeth an upgrade costs: number teeth of toothType.
-/// </summary>
 [Serializable]
 public class TeethUpgradeCost
 {

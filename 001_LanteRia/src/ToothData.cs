@@ -1,8 +1,5 @@
 using System;
 
-/// <summary>
-/// A dragon tooth as the appraiser shows and prices it.
-/// </summary>
 [Serializable]
 public class ToothData
 {

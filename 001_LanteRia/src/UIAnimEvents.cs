@@ -1,10 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 
-/// <summary>
-/// Sits on a HUD animator's object: its animation events pass their EventEnum to the HUD, and
-/// DoUsedFeedback pops the object (the HUD eggs use it when one is filled).
-/// </summary>
 public class UIAnimEvents : MonoBehaviour
 {
     public enum EventEnum
@@ -36,10 +32,6 @@ public class UIAnimEvents : MonoBehaviour
         jUIControl.m_Instance.HUD.Events(_Event);
     }
 
-    /// <summary>
-    /// After delay, scales up to scaleSize and back, scaleTime each way, with a punch of
-    /// punchStrength units toward punchAngle degrees (-90 is down). Runs on unscaled time.
-    /// </summary>
     public void DoUsedFeedback(float delay, float scaleSize, float scaleTime, float punchStrength, float punchAngle)
     {
         if (feedbackSequence != null && feedbackSequence.IsPlaying())

@@ -1,6 +1,3 @@
-/// <summary>
-/// One row of a board as LeaderboardScreen shows it.
-/// </summary>
 public class UseableRankInfo
 {
     public string userName;

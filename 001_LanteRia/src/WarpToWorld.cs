@@ -2,8 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The warp in a pocket section: the player touching it raises onWarp and, when a world is set,
-/// warps there. A pocket section that returns to its start leaves world at 0.
+/// A pocket section that returns to its start leaves world at 0.
 /// </summary>
 public class WarpToWorld : MonoBehaviour
 {

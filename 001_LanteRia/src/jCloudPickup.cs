@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The two clouds around a pickup. A locked power-up keeps its clouds hidden.
-/// </summary>
 public class jCloudPickup : MonoBehaviour
 {
     public jFadeMe FadeCloud1;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A loop's inner colliders, turned off once the player leaves the loop (TriggerIt(true)) so they
-/// cannot catch the player again; LoopCollider stops re-sorting the player after that.
+/// cannot catch the player again.
 /// </summary>
 public class jDeactivateCollider : MonoBehaviour
 {
@@ -11,9 +11,7 @@ public class jDeactivateCollider : MonoBehaviour
     [HideInInspector]
     public bool alreadyTriggered = false;
 
-    /// <summary>
-    /// A pooled dragon segment comes back with its loop colliders on.
-    /// </summary>
+    // A pooled dragon segment comes back with its loop colliders on.
     void OnSpawned()
     {
         TriggerIt(false);

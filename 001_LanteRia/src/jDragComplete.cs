@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A whole dragon: its segments, each made of chunks whose first chunk holds the stage data and
-/// body, the background variant it runs over, and the look of its top-down copy seen while
-/// skydiving.
+/// Each segment's first chunk holds its stage data and body.
 /// </summary>
 public class jDragComplete : MonoBehaviour
 {

@@ -1,20 +1,13 @@
 using UnityEngine;
 using PathologicalGames;
 
-/// <summary>
-/// A dragon egg pickup. eggNum is its HUD slot (0 to 2) and eggType the dragon string the saved
-/// egg counts and the market use, e.g. "red-fire".
-/// </summary>
 public class jEgg : MonoBehaviour
 {
     private const string SPRITE_PREFIX = "PU_Egg-";
 
-    public int eggNum;
-    public string eggType;
+    public int eggNum; // its HUD slot, 0 to 2
+    public string eggType; // the dragon string the saved egg counts and the market use, e.g. "red-fire"
 
-    /// <summary>
-    /// "red-fire" gives "PU_Egg-Red-Fire" and "space" gives "PU_Egg-Space".
-    /// </summary>
     public static string EggTypeToSpriteName(string eggType)
     {
         string[] words = (eggType ?? string.Empty).Split('-');
