@@ -202,6 +202,11 @@ namespace Tests
             w.Place(w.Rock, 4, 4, w.Map.GetEdging(w.Fence));
 
             Assert.Empty(w.All(w.Fence));
+
+            // No edge tile was ever made, so clearing it re-edges onto an edge layer not made yet
+            w.Map.ClearTile(new Point2(4, 4));
+
+            Assert.Empty(w.Map.GetAllTiles());
         }
 
         [Fact]

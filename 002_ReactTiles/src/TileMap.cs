@@ -374,7 +374,8 @@ namespace React.Tiles
 			// coordinate must not re-trigger edging.
 			bool isCenter = (gridPosition.X & 1) == 0 && (gridPosition.Y & 1) == 0;
 			
-			foreach (TileMapLayer layer in _layers)
+			// A copy, since re-edging can make the edge layer through GetMapLayer.
+			foreach (TileMapLayer layer in _layers.ToList())
 			{
 				Tile removedTile = layer.ClearTile(gridPosition);
 				
