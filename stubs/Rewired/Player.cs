@@ -1,6 +1,7 @@
 // Stand-in for Rewired's Player: actions by name whose buttons and axes the host sets (HostPress,
 // HostHold, HostSetAxis); an action's value is its axis, or 1 while its button is held. Down and up are
-// measured against the previous frame; a press lasts one frame. Vibration is kept.
+// measured against the previous frame; a press lasts one frame. Vibration is kept for its duration on the
+// unscaled clock (0: until stopped).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,7 +17,7 @@ namespace Rewired
         }
 
         readonly Dictionary<string, Action> actions = new Dictionary<string, Action>();
-        readonly Dictionary<int, (float level, float duration)> vibration = new Dictionary<int, (float, float)>();
+        readonly Dictionary<int, (float level, float until)> vibration = new Dictionary<int, (float, float)>();
 
         internal Player() { }
 
@@ -83,11 +84,12 @@ namespace Rewired
             new Vector2(Get(xAxisActionName).prev, Get(yAxisActionName).prev);
 
         public void SetVibration(int motorIndex, float motorLevel, float duration) =>
-            vibration[motorIndex] = (motorLevel, duration);
+            vibration[motorIndex] = (motorLevel, duration > 0f ? Time.realtimeSinceStartup + duration : float.MaxValue);
 
         public void StopVibration() => vibration.Clear();
 
-        // Host: the level a motor was last set to (0 when stopped or never set).
-        public float HostVibration(int motorIndex) => vibration.TryGetValue(motorIndex, out var v) ? v.level : 0f;
+        // Host: the level a motor was last set to (0 when stopped, ended or never set).
+        public float HostVibration(int motorIndex) =>
+            vibration.TryGetValue(motorIndex, out var v) && Time.realtimeSinceStartup < v.until ? v.level : 0f;
     }
 }

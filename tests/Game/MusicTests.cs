@@ -123,7 +123,7 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void Vibration_drives_both_motors_of_player_0_until_stopped()
+        public void Vibration_drives_both_motors_of_player_0_for_its_time_or_until_stopped()
         {
             GameKit.Reset();
             VibrationManager vibration = GameKit.Add<VibrationManager>("Vibration");
@@ -136,6 +136,14 @@ namespace Tests.Game
 
             vibration.StopVibration();
             Assert.Equal(0f, player.HostVibration(0));
+
+            // A timed rumble ends once its time has passed on the clock
+            vibration.Vibrate(0.5f, 0.25f);
+            HostLoop.RunSeconds(0.2f);
+            Assert.Equal(0.5f, player.HostVibration(0));
+            HostLoop.RunSeconds(0.1f);
+            Assert.Equal(0f, player.HostVibration(0));
+            Assert.Equal(0f, player.HostVibration(1));
         }
     }
 }
