@@ -396,7 +396,7 @@ public class PlayerTrailMatControl : MonoBehaviour
 		specialTrail.colorGradient = gradient;
 		// Changes the shared particle material, so every renderer using it changes colour; the
 		// first gradient key sets the tint.
-		specialTrail.GetComponentInChildren<ParticleSystemRenderer>().sharedMaterial.SetColor("_ColorMult", gradient.colorKeys[0].color);
+		specialTrail.GetComponentInChildren<ParticleSystemRenderer>(true).sharedMaterial.SetColor("_ColorMult", gradient.colorKeys[0].color);
 	}
 
 	/// <summary>

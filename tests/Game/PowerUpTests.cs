@@ -127,6 +127,22 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void A_sword_from_nothing_switches_Stan_s_sword_box_on_and_gives_the_trail_the_sword_s_colours()
+        {
+            RunScene.Build(false, null, PowerUpType.SWORD_DARK);
+            PlayerTrailMatControl trail = RunScene.Player.TrailControl;
+            Gradient dark = new Gradient { colorKeys = new[] { new GradientColorKey(Color.magenta, 0f) } };
+            GameKit.Set(trail, "darkSwordColor", dark);
+
+            RunScene.PowerUps.PickupPowerup(PowerUpType.SWORD_DARK);
+            HostLoop.Run(1);
+
+            Assert.True(RunScene.Player.swordCollider.GetComponent<BoxCollider>().enabled);
+            Assert.Same(dark, trail.specialTrail.colorGradient);
+            Assert.Equal(Color.magenta, trail.specialTrail.GetComponentInChildren<ParticleSystemRenderer>().sharedMaterial.GetColor("_ColorMult"));
+        }
+
+        [Fact]
         public void A_tooth_is_counted_scored_and_filed_and_only_teeth_held_can_be_spent()
         {
             RunScene.Build();
