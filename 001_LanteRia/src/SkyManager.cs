@@ -300,6 +300,10 @@ public class SkyManager : Singleton<SkyManager>
 
     IEnumerator FadeOutGroundSprites(int worldNum)
     {
+        // The faded ground and textures are the ones unloaded, though the next world's are current
+        // by then.
+        List<tk2dSprite> fadedGroundSprites = currentGroundSprites;
+        Texture2D[] fadedSkyTextures = currentSkyTextures;
         foreach (var g in currentGroundSprites)
         {
             g.DOFade(0, SKY_FADE_TIME);
@@ -313,7 +317,7 @@ public class SkyManager : Singleton<SkyManager>
             t += Time.deltaTime;
         }
 
-        UnloadWorldSky(worldNum);
+        UnloadWorldSky(worldNum, fadedGroundSprites, fadedSkyTextures);
     }
 
     public void StartCrossFade(int skyIndex, int bgIndex, float fadeTime = 30)
@@ -443,17 +447,17 @@ public class SkyManager : Singleton<SkyManager>
         }
     }
 
-    void UnloadWorldSky(int worldNum)
+    void UnloadWorldSky(int worldNum, List<tk2dSprite> groundSprites, Texture2D[] skyTextures)
     {
         // Destroys the whole ground instance, the shared parent of the sprites. The list must be
         // non-empty.
-        Destroy(currentGroundSprites[0].transform.parent.gameObject); //parent will remove ground parent dependency
-        currentGroundSprites.Clear();
-        for (int i = 0; i < currentSkyTextures.Length; i++)
+        Destroy(groundSprites[0].transform.parent.gameObject); //parent will remove ground parent dependency
+        groundSprites.Clear();
+        for (int i = 0; i < skyTextures.Length; i++)
         {
             // Only the references are dropped. The assets are not unloaded here, unlike in
             // TurnOffSkyForWorld5.
-            currentSkyTextures[i] = null;
+            skyTextures[i] = null;
         }
 
         if (worldNum > 1)

@@ -57,6 +57,10 @@ namespace Tests.Game
             Assert.Equal(jBaseMovement.eMovementMode.DIVE, diver.movementMode);
             Assert.False(diver.preventSkydiveInput);
             Assert.False(LoadingManager.LOADING);
+            // World 1's faded ground is gone; world 2's ground and sky stay, and world 3's ground is preloaded.
+            SkyManager sky = LanteRia.Singleton<SkyManager>.instance;
+            Assert.Equal(new[] { 0, 1, 1 }, System.Array.ConvertAll(sky.skyArray[..3], s => s.groundParent.childCount));
+            Assert.DoesNotContain(null, (Texture2D[])FightKit.Get(sky, "currentSkyTextures"));
         }
 
         [Fact]
