@@ -26,6 +26,14 @@ namespace Tests.Game
             Assert.False(ui.Pause.myPanel.activeSelf);
 
             GameKit.Press("Pause", 2);
+            GameKit.Push("Move Vertical", -1f);
+            GameKit.Press("Confirm", 2);
+            HostLoop.RunSeconds(0.4f);
+            Assert.True(ui.Pause.optionsScreen.isOpen);
+            GameKit.Press("Cancel", 2);
+            Assert.False(ui.Pause.optionsOpen);
+
+            GameKit.Push("Move Vertical", 1f);
             GameKit.Push("Move Vertical", 1f);
             Assert.Equal(jUIControl.PauseSelection.Quit, ui.Pause.curretSelection);
             GameKit.Press("Confirm", 2);
