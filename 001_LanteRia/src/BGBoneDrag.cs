@@ -21,7 +21,8 @@ public class BGBoneDrag : MonoBehaviour
     void Update()
     {
         // Layer 0 normalizedTime keeps growing past 1 on a looping state.
-        float currTime = _animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        AnimatorStateInfo stateInfo = _animator.GetCurrentAnimatorStateInfo(0);
+        float currTime = stateInfo.loop ? Mathf.Repeat(stateInfo.normalizedTime, 1f) : stateInfo.normalizedTime;
 
         // Maps animation progress into a slice of the path. With the defaults, 0 gives 0.378, 0.5
         // gives 0.4725 and 1 gives 0.567. Vector3.Lerp clamps values above 1.

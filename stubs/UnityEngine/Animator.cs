@@ -104,7 +104,7 @@ namespace UnityEngine
                 return default(AnimatorStateInfo);
             float length = m_State.clip.length;
             return new AnimatorStateInfo(StringToHash(m_State.name), StringToHash(BaseLayer + m_State.name), length,
-                length > 0f ? m_Time / length : 0f);
+                length > 0f ? m_Time / length : 0f, m_State.clip.isLooping);
         }
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
