@@ -51,8 +51,9 @@ public class BelcalisScales : MonoBehaviour
 
         hoverPosFront = posPreHoverFront;
         hoverRotFront = Vector3.zero;
+        hoverPosBack = posPreHoverBack;
 
-        posPreHoverFront = transform.localPosition;
+        posPreHoverFront = frontScale.localPosition;
     }
 
     // Update is called once per frame
