@@ -51,11 +51,13 @@ public class BenJohnsonFXBeam : MonoBehaviour
 			SetBeamIntensity();
 			while (transitionAmount > 0)
 			{
+				if (!beamOn) yield break;
 				foreach (Renderer rend in beamObjects)
 				{
 					// Eased once per renderer per frame, so more renderers make the fade run
 					// faster; with two renderers, 2 drops toward 0 twice a frame.
-					transitionAmount = Mathf.Lerp(transitionAmount, 0, Time.deltaTime);
+					float next = Mathf.Lerp(transitionAmount, 0, Time.deltaTime);
+					transitionAmount = next == transitionAmount && Time.deltaTime > 0 ? 0 : next;
 					rend.material.SetTextureOffset("_MaskTex", Vector2.right * transitionAmount);
 				}
 				yield return null;
@@ -70,9 +72,11 @@ public class BenJohnsonFXBeam : MonoBehaviour
 			SetBeamIntensity(false);
 			while (transitionAmount < 2)
 			{
+				if (beamOn) yield break;
 				foreach (Renderer rend in beamObjects)
 				{
-					transitionAmount = Mathf.Lerp(transitionAmount, 2, Time.deltaTime);
+					float next = Mathf.Lerp(transitionAmount, 2, Time.deltaTime);
+					transitionAmount = next == transitionAmount && Time.deltaTime > 0 ? 2 : next;
 					rend.material.SetTextureOffset("_MaskTex", Vector2.right * transitionAmount);
 				}
 				yield return null;
