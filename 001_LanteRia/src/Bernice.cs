@@ -139,9 +139,18 @@ public class Bernice : MonoBehaviour
             camEventTrig.GetComponent<BoxCollider>().enabled = false;
             camEventTrig.enabled = false;
         }
+        else
+        {
+            distToZoom.turnedOff = false;
+            camEventTrig.GetComponent<BoxCollider>().enabled = true;
+            camEventTrig.enabled = true;
+        }
         
 
         // Each partial egg the player lacks hides its matching figure.
+        fabDudeA.SetActive(true);
+        fabDudeB.SetActive(true);
+        fabDudeC.SetActive(true);
         if (!playerHasFabEgg)
         {
             if (!LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(PowerUpType.FABERGE1))
@@ -172,6 +181,7 @@ public class Bernice : MonoBehaviour
 
         blockCaveEntrance.enabled = false;
 
+        berniceAnimator.enabled = true;
         berniceAnimator.Play(animIdle);
 
         nextScratchTime = Random.Range(timeBetweenScratchesMin, timeBetweenScratchesMax);
