@@ -12,6 +12,7 @@ public class BootLoader : MonoBehaviour
 {
     [SerializeField] private Image bg;
     private Player rewiredPlayer;
+    private bool loading;
 
     void Start()
     {
@@ -20,9 +21,10 @@ public class BootLoader : MonoBehaviour
 
     private void Update()
     {
-        // Each further press while the load runs starts another LoadMainMenu coroutine.
-        if (rewiredPlayer.GetButtonDown("Confirm") || rewiredPlayer.GetButtonDown("Cancel"))
+        // Only the first press starts the LoadMainMenu coroutine; later presses are ignored.
+        if (!loading && (rewiredPlayer.GetButtonDown("Confirm") || rewiredPlayer.GetButtonDown("Cancel")))
         {
+            loading = true;
             bg.color = Color.green;
             StartCoroutine(LoadMainMenu());
         }
