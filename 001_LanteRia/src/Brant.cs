@@ -104,6 +104,7 @@ public class Brant : MonoBehaviour
     {
         currentState = BrantState.Waiting;
         smokeTrail.SetActive(false);
+        _rigidbody.velocity = Vector3.left * enterMoveSpeed;
 
         foreach (BoxCollider b in colliders)
         {
@@ -325,7 +326,7 @@ public class Brant : MonoBehaviour
         // Shoot state.
         while (transform.position.x > jCharInterface.instance._transform.position.x && currentState == BrantState.Shoot)
         {
-            yield return StartCoroutine(DoBurst());
+            yield return DoBurst();
             float rand = Random.Range(-timeBetweenBurstsRandomness, timeBetweenBurstsRandomness);
             // The pause is clamped at zero; for example 1 plus -1.3 waits 0 seconds.
             float waitTime = Mathf.Max(timeBetweenBursts + rand, 0f);
@@ -345,7 +346,7 @@ public class Brant : MonoBehaviour
         while (shots < numShotsPerBurst && currentState == BrantState.Shoot)
         {
             shots++;
-            yield return StartCoroutine(FireBullet());
+            yield return FireBullet();
         }
     }
 
