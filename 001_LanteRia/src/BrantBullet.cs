@@ -66,6 +66,7 @@ public class BrantBullet : MonoBehaviour
     /// </summary>
     private void OnSpawned()
     {
+        _rigidbody.useGravity = false;
         gameObject.layer = bulletLayer;
         hitEnemies = false;
         bouncedSpin = false;
