@@ -47,6 +47,7 @@ public class CameraEventTrigger : MonoBehaviour
                 yield return null;
 
                 CameraManager.instance.AddCameraEvent(camEventName, camEvent);
+                timer = 0f;
 
                 // Set after the yield, so a second enter in the same frame can still add the event
                 // twice.
@@ -73,15 +74,15 @@ public class CameraEventTrigger : MonoBehaviour
         {
             // Removal repeats every frame while the player is outside; RemoveCameraEvent is called
             // on each.
-            if (!playerInsideCollider && endOnTriggerExit)
+            if (!playerInsideCollider && endOnTriggerExit && !jCharInterface.instance.movement.inPocketSection)
             {
                 CameraManager.instance.RemoveCameraEvent(camEventName);
             }
 
             if (endOnTimerAndDespawn)
             {
-                // Timer is never reset, so after one second the event is removed every frame from
-                // then on.
+                // Timer restarts whenever the event is added, so one second after that the event is
+                // removed every frame until the next trigger.
                 timer += Time.deltaTime;
                 if (timer >= TIMEOUT_TIME)
                 {
