@@ -1591,8 +1591,8 @@ public class CameraManager : MonoBehaviour
 
         if (camEvent.lockToTransform != null)
         {
-            // The lock positions are stored as offsets from the transform and added to in place,
-            // so applying the same event again shifts them a second time.
+            // The lock positions are stored as offsets from the transform. camEvent is a copy, so
+            // they are resolved against its current position each time the event is applied.
             camEvent.lockXPos += camEvent.lockToTransform.position.x;
             camEvent.lockYPos += camEvent.lockToTransform.position.y;
         }
@@ -1612,6 +1612,10 @@ public class CameraManager : MonoBehaviour
         else
         {
             UnlockY();
+            if (camEvent.lockX)
+            {
+                distToLock = camEvent.lockWithinDistance;
+            }
         }
         timeScaleIndependent = camEvent.timeScaleIndependent;
     }
