@@ -24,9 +24,10 @@ public class DragonScalesRotator : MonoBehaviour {
             sr.scaleTrans.eulerAngles = Vector3.forward * Random.Range(sr.minRotAngle, sr.maxRotAngle);
                       
             
-            // The field keeps only the last sequence built, so Stop kills just the final scale's
-            // sway.
+            // The field keeps only the last sequence built; each sequence carries this component
+            // as its id so Stop kills every scale's sway.
             rotSequence = DOTween.Sequence()
+                                .SetId(this)
                                 .SetLoops(-1, LoopType.Yoyo)
                                 .SetEase(rotEase)
                                 .SetDelay(sr.startDelay);
@@ -49,7 +50,7 @@ public class DragonScalesRotator : MonoBehaviour {
 
     public void Stop()
     {
-        rotSequence.Kill();
+        DOTween.Kill(this);
     }
     #region Custom Structures
     [System.Serializable]

@@ -1,5 +1,5 @@
 // Stand-in for DOTween's static entry (DG.Tweening.DOTween): To for the value types the game tweens,
-// Sequence, PauseAll and PlayAll. Tweens run on the tween manager below.
+// Sequence, PauseAll, PlayAll and Kill by target or id. Tweens run on the tween manager below.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,6 +34,13 @@ namespace DG.Tweening
         public static int PauseAll() => TweenManager.ForAll(t => { bool was = t.IsPlaying(); t.Pause(); return was; });
 
         public static int PlayAll() => TweenManager.ForAll(t => { bool was = t.IsPlaying(); t.Play(); return !was && t.IsPlaying(); });
+
+        public static int Kill(object targetOrId, bool complete = false) => TweenManager.ForAll(t =>
+        {
+            bool match = t.active && (Equals(t.id, targetOrId) || Equals(t.target, targetOrId));
+            if (match) t.KillTween(complete);
+            return match;
+        });
     }
 
     // Runs every top-level tween: Normal ones after the frame's updates, Fixed ones after each fixed step.

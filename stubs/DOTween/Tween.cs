@@ -7,7 +7,7 @@ namespace DG.Tweening
 {
     public abstract class Tween
     {
-        internal object target;
+        internal object target, id;
         internal float duration, delay, overshoot = 1.70158f, period;
         internal int loops = 1;
         internal LoopType loopType;

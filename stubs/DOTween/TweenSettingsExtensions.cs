@@ -1,5 +1,5 @@
-// Stand-in for DOTween's chained settings (SetEase, SetLoops, SetDelay, SetUpdate, SetRelative, From and the
-// On* callbacks): each keeps the setting on the tween and returns it for the next call.
+// Stand-in for DOTween's chained settings (SetEase, SetLoops, SetDelay, SetUpdate, SetRelative, SetId, From and
+// the On* callbacks): each keeps the setting on the tween and returns it for the next call.
 using UnityEngine;
 
 namespace DG.Tweening
@@ -64,6 +64,12 @@ namespace DG.Tweening
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
         {
             if (!t.started) t.isRelative = isRelative;
+            return t;
+        }
+
+        public static T SetId<T>(this T t, object id) where T : Tween
+        {
+            t.id = id;
             return t;
         }
 
