@@ -47,6 +47,10 @@ public class EarthnightGate : MonoBehaviour
     private bool ready = false;
     private bool gateOpen = false;
 
+    // Closed state captured at Awake so a reused gate can be put back
+    private Vector3 doorMoveStartPos;
+    private Vector3 ballStartPos;
+
     // Is player allowed to open the gate?
     private bool playerHasKey = false;
 
@@ -103,6 +107,9 @@ public class EarthnightGate : MonoBehaviour
     {
         _audioSource = GetComponent<AudioSource>();
 
+        doorMoveStartPos = doorMoveTransform.localPosition;
+        ballStartPos = ballTransform.localPosition;
+
         Init();
     }
 
@@ -156,6 +163,14 @@ public class EarthnightGate : MonoBehaviour
             camEventCollider.enabled = false;
             camEventTrig.enabled = false;
         }
+        else
+        {
+            distToZoom.turnedOff = false;
+
+            Collider camEventCollider = camEventTrig.GetComponent<BoxCollider>();
+            camEventCollider.enabled = true;
+            camEventTrig.enabled = true;
+        }
     }
 
     private void OnDespawned()
@@ -179,6 +194,9 @@ public class EarthnightGate : MonoBehaviour
 
         gateOpen = false;
 
+        doorMoveTransform.localPosition = doorMoveStartPos;
+        ballTransform.localPosition = ballStartPos;
+
         blockCaveEntrance.enabled = false;
     }
 
@@ -189,7 +207,10 @@ public class EarthnightGate : MonoBehaviour
             return;
 
         if (!gateOpen && other.CompareTag("Player"))
+        {
+            gateOpen = true;
             StartCoroutine(OpenGateSequence());
+        }
     }
 
     /// <summary>
@@ -349,8 +370,8 @@ public class EarthnightGate : MonoBehaviour
         jCharInterface.instance.blockCollisionsType = BlockCollisionsType.None;
         jUIControl.m_Instance.pauseMode = jUIControl.PauseMode.PauseEnabled;
 
-        // The gate counts as open only at the very end. A second trigger entry before this line
-        // would start the sequence again.
+        // The gate is marked open when the sequence starts, so a second trigger entry does not
+        // start it again. The pocket and cave entrance unlock only at the very end.
         gateOpen = true;
         pocketSection.locked = false;
         blockCaveEntrance.enabled = true;
