@@ -71,6 +71,7 @@ public class FigginsBall : MonoBehaviour
     private Vector3 rightEyeOffset;
 
     private LayerMask ballLayer;
+    private int thrownLayer;
     private bool insidePoof;
 
     private void Awake()
@@ -86,6 +87,7 @@ public class FigginsBall : MonoBehaviour
 
         // Stores the layer index, the value gameObject.layer expects, not a bit mask.
         ballLayer = LayerMask.NameToLayer("Ball");
+        thrownLayer = gameObject.layer;
     }
 
     private void OnSpawned()
@@ -98,6 +100,7 @@ public class FigginsBall : MonoBehaviour
         rightEye.enabled    = false;
 
         canHurtPlayer = false;
+        gameObject.layer = thrownLayer;
 
         _animator.Play(throwAnim);
         _rigidbody.velocity = Vector3.zero;
