@@ -40,6 +40,8 @@ public class FogStuff : MonoBehaviour
     void OnTriggerStay(Collider collision)
     {
         Rigidbody hitbody = (Rigidbody)collision.GetComponent<Collider>().gameObject.GetComponent("Rigidbody");
+        if (hitbody == null)
+            return;
         Vector3 difVec = hitbody.transform.position - transform.position;
         // Only bodies more than 7 units left of the fog push it; the y band selects a row of three
         // sprites.
