@@ -83,7 +83,7 @@ public class Ijeoma : MonoBehaviour {
             transform.position = CameraManager.instance.transform.position + camOffset;
         }
         
-		// The spawn Y, already set from the camera plus offset, becomes the upper limit for
+		// The spawn Y, already set from the camera plus offset, becomes the lower limit for
 		// LockXYBottom.
 		if (camFollowBehavior == CamFollowBehavior.LockXYBottom) {
             spawnedPosY = transform.position.y;
@@ -130,9 +130,9 @@ public class Ijeoma : MonoBehaviour {
 			case CamFollowBehavior.LockXYBottom:
 				// Starts ground level, but will follow you up in case you jump.
 				Vector3 camPos3 = CameraManager.instance.transform.position + camOffset;
-				// Takes the lower of the spawn Y and the camera Y, so the attack follows the
-				// camera down but never rises above where it spawned.
-				camPos3.y = Mathf.Min(spawnedPosY, camPos3.y);
+				// Takes the higher of the spawn Y and the camera Y, so the attack follows the
+				// camera up but never drops below where it spawned.
+				camPos3.y = Mathf.Max(spawnedPosY, camPos3.y);
 				transform.position = camPos3;
 
 				break;
