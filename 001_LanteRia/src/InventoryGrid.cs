@@ -220,6 +220,9 @@ public class InventoryGrid : MonoBehaviour
 			}
 		}
 		
+		if (inventory != null)
+			return inventory;
+		
 		if (itemType == InventoryItemType.None)
 			inventory = new List<InventoryItemData>(Inventory.instance.scraps.Values);
 		else if (itemType == InventoryItemType.RareScrap)
