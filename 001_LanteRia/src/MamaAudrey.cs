@@ -87,6 +87,13 @@ public class MamaAudrey : MonoBehaviour {
 
     void OnDespawned() {
         poppingAuds = false;
+        if(holeOccupants != null) {
+            foreach(Rigidbody rb in holeOccupants.Values) {
+                rb.transform.DOKill();
+                PoolManager.Pools[jSpawnMangager.m_instance.LevelName].Despawn(rb.transform);
+            }
+            holeOccupants.Clear();
+        }
     }
 
     /// <summary>

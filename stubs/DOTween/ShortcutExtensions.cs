@@ -1,5 +1,5 @@
 // Stand-in for DOTween's Transform shortcuts (DOMove*, DOLocalMove*, DORotate, DOScale, punches, shakes,
-// DOLocalPath, DOJump, DOSpiral) as the game calls them. Punches and shakes oscillate about the start value
+// DOLocalPath, DOJump, DOSpiral, DOKill) as the game calls them. Punches and shakes oscillate about the start value
 // and end on it; shake directions come from UnityEngine.Random.
 using System;
 using UnityEngine;
@@ -35,6 +35,8 @@ namespace DG.Tweening
             else v.z = x;
             return v;
         }
+
+        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
         public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false) =>
             Vec(t, () => t.position, v => t.position = v, endValue, duration, snapping);
