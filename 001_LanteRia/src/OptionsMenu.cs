@@ -691,6 +691,7 @@ public class OptionsMenu : MonoBehaviour
         }
 
         // The pulse loops forever (-1) between normal scale and selectorPulseAmt.
+        if (selectorPulseTween != null && selectorPulseTween.IsActive()) { selectorPulseTween.Rewind(); selectorPulseTween.Kill(); }
         selectorPulseTween = selectorPulseTrans.DOScale(selectorPulseAmt, selectorPulseTime).SetUpdate(true).SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo);
 
         yield return null;
