@@ -201,8 +201,8 @@ public class PlayerTrailMatControl : MonoBehaviour
 		switch (_trailState)
 		{
 			case TrailStates.normal:
-				// m_currentRoutine names a routine to stop; "none" and "Off" match no routine, so
-				// those stops do nothing.
+				// m_currentRoutine names a routine to stop; "none" matches no routine, so that stop
+				// does nothing.
 				StopCoroutine(m_currentRoutine);
 				m_currentRoutine = "none";
 				_trailRenderer.material.SetColor("_Color_Mult", myPowerUp ? powerupColor : normalColor);
@@ -215,7 +215,7 @@ public class PlayerTrailMatControl : MonoBehaviour
 				break;
 			case TrailStates.off:
 				StopCoroutine(m_currentRoutine);
-				m_currentRoutine = "Off";
+				m_currentRoutine = "FadeTrailOut";
 				StartCoroutine("FadeTrailOut");
 				break;
 			case TrailStates.firstjump:
