@@ -61,6 +61,9 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
     public List<string> purchaseablePUs;
 
     private GameData gameData = new GameData();
+    // Set when the save file could not be read: saving stops, as the error message tells the
+    // player, until the save is deleted.
+    private bool saveDataCorrupted;
     private const float SAVE_WAIT_TIME = 2.0f;
 
     void Start()
@@ -129,6 +132,7 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
         {
             File.Delete(saveFile);
         }
+        saveDataCorrupted = false;
         // Reset in memory, then reloaded; with the file gone the load finds nothing and applies
         // default options.
         gameData = new GameData();
@@ -808,6 +812,8 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
 
     private void SystemIOSave()
     {
+        if (saveDataCorrupted)
+            return;
         // The save icon is started here and ended by WaitAndEndSaveIcon once the file is written.
         LoadingManager.instance.StartSaveIcon(1f);
         // Stamped here as well as in WriteToBuffer; both set the same value.
@@ -848,14 +854,32 @@ public class SavedGameManager : LanteRia.Singleton<SavedGameManager>
         string saveFile = dir + "/" + FILE_NAME;
         if (Directory.Exists(dir) && File.Exists(saveFile))
         {
-            using (BinaryReader reader = new BinaryReader(File.Open(saveFile, FileMode.Open)))
+            try
             {
-                // Starts from a fresh GameData so fields not present in the file, such as the
-                // achievements list that the reader appends to, begin from defaults.
+                using (BinaryReader reader = new BinaryReader(File.Open(saveFile, FileMode.Open)))
+                {
+                    // Starts from a fresh GameData so fields not present in the file, such as the
+                    // achievements list that the reader appends to, begin from defaults.
+                    gameData = new GameData();
+                    // Reads at most kSaveDataMaxSize bytes; the file is normally exactly that size
+                    // because of the padded buffer written on save.
+                    gameData.ReadFromBuffer(reader.ReadBytes(kSaveDataMaxSize));
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                saveDataCorrupted = true;
                 gameData = new GameData();
-                // Reads at most kSaveDataMaxSize bytes; the file is normally exactly that size
-                // because of the padded buffer written on save.
-                gameData.ReadFromBuffer(reader.ReadBytes(kSaveDataMaxSize));
+                OptionsSettings.SetDefaults();
+                if (errorCanvas != null)
+                {
+                    if (errorText != null)
+                    {
+                        errorText.text = corruptedDataMessage;
+                    }
+                    errorCanvas.SetActive(true);
+                }
             }
         }
         else

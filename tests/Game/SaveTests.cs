@@ -17,9 +17,9 @@ namespace Tests.Game
 
         /// <summary>
         /// The persistent managers as the boot scene holds them: LoadingManager with its save icon,
-        /// SavedGameManager with the scrap table. Start loads the save.
+        /// SavedGameManager with the scrap table (and the error canvas given). Start loads the save.
         /// </summary>
-        static SavedGameManager LoadManagers()
+        static SavedGameManager LoadManagers(GameObject errorCanvas = null)
         {
             GameKit.LoadScene(() =>
             {
@@ -29,6 +29,7 @@ namespace Tests.Game
                 SavedGameManager save = GameKit.Add<SavedGameManager>("SavedGameManager");
                 GameKit.Set(save, "persistent", true);
                 save.scrapTable = Program.LoadAsset<ScrapTable>("ScrapTable");
+                GameKit.Set(save, "errorCanvas", errorCanvas);
             });
             return SavedGameManager.instance;
         }
@@ -110,6 +111,30 @@ namespace Tests.Game
             Assert.False(File.Exists(SAVE_FILE));
             Assert.Equal(0, save.GetWater());
             Assert.Equal(GameMode.Normal, OptionsSettings.gameMode);
+        }
+
+        [Fact]
+        public void A_save_cut_short_starts_from_defaults_shows_the_error_and_is_kept_until_deleted()
+        {
+            GameKit.Reset();
+            SavedGameManager save = LoadManagers();
+            save.SetWater(1000);
+            save.SaveGameData();
+            // Only the version is left: the water that follows is missing.
+            File.WriteAllBytes(SAVE_FILE, File.ReadAllBytes(SAVE_FILE)[..4]);
+
+            HostLoop.Reset();
+            GameObject errorCanvas = new GameObject("Error Canvas");
+            save = LoadManagers(errorCanvas);
+            Assert.True(errorCanvas.activeSelf);
+            Assert.Equal(0, save.GetWater());
+            Assert.NotNull(save.toothToPowerupDict);
+
+            save.SaveGameData();
+            Assert.Equal(4, new FileInfo(SAVE_FILE).Length);
+            save.DeleteSaveData();
+            save.SaveGameData();
+            Assert.True(File.Exists(SAVE_FILE));
         }
 
         static void PayFor(SavedGameManager save, List<TeethUpgradeCost> teeth, List<EggUpgradeCost> eggs)
