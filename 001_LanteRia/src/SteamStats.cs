@@ -2,8 +2,8 @@ using UnityEngine;
 using Steamworks;
 
 /// <summary>
-/// Steam stats, achievements and leaderboards; one shared find-leaderboard callback decides between
-/// upload and download from the last request's settings.
+/// Steam stats, achievements and leaderboards; uploads and downloads use separate find-leaderboard
+/// callbacks, and downloads follow the last download request's settings.
 /// </summary>
 public class SteamStats
 {
@@ -17,6 +17,7 @@ public class SteamStats
     /// overlapping requests of the same kind drop the earlier result.
     /// </summary>
     CallResult<LeaderboardFindResult_t> OnLeaderboardFindResultCallResult;
+    CallResult<LeaderboardFindResult_t> OnUploadLeaderboardFindResultCallResult;
     CallResult<LeaderboardScoresDownloaded_t> OnLeaderboardScoresDownloadedCallResult;
     CallResult<LeaderboardScoreUploaded_t> OnLeaderboardScoreUploadedCallResult;
     CallResult<GlobalStatsReceived_t> OnGlobalStatsReceivedCallResult;
@@ -38,6 +39,7 @@ public class SteamStats
         }
 
         OnLeaderboardFindResultCallResult = CallResult<LeaderboardFindResult_t>.Create(OnLeaderboardFindResult);
+        OnUploadLeaderboardFindResultCallResult = CallResult<LeaderboardFindResult_t>.Create(OnUploadLeaderboardFindResult);
         OnLeaderboardScoresDownloadedCallResult = CallResult<LeaderboardScoresDownloaded_t>.Create(OnLeaderboardScoresDownloaded);
         OnLeaderboardScoreUploadedCallResult = CallResult<LeaderboardScoreUploaded_t>.Create(OnLeaderboardScoreUploaded);
         OnGlobalStatsReceivedCallResult = CallResult<GlobalStatsReceived_t>.Create(OnGlobalStatsReceived);
@@ -49,6 +51,9 @@ public class SteamStats
 
     void OnUserStatsReceived(UserStatsReceived_t param, bool failure)
     {
+        if (failure || param.m_eResult != EResult.k_EResultOK)
+            return;
+
         int num = 0;
         SteamUserStats.GetStat("TotalDragonKills", out num);
 
@@ -101,6 +106,12 @@ public class SteamStats
     {
     }
 
+    void OnUploadLeaderboardFindResult(LeaderboardFindResult_t param, bool failure)
+    {
+        SteamAPICall_t hSteamAPICall = SteamUserStats.UploadLeaderboardScore(param.m_hSteamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, m_ScoreToUpload, null, 0);
+        OnLeaderboardScoreUploadedCallResult.Set(hSteamAPICall);
+    }
+
     void OnLeaderboardFindResult(LeaderboardFindResult_t param, bool failure)
     {
         m_SteamLeaderboard = param.m_hSteamLeaderboard;
@@ -145,11 +156,10 @@ public class SteamStats
         if (!SteamManager.Initialized)
             return false;
 
-        m_RetrievingLeaderboardData = false;
         m_ScoreToUpload = (int)_score;
 
         SteamAPICall_t hSteamAPICall = SteamUserStats.FindLeaderboard(GetLeaderboardName(_board));
-        OnLeaderboardFindResultCallResult.Set(hSteamAPICall);
+        OnUploadLeaderboardFindResultCallResult.Set(hSteamAPICall);
         return true;
     }
 
@@ -177,9 +187,9 @@ public class SteamStats
             return false;
 
         m_LeaderboardStartPosition = (int)_startRank;
-        // Despite its name, _range becomes the end rank: start 11 with range 10 requests ranks 11
-        // to 10, not 11 to 20.
-        m_LeaderboardEndPosition = (int)_range;
+        // The end rank is start plus range minus one: start 11 with range 10 requests ranks 11
+        // to 20.
+        m_LeaderboardEndPosition = (int)(_startRank + _range - 1);
         m_LeaderboardType = PlaceOption.TopPlaces;
         m_RetrievingLeaderboardData = true;
         SteamAPICall_t hSteamAPICall = SteamUserStats.FindLeaderboard(GetLeaderboardName(_board));

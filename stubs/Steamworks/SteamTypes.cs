@@ -49,6 +49,7 @@ namespace Steamworks
 
     public struct UserStatsReceived_t
     {
+        public EResult m_eResult;
     }
 
     public struct UserStatsStored_t
@@ -57,6 +58,11 @@ namespace Steamworks
 
     public struct GlobalStatsReceived_t
     {
+    }
+
+    public enum EResult
+    {
+        k_EResultOK = 1,
     }
 
     public enum ELeaderboardDataRequest
