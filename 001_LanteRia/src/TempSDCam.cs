@@ -161,6 +161,7 @@ public class TempSDCam : MonoBehaviour
             myDT += Time.deltaTime;
             float lerp = myDT / quickLerp;
 
+            m_Transfrom.rotation = m_RunCam._transform.rotation;
             m_Transfrom.position = Vector3.Lerp(startPos, m_RunCam._transform.position, lerp);
             m_Cam.fieldOfView = Mathf.Lerp(startFOV, m_RunCamera.fieldOfView, lerp);
             yield return null;
