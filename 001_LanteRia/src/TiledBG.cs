@@ -242,13 +242,13 @@ public class TiledBG : Singleton<TiledBG>
             }
 
             // currentManualSpeed is never set here, so ManualSpeed mode scrolls at zero.
-            movementX = scrollMode == ScrollMode.ManualSpeed ? tiledBG.currentManualSpeed : camDiff;
+            movementX = scrollMode == ScrollMode.ManualSpeed ? tiledBG.currentManualSpeed * Time.deltaTime : camDiff;
             // The factor sets parallax depth; 0.5 moves the layer half as far as the camera.
             movementX *= scrollFactorX;
 
             for(int i = spawnedTiles.Count - 1; i >= 0; i--)
             {
-                spawnedTiles[i].transform.Translate(Vector3.left * movementX * Time.deltaTime);
+                spawnedTiles[i].transform.Translate(Vector3.left * movementX);
             }
 
             // Once inactive, no new tiles spawn and the layer scrolls off and empties.
