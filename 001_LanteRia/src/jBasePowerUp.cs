@@ -97,6 +97,11 @@ public class jBasePowerUp : MonoBehaviour {
     {
         m_StartPosition = this.transform.position;
         bTrip = true;
+        locked = false;
+        _renderer.enabled = true;
+        _collider.enabled = true;
+        mySprite.gameObject.SetActive(true);
+        mySprite.SetSprite(defaultSpriteName);
 
         // Pocket-section pickups start invisible and untouchable; FadeIn later fades them in and
         // turns the collider back on.
@@ -170,11 +175,15 @@ public class jBasePowerUp : MonoBehaviour {
     }
 
     /// <summary>
-    /// Any collider entering the trigger grants the pickup. Only the renderer is hidden, so the
-    /// collider stays on and a second contact can grant it again.
+    /// Any collider entering the trigger grants the pickup. Only the renderer is hidden, and bTrip
+    /// makes the pickup grant once per spawn.
     /// </summary>
     protected virtual void OnTriggerEnter(Collider other)
      {
+         if (!bTrip) {
+             return;
+         }
+         bTrip = false;
          _renderer.enabled = false;
 
          // The bool cast uses Unity's object check, so a destroyed prefab reference counts as
@@ -303,9 +312,8 @@ public class jBasePowerUp : MonoBehaviour {
 
         if ((HitItem == SecondItem && LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(FirstItem)) || (HitItem == FirstItem && LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(SecondItem)))
         {
-            // Only the first part is checked here, so the branch is taken when the hit item is the
-            // second part.
-            if (LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(FirstItem))
+            // Either part may be the active one here, so the branch is taken for either hit part.
+            if (LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(FirstItem) || LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(SecondItem))
             {
                 LanteRia.Singleton<jPowerUpManager>.instance.UnlockPowerup(CombinedItem);
                 LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(CombinedItem, true, 0.0f);
