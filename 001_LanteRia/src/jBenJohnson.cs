@@ -173,12 +173,13 @@ public class jBenJohnson : MonoBehaviour
                 }
                 break;
             case BURPSTATE.BURPING:
-                // This is set again on every frame while the character stays inside 55 units,
-                // which restarts the post-burp clip each frame until the state changes.
+                // Once the character is inside 55 units, the state moves to ENDBURP so the
+                // post-burp clip is started only once.
                 if (dif < endBurpDist)
                 {
                     CharAnimation.Play("BenJohnson-PostBurp");
                     CharAnimation.animationCompleteDelegate = EndBurpDelegate;
+                    BurpState = BURPSTATE.ENDBURP;
                 }
                 break;
         }
