@@ -133,6 +133,7 @@ public class jBossFloater : MonoBehaviour
         if (SpecialEnemyType == SPECIALENEMYTYPE.DICKBAR)
         {
             CharAnimation.Play("Dickbar-Idle");
+            dickBarLeft = false;
 
             // The eyes are set back to their offsets before the first Update, as a reused pooled
             // instance may have moved them.
@@ -171,6 +172,7 @@ public class jBossFloater : MonoBehaviour
             EnemyFlight.SetAlt(HoverHeight);
             WaitTime = 2.5f;
             DelayAttackTime = 0f;
+            MeechDir = 0;
         }
 
         camEventStarted = false;
