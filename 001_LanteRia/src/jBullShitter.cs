@@ -122,6 +122,9 @@ public class jBullShitter : MonoBehaviour {
 	{
 		mindControlled = false;
 		canKickFigginsBall = false;
+		rider = null;
+		BullState = BULLSTATE.SHITTING;
+		_animator.Play(animShit);
 		_renderer.sortingOrder = baseSortingOrder;
 		targetSpeedRandomness = Random.Range(-speedRandomness, speedRandomness);
 	}
@@ -296,7 +299,9 @@ public class jBullShitter : MonoBehaviour {
 		}
 		// Remounting an existing herd member makes it the main bull and reorders formation around
 		// it.
-		currentMainBullIndex = bullHerd.IndexOf (this);
+		if (bullHerd.Contains (this)) {
+			currentMainBullIndex = bullHerd.IndexOf (this);
+		}
 		SortBulls (); //do each time whether this bull is new or not
 	}
 
@@ -360,6 +365,9 @@ public class jBullShitter : MonoBehaviour {
 	private static void RemoveFromHerd (jBullShitter bull)
 	{
 		if (bullHerd != null && bullHerd.Contains (bull)) {
+			if (bullHerd.IndexOf (bull) < currentMainBullIndex) {
+				currentMainBullIndex--;
+			}
 			// Renderer is removed by index before the bull so both lists stay aligned.
 			bullRenderers.RemoveAt (bullHerd.IndexOf(bull));
 			bullHerd.Remove (bull);
