@@ -27,7 +27,7 @@ public class jCave : MonoBehaviour
 	private const float	KILL_CAVE_TIME = 5f;
     private float defaultDimensionsX;
 
-	void Start()
+	void Awake()
 	{
         // Captured once so each pooled respawn resets the sprites to the prefab width instead of
         // the last stretched width.

@@ -400,6 +400,7 @@ namespace Tests.Game
             GameObject cavePrefab = HostLoop.CreatePrefab("Chemo Cave");
             jCave prefabCave = cavePrefab.AddComponent<jCave>();
             prefabCave.Background = GameKit.Add<tk2dTiledSprite>("Background", cavePrefab.transform);
+            prefabCave.Background.dimensions = new Vector2(1800f, 300f);
             prefabCave.CeilingBG = GameKit.Add<tk2dTiledSprite>("Ceiling BG", cavePrefab.transform);
             prefabCave.CeilingFG = GameKit.Add<tk2dTiledSprite>("Ceiling FG", cavePrefab.transform);
             prefabCave.EndPiece = new GameObject("End Piece");
@@ -420,6 +421,7 @@ namespace Tests.Game
             Assert.True(mixer.GetFloat("Reverb", out float reverb));
             Assert.Equal(-6f, reverb, 2);
             Assert.False(cave.EndPiece.activeSelf);
+            Assert.Equal(1800f * 1.533f, cave.CeilingFG.dimensions.x, 1);
 
             CameraManager.instance.transform.position = new Vector3(600f, 0f, -100f);
             HostLoop.Run(1);
