@@ -140,7 +140,7 @@ public class jEnemySmashBox : MonoBehaviour
 
     public void SpawnKillScraps() {
         // When neither array has prefabs, nothing is spawned; if only the generic one is filled,
-        // indices past the generic count would index an empty array.
+        // every scrap uses a generic prefab.
         if (killScrapPrefabs.Length == 0 && genericKillScrapPrefabs.Length == 0) { return; }
 
         float smashboxScale = ((Vector2) boxCollider.bounds.size).magnitude;
@@ -158,8 +158,8 @@ public class jEnemySmashBox : MonoBehaviour
             string prefabStr = string.Empty;
 
             // The first numGenericKillScraps scraps use generic prefabs and the rest use
-            // enemy-specific ones.
-            if (i < numGenericKillScraps && genericKillScrapPrefabs.Length > 0) {
+            // enemy-specific ones when any are set.
+            if ((i < numGenericKillScraps || killScrapPrefabs.Length == 0) && genericKillScrapPrefabs.Length > 0) {
                 prefabStr = genericKillScrapPrefabs[UnityEngine.Random.Range(0, genericKillScrapPrefabs.Length)].name;
             }
             else {

@@ -57,7 +57,11 @@ namespace Tests.Game
         {
             GameKit.Reset();
             Transform scrap = KillScrap();
-            StartRun(scrap, EnemyPrefab("Walker", scrap));
+            // An enemy with only the generic kill scraps set drops generic ones alone.
+            Transform plain = EnemyPrefab("Plain Walker", scrap);
+            GameKit.Set(plain.GetComponentInChildren<jEnemySmashBox>(), "genericKillScrapPrefabs", new[] { scrap });
+            GameKit.Set(plain.GetComponentInChildren<jEnemySmashBox>(), "killScrapPrefabs", new Transform[0]);
+            StartRun(scrap, EnemyPrefab("Walker", scrap), plain);
             Transform enemy = PoolManager.Pools[LEVEL].Spawn("Walker", new Vector3(0f, -4f, 0f), Quaternion.identity);
             bool exploded = false;
             enemy.GetComponentInChildren<jEnemySmashBox>().OnExplode += () => exploded = true;
@@ -71,6 +75,10 @@ namespace Tests.Game
             Assert.Equal(1, jCharInterface.instance.enemyKills);
             Assert.Equal(jCharInterface.instance.maxHP, jCharInterface.instance.myHP);
             Assert.True(Object.FindObjectsOfType<j2DScraps>().Length >= 4);
+
+            int scraps = Object.FindObjectsOfType<j2DScraps>().Length;
+            PoolManager.Pools[LEVEL].Spawn("Plain Walker", new Vector3(300f, -4f, 0f), Quaternion.identity).GetComponentInChildren<jEnemySmashBox>().Explode();
+            Assert.True(Object.FindObjectsOfType<j2DScraps>().Length >= scraps + 4);
         }
 
         [Fact]
