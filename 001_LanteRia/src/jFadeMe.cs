@@ -151,6 +151,8 @@ public class jFadeMe : MonoBehaviour
         this.isPocketSection = isPocketSection;
         if (isPocketSection) {
             MySprite.color = jBasePowerUp.CLEAR;
+        } else {
+            MySprite.color = new Color(1f, 1f, 1f, defaultFade);
         }
 	}
 
