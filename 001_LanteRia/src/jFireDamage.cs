@@ -72,10 +72,13 @@ public class jFireDamage : MonoBehaviour
     {
         if (other.CompareTag("PLDamageCollider"))
         {
-            ShieldEffectOn = true;
-            ShieldOnTime = 0.3f;
-            jCharInterface.instance.shieldEffectControl.SetEffectTime(0.1f);
-            jCharInterface.instance.shieldEffectControl.TurnOnShieldEffect();
+            if (jCharInterface.instance.shieldEffectControl)
+            {
+                ShieldEffectOn = true;
+                ShieldOnTime = 0.3f;
+                jCharInterface.instance.shieldEffectControl.SetEffectTime(0.1f);
+                jCharInterface.instance.shieldEffectControl.TurnOnShieldEffect();
+            }
         }
     }
 
