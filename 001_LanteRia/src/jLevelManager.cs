@@ -58,6 +58,9 @@ public class jLevelManager : MonoBehaviour
     /// </summary>
     public bool CheckAltitude(float _fAlt)
     {
+        if (isLoading)
+            return false;
+
         switch (nWorld)
         {
             case 0:
