@@ -675,7 +675,10 @@ public class jPowerUpManager : Singleton<jPowerUpManager> {
     {
         foreach(PowerUpType type in bootPowerups)
         {
-            SetPowerUp(type, false);
+            do
+            {
+                SetPowerUp(type, false);
+            } while (CheckPowerUps(type) > 0);
             jUIPowerUpManager.m_instance.RemoveSlot(type);
         }
     }
@@ -714,28 +717,31 @@ public class jPowerUpManager : Singleton<jPowerUpManager> {
     {
         foreach (PowerUpType type in juicePowerups)
         {
-            SetPowerUp(type, false);
+            do
+            {
+                SetPowerUp(type, false);
+            } while (CheckPowerUps(type) > 0);
             jUIPowerUpManager.m_instance.RemoveSlot(type);
         }
     }
 
     public void DisableAllSwords ()
     {
-        SetPowerUp(PowerUpType.SWORD_LIGHT, false);
+        do { SetPowerUp(PowerUpType.SWORD_LIGHT, false); } while (CheckPowerUps(PowerUpType.SWORD_LIGHT) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.SWORD_LIGHT);
-        SetPowerUp(PowerUpType.SWORD_DARK, false);
+        do { SetPowerUp(PowerUpType.SWORD_DARK, false); } while (CheckPowerUps(PowerUpType.SWORD_DARK) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.SWORD_DARK);
-        SetPowerUp(PowerUpType.LIGHT_DARK, false);
+        do { SetPowerUp(PowerUpType.LIGHT_DARK, false); } while (CheckPowerUps(PowerUpType.LIGHT_DARK) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.LIGHT_DARK);
     }
 
     public void DisableAllBreads()
     {
-        SetPowerUp(PowerUpType.BREAD_LIGHT, false);
+        do { SetPowerUp(PowerUpType.BREAD_LIGHT, false); } while (CheckPowerUps(PowerUpType.BREAD_LIGHT) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_LIGHT);
-        SetPowerUp(PowerUpType.BREAD_DARK, false);
+        do { SetPowerUp(PowerUpType.BREAD_DARK, false); } while (CheckPowerUps(PowerUpType.BREAD_DARK) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_DARK);
-        SetPowerUp(PowerUpType.BREAD_LIGHT_DARK, false);
+        do { SetPowerUp(PowerUpType.BREAD_LIGHT_DARK, false); } while (CheckPowerUps(PowerUpType.BREAD_LIGHT_DARK) > 0);
         jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_LIGHT_DARK);
     }
 

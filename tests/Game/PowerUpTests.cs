@@ -74,6 +74,8 @@ namespace Tests.Game
         {
             RunScene.Build(false, null, PowerUpType.DOUBLE_JUMP, PowerUpType.SPIKE_BOOTS);
             RunScene.PowerUps.PickupPowerup(PowerUpType.DOUBLE_JUMP);
+            // Picked twice, the first boot holds two instances, and the merge clears both.
+            RunScene.PowerUps.PickupPowerup(PowerUpType.DOUBLE_JUMP);
             HostLoop.RunSeconds(4f);
             float left = RunScene.PowerUps.GetPowerupTime(PowerUpType.DOUBLE_JUMP);
 
