@@ -944,12 +944,12 @@ public class jSpawnMangager : MonoBehaviour
 	{
 		bDistSpawns = true;
 		nextItem = null;
-		bTimeFreq = true;
 		bDistFreq = true;
 		bFreq = true;
 		FreqTimer = 0f;
 		if (nCurSegment == 0)
 		{
+			bTimeFreq = true;
 			bBodyTime = true;
 		}
 		bBodyDist = true;
@@ -976,17 +976,20 @@ public class jSpawnMangager : MonoBehaviour
 		{
 			DistTrigger = ActiveStage[nCurSegment].DistFreqStack.Pop();
 		}
-		if (ActiveStage[0].TimeFreqStack == null)
+		if (nCurSegment == 0)
 		{
-			bTimeFreq = false;
-		}
-		else if (ActiveStage[0].TimeFreqStack.Count == 0)
-		{
-			bTimeFreq = false;
-		}
-		else
-		{
-			TimeTrigger = ActiveStage[0].TimeFreqStack.Pop();
+			if (ActiveStage[0].TimeFreqStack == null)
+			{
+				bTimeFreq = false;
+			}
+			else if (ActiveStage[0].TimeFreqStack.Count == 0)
+			{
+				bTimeFreq = false;
+			}
+			else
+			{
+				TimeTrigger = ActiveStage[0].TimeFreqStack.Pop();
+			}
 		}
 		if (ActiveStage[nCurSegment].DistBodyStack == null)
 		{
