@@ -32,10 +32,12 @@ public class jSpikes : MonoBehaviour
     }
 
     /// <summary>
-    /// Any collider entering hurts the player, pushing along the spike's up axis.
+    /// The player entering hurts the player, pushing along the spike's up axis.
     /// </summary>
     void OnTriggerEnter(Collider collision)
     {
+        if (collision.GetComponentInParent<jBaseMovement>() != BaseMovmentObj)
+            return;
         //Player was collided.
         BaseMovmentObj.HitSpikes(transform.up);
 
