@@ -7,6 +7,7 @@ using UnityEngine;
 public class jStoneController : LanteRia.Singleton<jStoneController>
 {
     private Animator animator;
+    private Coroutine electricityRoutine;
     public bool electricityOn { get; private set; }
 
     protected override void Awake()
@@ -29,7 +30,7 @@ public class jStoneController : LanteRia.Singleton<jStoneController>
     public void SpinStart()
     {
         animator.SetTrigger("Start");
-        StartCoroutine(DelayAndTurnOnElectricity());
+        electricityRoutine = StartCoroutine(DelayAndTurnOnElectricity());
     }
 
     /// <summary>
@@ -44,6 +45,8 @@ public class jStoneController : LanteRia.Singleton<jStoneController>
     public void SpinStop()
     {
         animator.SetTrigger("Stop");
+        if (electricityRoutine != null) StopCoroutine(electricityRoutine);
+        electricityRoutine = null;
         // Stopping cuts electricity immediately, without waiting for the animation.
         electricityOn = false;
     }
