@@ -1272,7 +1272,7 @@ public class jSydneyMovement : jBaseMovement
         StartJumpTime = 20f;
 
         // zmod is the current speed as a fraction of maximum. At half speed it is 0.5, so the
-        // forward part of the dash is 120 × 0.5 + 80 × movementDir.
+        // forward part of the dash is (120 × 0.5 + 80) × movementDir.
         float zmod = currentSpeed / MaxCharSpeed;
 
         PlayAnim("Charge");
@@ -1295,7 +1295,7 @@ public class jSydneyMovement : jBaseMovement
         DesiredAngle = BoneCollider.DefaultBoneAngle;
 
         // The vertical part is a fixed 50, so the dash height does not change with speed.
-        Vector3 startVector = new Vector3((120f * zmod) + (80f * movementDir), 50f, 0f);
+        Vector3 startVector = new Vector3((120f * zmod * movementDir) + (80f * movementDir), 50f, 0f);
 
 
         // On a downhill bone angle (270 to 350) the dash starts level and is not rotated onto the
@@ -2620,6 +2620,7 @@ public class jSydneyMovement : jBaseMovement
                     if (m_bJump)
                     {
                         runState = eRunState.JUMPINGOFF;
+                        jumpNumber = 1;
                         ResetBones();
                     }
                     else
