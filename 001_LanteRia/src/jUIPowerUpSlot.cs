@@ -70,7 +70,7 @@ public class jUIPowerUpSlot : MonoBehaviour
 	public void OnUnPause()
 	{
 		_audioSource.UnPause();
-		if (feedbackSequence != null && feedbackSequence.IsPlaying())
+		if (feedbackSequence != null && feedbackSequence.IsActive() && !feedbackSequence.IsPlaying())
 		{
 			feedbackSequence.Play();
 		}
