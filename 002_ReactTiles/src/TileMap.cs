@@ -645,9 +645,9 @@ namespace React.Tiles
 				Tile sideB;
 				GetTilesNextToEdge(gridPosition, basedOnLayer, out sideA, out sideB);
 				
-				// This rebuilds the edge tile when at least one side is open, and removes it when
-				// both sides are filled. The rebuild reuses the existing placement and edging.
-				if (sideA == null || sideB == null)
+				// This rebuilds the edge tile when exactly one side is open, and removes it
+				// otherwise. The rebuild reuses the existing placement and edging.
+				if ((sideA == null) != (sideB == null))
 				{
 					placementLayer.PlaceTile(new Tile(edgeTileDefinition, tile.Placement, tile.Edging));
 				}
