@@ -235,7 +235,7 @@ public class InventoryGrid : MonoBehaviour
 			inventory = new List<InventoryItemData>(Inventory.instance.eggs.Values);
 		
 		// Returns null for item types not listed, and Populate would then fail on inventory.Count.
-		return inventory ?? null;
+		return inventory;
 	}
 	
 	/// <summary>
