@@ -312,19 +312,15 @@ public class jBasePowerUp : MonoBehaviour {
 
         if ((HitItem == SecondItem && LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(FirstItem)) || (HitItem == FirstItem && LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(SecondItem)))
         {
-            // Either part may be the active one here, so the branch is taken for either hit part.
-            if (LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(FirstItem) || LanteRia.Singleton<jPowerUpManager>.instance.CheckActivePowerUp(SecondItem))
-            {
-                LanteRia.Singleton<jPowerUpManager>.instance.UnlockPowerup(CombinedItem);
-                LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(CombinedItem, true, 0.0f);
-                LanteRia.Singleton<jPowerUpManager>.instance.SetNewPowerupTime(CombinedItem, FirstItem, SecondItem);
+            LanteRia.Singleton<jPowerUpManager>.instance.UnlockPowerup(CombinedItem);
+            LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(CombinedItem, true, 0.0f);
+            LanteRia.Singleton<jPowerUpManager>.instance.SetNewPowerupTime(CombinedItem, FirstItem, SecondItem);
 
-                LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(FirstItem, false, 0.0f);
-                LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(SecondItem, false, 0.0f);
+            LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(FirstItem, false, 0.0f);
+            LanteRia.Singleton<jPowerUpManager>.instance.SetPowerUp(SecondItem, false, 0.0f);
 
-                _renderer.enabled = false;
-                return true;
-            }
+            _renderer.enabled = false;
+            return true;
         }
         return false;
     }
