@@ -24,7 +24,6 @@ public class SteamStats
     CallResult<UserStatsReceived_t> OnUserStatsReceivedCallResult;
     CallResult<UserStatsStored_t> OnUserStatsStoredCallResult;
 
-    bool m_RetrievingLeaderboardData;
     PlaceOption m_LeaderboardType = PlaceOption.TopPlaces;
     int m_LeaderboardStartPosition = 1;
     int m_LeaderboardEndPosition = 10;
@@ -108,6 +107,7 @@ public class SteamStats
 
     void OnUploadLeaderboardFindResult(LeaderboardFindResult_t param, bool failure)
     {
+        // Keeps the best score, so a lower score never replaces the player's entry.
         SteamAPICall_t hSteamAPICall = SteamUserStats.UploadLeaderboardScore(param.m_hSteamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, m_ScoreToUpload, null, 0);
         OnLeaderboardScoreUploadedCallResult.Set(hSteamAPICall);
     }
@@ -116,34 +116,25 @@ public class SteamStats
     {
         m_SteamLeaderboard = param.m_hSteamLeaderboard;
 
-        if(!m_RetrievingLeaderboardData)
+        switch (m_LeaderboardType)
         {
-            // Keeps the best score, so a lower score never replaces the player's entry.
-            SteamAPICall_t hSteamAPICall0 = SteamUserStats.UploadLeaderboardScore(m_SteamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, m_ScoreToUpload, null, 0);
-            OnLeaderboardScoreUploadedCallResult.Set(hSteamAPICall0);
-        }
-        else
-        {
-            switch (m_LeaderboardType)
-            {
-                //offset for your place should always be -4 because you don't get an offset from the repeat
-                case PlaceOption.YourPlace:
-                    // Around the user, -4 to 5 gives up to ten rows: four above, the user, five
-                    // below.
-                    SteamAPICall_t hSteamAPICall1 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, -4, 5);
-                    OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall1);
-                    break;
-                case PlaceOption.TopPlaces:
-                    SteamAPICall_t hSteamAPICall2 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, m_LeaderboardStartPosition, m_LeaderboardEndPosition);
-                    OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall2);
-                    break;
-                case PlaceOption.FriendsPlaces:
-                    SteamAPICall_t hSteamAPICall3 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends, m_LeaderboardStartPosition, m_LeaderboardEndPosition);
-                    OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall3);
-                    break;
-                default:
-                    break;
-            }
+            //offset for your place should always be -4 because you don't get an offset from the repeat
+            case PlaceOption.YourPlace:
+                // Around the user, -4 to 5 gives up to ten rows: four above, the user, five
+                // below.
+                SteamAPICall_t hSteamAPICall1 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser, -4, 5);
+                OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall1);
+                break;
+            case PlaceOption.TopPlaces:
+                SteamAPICall_t hSteamAPICall2 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal, m_LeaderboardStartPosition, m_LeaderboardEndPosition);
+                OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall2);
+                break;
+            case PlaceOption.FriendsPlaces:
+                SteamAPICall_t hSteamAPICall3 = SteamUserStats.DownloadLeaderboardEntries(m_SteamLeaderboard, ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends, m_LeaderboardStartPosition, m_LeaderboardEndPosition);
+                OnLeaderboardScoresDownloadedCallResult.Set(hSteamAPICall3);
+                break;
+            default:
+                break;
         }
     }
 
@@ -191,7 +182,6 @@ public class SteamStats
         // to 20.
         m_LeaderboardEndPosition = (int)(_startRank + _range - 1);
         m_LeaderboardType = PlaceOption.TopPlaces;
-        m_RetrievingLeaderboardData = true;
         SteamAPICall_t hSteamAPICall = SteamUserStats.FindLeaderboard(GetLeaderboardName(_board));
         OnLeaderboardFindResultCallResult.Set(hSteamAPICall);
         return true;
@@ -203,7 +193,6 @@ public class SteamStats
             return false;
 
         m_LeaderboardType = PlaceOption.YourPlace;
-        m_RetrievingLeaderboardData = true;
         SteamAPICall_t hSteamAPICall = SteamUserStats.FindLeaderboard(GetLeaderboardName(_board));
         OnLeaderboardFindResultCallResult.Set(hSteamAPICall);
         return true;
@@ -215,7 +204,6 @@ public class SteamStats
             return false;
 
         m_LeaderboardType = PlaceOption.FriendsPlaces;
-        m_RetrievingLeaderboardData = true;
         SteamAPICall_t hSteamAPICall = SteamUserStats.FindLeaderboard(GetLeaderboardName(_board));
         OnLeaderboardFindResultCallResult.Set(hSteamAPICall);
         return true;
