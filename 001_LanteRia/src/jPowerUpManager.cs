@@ -669,17 +669,25 @@ public class jPowerUpManager : Singleton<jPowerUpManager> {
     }
 
     /// <summary>
+    /// Takes away every instance held, not just one, and the type's UI slot.
+    /// </summary>
+    private void DisablePowerUp(PowerUpType type)
+    {
+        do
+        {
+            SetPowerUp(type, false);
+        } while (CheckPowerUps(type) > 0);
+        jUIPowerUpManager.m_instance.RemoveSlot(type);
+    }
+
+    /// <summary>
     /// Also removes each UI slot, even for types that were never active.
     /// </summary>
     public void DisableAllBoots()
     {
         foreach(PowerUpType type in bootPowerups)
         {
-            do
-            {
-                SetPowerUp(type, false);
-            } while (CheckPowerUps(type) > 0);
-            jUIPowerUpManager.m_instance.RemoveSlot(type);
+            DisablePowerUp(type);
         }
     }
 
@@ -717,32 +725,22 @@ public class jPowerUpManager : Singleton<jPowerUpManager> {
     {
         foreach (PowerUpType type in juicePowerups)
         {
-            do
-            {
-                SetPowerUp(type, false);
-            } while (CheckPowerUps(type) > 0);
-            jUIPowerUpManager.m_instance.RemoveSlot(type);
+            DisablePowerUp(type);
         }
     }
 
     public void DisableAllSwords ()
     {
-        do { SetPowerUp(PowerUpType.SWORD_LIGHT, false); } while (CheckPowerUps(PowerUpType.SWORD_LIGHT) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.SWORD_LIGHT);
-        do { SetPowerUp(PowerUpType.SWORD_DARK, false); } while (CheckPowerUps(PowerUpType.SWORD_DARK) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.SWORD_DARK);
-        do { SetPowerUp(PowerUpType.LIGHT_DARK, false); } while (CheckPowerUps(PowerUpType.LIGHT_DARK) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.LIGHT_DARK);
+        DisablePowerUp(PowerUpType.SWORD_LIGHT);
+        DisablePowerUp(PowerUpType.SWORD_DARK);
+        DisablePowerUp(PowerUpType.LIGHT_DARK);
     }
 
     public void DisableAllBreads()
     {
-        do { SetPowerUp(PowerUpType.BREAD_LIGHT, false); } while (CheckPowerUps(PowerUpType.BREAD_LIGHT) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_LIGHT);
-        do { SetPowerUp(PowerUpType.BREAD_DARK, false); } while (CheckPowerUps(PowerUpType.BREAD_DARK) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_DARK);
-        do { SetPowerUp(PowerUpType.BREAD_LIGHT_DARK, false); } while (CheckPowerUps(PowerUpType.BREAD_LIGHT_DARK) > 0);
-        jUIPowerUpManager.m_instance.RemoveSlot(PowerUpType.BREAD_LIGHT_DARK);
+        DisablePowerUp(PowerUpType.BREAD_LIGHT);
+        DisablePowerUp(PowerUpType.BREAD_DARK);
+        DisablePowerUp(PowerUpType.BREAD_LIGHT_DARK);
     }
 
     /// <summary>
