@@ -95,6 +95,7 @@ public class jEnemySmashBox : MonoBehaviour
     void OnEnable()
     {
         wasdespawned = false;
+        CurrentHitPoints = HitPoints;
     }
 
     private void LateUpdate()
@@ -302,11 +303,10 @@ public class jEnemySmashBox : MonoBehaviour
                     }
                     else {
                         CurrentHitPoints--;
-                        // Hit points go down by 2 while above 2 after the first decrement, e.g. 5
-                        // becomes 3.
-                        if (CurrentHitPoints > 1)
+                        // The last hit point explodes the enemy, unless it is immune to explosions.
+                        if (CurrentHitPoints < 1 && !immuneToExplosion)
                         {
-                            CurrentHitPoints--;
+                            Explode();
                         }
                     }
                 }

@@ -91,7 +91,10 @@ namespace Tests.Game
             Transform tough = EnemyPrefab("Tough", scrap);
             tough.GetComponentInChildren<jEnemySmashBox>().DieOnSmash = false;
             tough.GetComponentInChildren<jEnemySmashBox>().KnockMeDown = true;
-            StartRun(scrap, EnemyPrefab("Walker", scrap), stunner, tough);
+            Transform brute = EnemyPrefab("Brute", scrap);
+            brute.GetComponentInChildren<jEnemySmashBox>().DieOnSmash = false;
+            brute.GetComponentInChildren<jEnemySmashBox>().HitPoints = 2;
+            StartRun(scrap, EnemyPrefab("Walker", scrap), stunner, tough, brute);
             Rigidbody hero = jCharInterface.instance._rigidbody;
             hero.isKinematic = true;
 
@@ -115,6 +118,17 @@ namespace Tests.Game
             Assert.True(knocked.knockedDown);
             Assert.Equal(1, jCharInterface.instance.enemyKills);
             Assert.Equal(jCharInterface.instance.maxHP, jCharInterface.instance.myHP);
+            PoolManager.Pools[LEVEL].Despawn(knocked.transform);
+
+            // An enemy with two hit points survives the first stomp and explodes on the second.
+            Transform hit = PoolManager.Pools[LEVEL].Spawn("Brute", new Vector3(0f, -4f, 0f), Quaternion.identity);
+            HostLoop.Run(2);
+            Assert.True(hit.gameObject.activeSelf);
+            hit.position = new Vector3(0f, -100f, 0f);
+            HostLoop.Run(1);
+            hit.position = new Vector3(0f, -4f, 0f);
+            HostLoop.Run(2);
+            Assert.False(hit.gameObject.activeSelf);
         }
 
         [Fact]
