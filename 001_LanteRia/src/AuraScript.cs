@@ -332,7 +332,7 @@ public class AuraScript : MonoBehaviour
     public void AuraOff(bool instant = false)
     {
         _collider.enabled = false;
-        charSmashBoxCollider.enabled = true;
+        charSmashBoxCollider.enabled = false;
         // Fade references are fetched again if missing, so AuraOff works even when it runs before
         // Awake has filled them.
         if (fadeMe == null)

@@ -138,5 +138,27 @@ namespace Tests.Game
             Assert.Equal(jUIControl.PauseMode.PauseEnabled, jUIControl.m_Instance.pauseMode);
             Assert.Equal(jBaseMovement.eMovementMode.RUN, stan.movementMode);
         }
+
+        [Fact]
+        public void Syd_s_dash_with_bread_wears_the_kill_aura_and_landing_puts_it_and_its_smash_box_off()
+        {
+            GameKit.Reset();
+            LevelSegmentTests.LandOnDragon1_1(true);
+            AuraScript aura = ((jSydneyMovement)jCharInterface.instance.movement).KillAura;
+            Collider smashBox = (Collider)FightKit.Get(aura, "charSmashBoxCollider");
+            LanteRia.Singleton<jPowerUpManager>.instance.PickupPowerup(PowerUpType.BREAD_LIGHT);
+            HostLoop.Run(2);
+
+            GameKit.Player.HostHold("Jump", true);
+            HostLoop.Run(5);
+            GameKit.Press("Special A", 2);
+            Assert.True(aura.auraOn);
+            Assert.True(smashBox.enabled);
+
+            GameKit.Player.HostHold("Jump", false);
+            HostLoop.RunSeconds(3f);
+            Assert.Equal(jBaseMovement.eRunState.ONDRAGON, jCharInterface.instance.movement.runState);
+            Assert.False(smashBox.enabled);
+        }
     }
 }
