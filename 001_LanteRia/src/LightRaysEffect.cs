@@ -30,11 +30,12 @@ public class LightRaysEffect : MonoBehaviour
 
     void OnRenderImage(RenderTexture src, RenderTexture dest)
     {
-        // Only records the frame; the rays are drawn later in OnPostRender.
+        // Draws the rays over this frame's image into the camera's destination.
         source = src;
+        DrawRays(dest);
     }
 
-    void OnPostRender()
+    void DrawRays(RenderTexture dest)
     {
         if (lightRayMat != null)
         {
@@ -45,10 +46,9 @@ public class LightRaysEffect : MonoBehaviour
             lightRayMat.SetVector("_SunPosition", lightPos);
             lightRayMat.SetColor("_ColorMult", lightRayColor);
 
-            // Blits to null, so the result goes straight to the screen.
-            Graphics.Blit(source, null, lightRayMat);
+            Graphics.Blit(source, dest, lightRayMat);
         }
         else
-            return;// If there's no material assigned, return. 
+            Graphics.Blit(source, dest);// If there's no material assigned, the image passes through unchanged.
     }
 }
