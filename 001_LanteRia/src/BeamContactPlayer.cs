@@ -36,9 +36,10 @@ public class BeamContactPlayer : MonoBehaviour
 						// Returning here keeps a later beam from resetting the colour.
 						return;
 					}
-				parentContactEffect.Stop();
-				shieldMaterial.SetColor("_ShieldColor",Color.black);
 			}
 		}
+		// No beam is in range, so the contact effect stops.
+		parentContactEffect.Stop();
+		shieldMaterial.SetColor("_ShieldColor",Color.black);
 	}
 }

@@ -56,6 +56,30 @@ namespace Tests.Game
             Assert.Equal("Foreground", rock.GetComponent<Renderer>().sortingLayerName);
         }
 
+        // The shield's contact with Ben Johnson's beams: the first beam is out of reach, the second in it.
+        [Fact]
+        public void The_beam_contact_effect_plays_on_while_a_later_beam_is_in_reach()
+        {
+            GameKit.Reset();
+            BeamContactPlayer contact = null;
+            GameKit.LoadScene(() =>
+            {
+                foreach (float y in new[] { 50f, 0f })
+                {
+                    GameObject beam = GameKit.Child("Beam");
+                    beam.tag = "BenBeam";
+                    beam.transform.position = new Vector3(0f, y, 0f);
+                }
+                contact = GameKit.Add<BeamContactPlayer>("Shield");
+                contact.shieldMaterial = new Material((Shader)null);
+                contact.parentContactEffect = GameKit.Add<ParticleSystem>("Contact", contact.transform);
+            });
+
+            HostLoop.RunSeconds(0.5f);
+
+            Assert.True(contact.parentContactEffect.time > 0.4f);
+        }
+
         // The game's state machine behaviours, told by the Animator as its controller's states change.
         [Fact]
         public void A_shared_SMB_syncs_later_animators_to_the_first_and_HeartSMB_starts_the_egg_intro_when_its_state_ends()
