@@ -198,6 +198,9 @@ public class PlayerTrailMatControl : MonoBehaviour
 
 	void SetTrailState()
 	{
+		// Leaving the off state brings back the intensity that its fade took away.
+		if (m_currentRoutine == "FadeTrailOut" && _trailState != TrailStates.off)
+			_trailRenderer.material.SetFloat("_Intensity", myPowerUp ? m_superPowerColorIntensity : m_defaultColorIntensity);
 		switch (_trailState)
 		{
 			case TrailStates.normal:

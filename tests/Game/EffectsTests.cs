@@ -80,6 +80,23 @@ namespace Tests.Game
             Assert.True(contact.parentContactEffect.time > 0.4f);
         }
 
+        [Fact]
+        public void A_trail_set_back_from_off_gets_its_intensity_back()
+        {
+            RunScene.Build();
+            PlayerTrailMatControl trail = RunScene.Player.TrailControl;
+            Material material = trail.GetComponent<TrailRenderer>().material;
+            // The scene's trail material's intensity, which Awake reads.
+            GameKit.Set(trail, "m_defaultColorIntensity", 0.5f);
+            trail.trailState = PlayerTrailMatControl.TrailStates.off;
+            HostLoop.RunSeconds(1.2f);
+            Assert.Equal(0f, material.GetFloat("_Intensity"));
+
+            trail.trailState = PlayerTrailMatControl.TrailStates.normal;
+
+            Assert.Equal(0.5f, material.GetFloat("_Intensity"));
+        }
+
         // The game's state machine behaviours, told by the Animator as its controller's states change.
         [Fact]
         public void A_shared_SMB_syncs_later_animators_to_the_first_and_HeartSMB_starts_the_egg_intro_when_its_state_ends()
